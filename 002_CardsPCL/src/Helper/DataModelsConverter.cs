@@ -111,7 +111,7 @@ namespace CardsPCL.Helper
         /// <summary>
         /// ContactID is copied as is. Only the text fields are normalized.
         /// </summary>
-        public static PostContactModel GetDataFromContact(AccountContact contact)
+        public static PostContactModel GetDataFromContact(this CardsPCL.Models.AccountContact contact)
         {
             var postContact = new PostContactModel
             {

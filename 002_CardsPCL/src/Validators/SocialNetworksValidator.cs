@@ -1,5 +1,6 @@
 using Acr.UserDialogs;
 using CardsPCL.Extension;
+using SolroBex.Common.HTTP.Extension;
 using CardsPCL.Localization;
 using System;
 using System.Text.RegularExpressions;

@@ -6,7 +6,9 @@ namespace SolroBex.Common.HTTP.Enums
         /// Values are explicit, so their numbers stay fixed if members are reordered.
         /// </summary>
         AlreadyDone = 0,
-        InvalidData = 1
+        InvalidData = 1,
+        RetryTest = 2,
+        AuthenticationTest = 3
     }
 
     /// <summary>
@@ -19,6 +21,10 @@ namespace SolroBex.Common.HTTP.Enums
         NoInternetConnection,
         ServerException,
         ServerConflictException,
-        SecurityStorageException
+        SecurityStorageException,
+        AlreadyConnected,
+        CanNotPerformAction,
+        SaveInDatabaseError,
+        InterfaceDisable
     }
 }

@@ -41,7 +41,7 @@ namespace SolroBex.Common.HTTP.Policies
 
             AsyncRetryPolicy<AccountActionsGetModel> retryPolicy = Policy
                 .Handle<HttpServiceStatusCodeException>(isUnauthorized)
-                .OrResult(isNotProcessed)
+                .OrResult<AccountActionsGetModel>(isNotProcessed)
                 .WaitAndRetryAsync(360, sleepFunc);
 
             return retryPolicy;
