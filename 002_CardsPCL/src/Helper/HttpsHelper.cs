@@ -20,10 +20,9 @@ namespace CardsPCL.Helper
         public static (string result, bool isValid) GetResultLink(string url, SocialNetworksValidator socialNetworksValidator, string header)
         {
             string correctInput = HttpToHttps(url);
-            var (link, isBreak) = socialNetworksValidator.InputValidation(header, correctInput);
+            var (link, isValid) = socialNetworksValidator.InputValidation(header, correctInput);
 
-            // The validator reports a break flag, so it is inverted to give isValid.
-            return (link, !isBreak);
+            return (link, isValid);
         }
 
         private static string HttpToHttps(string url)

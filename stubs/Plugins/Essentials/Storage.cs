@@ -64,6 +64,8 @@ namespace Xamarin.Essentials
         public static void Set(string key, bool value) => KeyValueFile.Set(File, key, value.ToString());
 
         public static void Remove(string key) => KeyValueFile.Set(File, key, null);
+
+        public static bool ContainsKey(string key) => KeyValueFile.Get(File, key) != null;
     }
 
     public static class SecureStorage

@@ -17,6 +17,10 @@ namespace Cards.Tests.Library
     [Collection("Device")]
     public abstract class LibraryTest : IDisposable
     {
+        readonly string _dataDir = Device.DataDir;
+        readonly Action<Action> _post = Device.Post;
+        readonly Action<string> _output = Device.Output;
+
         protected LibraryTest()
         {
             Device.DataDir = Path.Combine(Path.GetTempPath(), "cards-lib-" + Guid.NewGuid().ToString("N"));
@@ -39,6 +43,10 @@ namespace Cards.Tests.Library
         public void Dispose()
         {
             try { Directory.Delete(Device.DataDir, true); } catch (IOException) { }
+            (Device.DataDir, Device.Post, Device.Output, Device.IsConnected) = (_dataDir, _post, _output, true);
+            Device.Missing.Clear();
+            Device.Dialogs.Clear();
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
         }
     }
 }
