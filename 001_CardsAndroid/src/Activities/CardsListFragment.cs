@@ -28,7 +28,6 @@ using CardsAndroid.Helpers;
 using CardsAndroid.Models;
 using CardsAndroid.NativeClasses;
 using CardsAndroid.PropertyModels;
-using CardsAndroid.ServiceImplementations;
 using CardsAndroid.Templates;
 using CardsPCL.Constants;
 using CardsPCL.Database.Tables;

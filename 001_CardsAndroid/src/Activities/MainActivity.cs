@@ -176,7 +176,7 @@ namespace CardsAndroid.Activities
                 // is exactly 1; a missing key reads as 0.
                 if (countOfLaunches == 1)
                 {
-                    _analytics.SetUserProperties(CohortAnalyticsHelper.SetCohort(), true, true);
+                    _analytics.SetUserProperties(Helpers.CohortAnalyticsHelper.SetCohort(), true, true);
                     _analytics.LogEvent("launch_first_time", true, false);
                 }
 

@@ -97,7 +97,7 @@ namespace CardsAndroid.Activities
         {
             base.OnResume();
             // With no connection the map is never requested and the click handlers are not bound.
-            if (!ConnectionCheck(context: this)) return;
+            if (!ConnectionCheck(activity: this)) return;
             // Reuses the fragment tagged "map" so a resume does not add a second map.
             var mapFragment
                 = FragmentManager?.FindFragmentByTag(tag: "map") is MapFragment mFragment

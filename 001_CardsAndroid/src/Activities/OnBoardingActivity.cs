@@ -27,6 +27,7 @@ using Google.Android.Material.TextField;
 using JetBrains.Annotations;
 using Java.Lang;
 using SolroBex.Common.HTTP.Exceptions;
+using SolroBex.Common.HTTP.Extension;
 using SolroBex.Common.HTTP.Interfaces;
 using Serilog;
 using Xamarin.Essentials;
@@ -229,7 +230,7 @@ namespace CardsAndroid.Activities
             _analytics.LogEvent("login_to_existing_account");
             // The default Guid is used only if no "Udid" preference is stored; Preferences.Get
             // does not save it, so the value can differ between calls.
-            await new EnterHelper(CardsDb, _httpService, SingleHttpClient).TryVerificate(_emailForm.Text, Preferences.Get("Udid", System.Guid.NewGuid().ToString()), false);
+            await new EnterHelper(CardsDb, _httpService, _subscriptionService).TryVerificate(_emailForm.Text, Preferences.Get("Udid", System.Guid.NewGuid().ToString()), false);
             var intent = new Intent(this, typeof(WaitingEmailConfirmActivity));
             intent.PutExtra(ActivityResultExtraNames.LogInEmail, _emailForm.Text);
             StartActivity(intent);

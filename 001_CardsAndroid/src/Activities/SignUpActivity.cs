@@ -85,7 +85,7 @@ namespace CardsAndroid.Activities
             // The lambda reads _photoView when it runs, not when it is created, so it sees the
             // view that PhotoInit assigned later.
             OnPermissionGranted = () => ShowCamOrGallery(_photoView);
-            _enterHelper = new EnterHelper(_databaseMethods!, _httpService!, _firebaseAnalyticsWrapper!);
+            _enterHelper = new EnterHelper(_databaseMethods!, _httpService!, _subscriptionService!);
             _signUpHelper = new SignUpHelper(_httpService!);
         }
 

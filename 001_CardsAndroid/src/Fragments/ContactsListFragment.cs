@@ -17,7 +17,6 @@ using CardsAndroid.Adapters;
 using CardsAndroid.Constants;
 using CardsAndroid.Helpers;
 using CardsAndroid.Interfaces;
-using CardsAndroid.Listeners;
 using CardsPCL;
 using CardsPCL.Interfaces;
 using CardsPCL.Localization;

@@ -2,12 +2,9 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using CardsAndroid.MainPage;
 using CardsAndroid.Helpers;
 using System;
-using CardsAndroid.NewCard;
 using Android.Content;
-using CardsPCL.Enums;
 
 namespace CardsAndroid.ViewHolders
 {

@@ -21,8 +21,6 @@ using CardsAndroid.Activities;
 using CardsAndroid.Adapters;
 using CardsAndroid.Helpers;
 using CardsAndroid.Models;
-using CardsAndroid.Network;
-using CardsAndroid.NewCard;
 using CardsPCL.Models;
 using Acr.UserDialogs;
 using CardsAndroid.Analytics;

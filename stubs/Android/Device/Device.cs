@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace DeviceStandIn
 {
@@ -50,20 +51,91 @@ namespace DeviceStandIn
         public static bool Lacks(string feature) => Missing.Contains(feature);
 
         /// <summary>Runs an action on the device's UI thread (queued, in order).</summary>
-        public static Action<Action> Post { get; set; } = a => a();
+        public static Action<Action> Post { get; set; } = UiThread.Post;
 
-        /// <summary>The dialog open on top of the screen, if any.</summary>
-        public static DeviceDialog OpenDialog { get; set; }
+        /// <summary>The dialogs open on the screen, the last one on top.</summary>
+        public static List<DeviceDialog> Dialogs { get; } = new List<DeviceDialog>();
+
+        /// <summary>The dialog open on top of the screen, if any (setting null closes it).</summary>
+        public static DeviceDialog OpenDialog
+        {
+            get { lock (Dialogs) return Dialogs.Count == 0 ? null : Dialogs[Dialogs.Count - 1]; }
+            set { if (value == null) { var top = OpenDialog; if (top != null) CloseDialog(top); } else ShowDialog(value); }
+        }
 
         /// <summary>Shows a dialog: it becomes <see cref="OpenDialog"/> and its line is printed.</summary>
         public static void ShowDialog(DeviceDialog dialog)
         {
-            OpenDialog = dialog;
-            Print($"[dialog] {dialog.Title} / {dialog.Message} / {string.Join(", ", new[] { dialog.Positive, dialog.Negative, dialog.Neutral }).Trim(',', ' ')}");
+            lock (Dialogs) { Dialogs.Remove(dialog); Dialogs.Add(dialog); }
+            var buttons = string.Join(", ", new[] { dialog.Positive, dialog.Negative, dialog.Neutral }.Where(b => !string.IsNullOrEmpty(b)));
+            Print($"[dialog] {dialog.Title} / {dialog.Message} / {buttons}");
         }
 
+        public static void CloseDialog(DeviceDialog dialog) { lock (Dialogs) Dialogs.Remove(dialog); }
+
+        /// <summary>The popup menu shown on the screen, if any (console `menu` chooses from it first).</summary>
+        public static IMenuHost OpenMenu { get => Menus.Popup; set => Menus.Popup = value; }
+
+        /// <summary>The open camera preview: gets the picture file shown to it (console `scan`).</summary>
+        public static Action<string> Camera { get; set; }
+
+        /// <summary>Whether the torch is on.</summary>
+        public static bool Torch { get; set; }
+
+        /// <summary>Permissions the user refuses (every other one is granted when asked).</summary>
+        public static HashSet<string> Denied { get; } = new HashSet<string>();
+
+        public static bool IsGranted(string permission) => !Denied.Contains(permission);
+
+        /// <summary>Places the geocoder knows (there is no map service on this device).</summary>
+        public static List<Android.Locations.Address> Places { get; } = new List<Android.Locations.Address>();
+
+        /// <summary>A folder under the data folder (created).</summary>
+        public static Java.IO.File Folder(string relative)
+        {
+            var path = Path.Combine(DataDir, relative);
+            Directory.CreateDirectory(path);
+            return new Java.IO.File(path);
+        }
+
+        /// <summary>The file behind a URI: file:// paths as they are, content:// URIs under DataDir/content.</summary>
+        public static string PathOf(Android.Net.Uri uri)
+        {
+            if (uri == null) return null;
+            if (uri.Scheme == "file" || uri.Scheme == null) return uri.Path;
+            var path = Path.Combine(DataDir, "content", uri.ToString().Substring(uri.Scheme.Length + 3).Replace(':', '_'));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            return path;
+        }
+
+        static int _inserted;
+
+        /// <summary>A content provider insert: a picture into the gallery (DCIM/...) or a contact.</summary>
+        public static Android.Net.Uri InsertContent(Android.Net.Uri url, Android.Content.ContentValues values)
+        {
+            var id = System.Threading.Interlocked.Increment(ref _inserted);
+            if (url.ToString().Contains("media"))
+            {
+                values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.RelativePath, out var rel);
+                values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.DisplayName, out var name);
+                values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.MimeType, out var mime);
+                var file = Path.Combine(Folder((rel as string ?? "DCIM").Trim('/')).Path, name as string ?? $"image{id}");
+                if (!Path.HasExtension(file)) file += mime as string == "image/png" ? ".png" : ".jpg";
+                Print("[gallery] saved " + file);
+                return Android.Net.Uri.FromFile(new Java.IO.File(file));
+            }
+            Print("[contacts] insert " + values);
+            return Android.Net.Uri.Parse(url + "/" + id);
+        }
+
+        /// <summary>Starts an activity for a context (fragments use this for results: onResult gets requestCode, result, data).</summary>
+        public static void StartActivity(Android.Content.Context from, Android.Content.Intent intent, int requestCode,
+            Action<int, Android.App.Result, Android.Content.Intent> onResult = null) => Host.StartActivity(from, intent, requestCode, onResult);
+
+        /// <summary>Prints one line (line breaks in it become " | ").</summary>
         public static void Print(string line)
         {
+            line = line?.Replace("\r", "").Replace("\n", " | ");
             lock (Printed) Printed.Add(line);
             Output?.Invoke(line);
         }
@@ -75,5 +147,10 @@ namespace DeviceStandIn
         public string Title, Message, Positive, Negative, Neutral;
         public Action<string> OnButton;
         public object Owner;
+        /// <summary>The dialog's own views (a custom dialog), if any.</summary>
+        public Android.Views.View View;
+        public bool Cancelable = true;
+        /// <summary>What the back button does to the dialog (default: closes it).</summary>
+        public Action OnCancel;
     }
 }

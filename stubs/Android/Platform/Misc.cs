@@ -1,0 +1,163 @@
+// Stand-in of Mono.Android's Android.Animation, Android.Hardware, Android.Locations, Android.Media and
+// Android.Nfc: animations jump to their end, the camera/torch/NFC/positions come from the device.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using DeviceStandIn;
+
+namespace Android.Animation
+{
+    public abstract class Animator : Java.Lang.Object
+    {
+        public abstract void Start();
+    }
+
+    /// <summary>An animation that runs to its end at once (the device shows no frames).</summary>
+    public class ValueAnimator : Animator
+    {
+        public interface IAnimatorUpdateListener { void OnAnimationUpdate(ValueAnimator animation); }
+
+        readonly float[] _values;
+        readonly List<IAnimatorUpdateListener> _listeners = new List<IAnimatorUpdateListener>();
+        ValueAnimator(float[] values) { _values = values; }
+        public static ValueAnimator OfFloat(params float[] values) => new ValueAnimator(values);
+        public long Duration { get; private set; }
+        public float AnimatedFraction { get; private set; }
+        public Java.Lang.Object AnimatedValue => null;
+        public float AnimatedFloat => _values.Length == 0 ? 0 : _values[0] + (_values[^1] - _values[0]) * AnimatedFraction;
+        public ValueAnimator SetDuration(long duration) { Duration = duration; return this; }
+        public void AddUpdateListener(IAnimatorUpdateListener listener) => _listeners.Add(listener);
+        public override void Start() => RunTo(1);
+        public void Reverse() => RunTo(0);
+        void RunTo(float end) { AnimatedFraction = end; foreach (var l in _listeners.ToList()) l.OnAnimationUpdate(this); }
+    }
+}
+
+namespace Android.Hardware
+{
+    /// <summary>The device's camera: its picture sizes and torch (flash) mode.</summary>
+    public class Camera : Java.Lang.Object
+    {
+        readonly Parameters _parameters = new Parameters();
+        public static Camera Open() => new Camera();
+        public Parameters GetParameters() => _parameters;
+        public void SetParameters(Parameters @params) { if (@params.FlashMode != null) Device.Torch = @params.FlashMode == Parameters.FlashModeTorch; }
+        public void Release() { }
+
+        public class Size : Java.Lang.Object
+        {
+            public Size(int width, int height) { Width = width; Height = height; }
+            public int Width { get; }
+            public int Height { get; }
+        }
+
+        public class Parameters : Java.Lang.Object
+        {
+            public const string FlashModeTorch = "torch", FlashModeOff = "off";
+            public IList<Size> SupportedPictureSizes { get; } = new List<Size> { new Size(1920, 1080), new Size(1280, 720), new Size(640, 480) };
+            public IList<string> SupportedFlashModes => Device.Lacks("torch") ? null : new List<string> { FlashModeOff, FlashModeTorch };
+            public string FlashMode { get; set; }
+        }
+    }
+}
+
+namespace Android.Locations
+{
+    public class Address : Java.Lang.Object
+    {
+        public string AdminArea { get; set; }
+        public string PostalCode { get; set; }
+        public string CountryName { get; set; }
+        public string Locality { get; set; }
+        public string Thoroughfare { get; set; }
+        public string SubThoroughfare { get; set; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public string GetAddressLine(int index) => string.Join(", ", new[] { Thoroughfare, SubThoroughfare, Locality, AdminArea, PostalCode, CountryName }.Where(s => !string.IsNullOrEmpty(s)));
+    }
+
+    /// <summary>Geocoding over the places the device knows (Device.Places; there is no map service here).</summary>
+    public class Geocoder : Java.Lang.Object
+    {
+        public Geocoder(Context context) { }
+        public static bool IsPresent => true;
+
+        public IList<Address> GetFromLocation(double latitude, double longitude, int maxResults) =>
+            Device.Places.OrderBy(a => Math.Pow(a.Latitude - latitude, 2) + Math.Pow(a.Longitude - longitude, 2))
+                .Where(a => Math.Abs(a.Latitude - latitude) < 0.05 && Math.Abs(a.Longitude - longitude) < 0.05).Take(maxResults).ToList();
+
+        public Task<IList<Address>> GetFromLocationNameAsync(string locationName, int maxResults) =>
+            Task.FromResult<IList<Address>>(Device.Places.Where(a => a.GetAddressLine(0).IndexOf(locationName ?? "", StringComparison.OrdinalIgnoreCase) >= 0
+                || (locationName ?? "").IndexOf(a.Locality ?? "\u0000", StringComparison.OrdinalIgnoreCase) >= 0).Take(maxResults).ToList());
+    }
+
+    public class Criteria : Java.Lang.Object { }
+}
+
+namespace Android.Media
+{
+    /// <summary>A media scan of a saved picture: the gallery shows it ("[gallery] saved path").</summary>
+    public static class MediaScannerConnection
+    {
+        public interface IOnScanCompletedListener { void OnScanCompleted(string path, Android.Net.Uri uri); }
+
+        public static void ScanFile(Context context, string[] paths, string[] mimeTypes, IOnScanCompletedListener callback)
+        {
+            foreach (var path in paths)
+            {
+                Device.Print("[gallery] saved " + path);
+                callback?.OnScanCompleted(path, Android.Net.Uri.FromFile(new Java.IO.File(path)));
+            }
+        }
+    }
+}
+
+namespace Android.Nfc
+{
+    /// <summary>The NFC reader: tags touched with the console's `nfc` reach the activity that has foreground dispatch.</summary>
+    public class NfcAdapter : Java.Lang.Object
+    {
+        public const string ActionTagDiscovered = "android.nfc.action.TAG_DISCOVERED";
+        public const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
+        public const string ActionTechDiscovered = "android.nfc.action.TECH_DISCOVERED";
+        public const string ExtraTag = "android.nfc.extra.TAG";
+        public const string ExtraNdefMessages = "android.nfc.extra.NDEF_MESSAGES";
+
+        public static NfcAdapter GetDefaultAdapter(Context context) => Device.Lacks("nfc") ? null : new NfcAdapter();
+        public bool IsEnabled => true;
+
+        public void EnableForegroundDispatch(Activity activity, PendingIntent intent, IntentFilter[] filters, string[][] techLists) =>
+            Host.NfcDispatch = (activity, intent.Intent, filters?.Select(f => f.Action).ToArray());
+
+        public void DisableForegroundDispatch(Activity activity)
+        {
+            if (Host.NfcDispatch?.Activity == activity) Host.NfcDispatch = null;
+        }
+    }
+
+    public class Tag : Java.Lang.Object, Android.OS.IParcelable
+    {
+        public byte[] GetId() => new byte[] { 4, 1, 2, 3 };
+    }
+
+    public class NdefMessage : Java.Lang.Object, Android.OS.IParcelable
+    {
+        readonly NdefRecord[] _records;
+        public NdefMessage(params NdefRecord[] records) { _records = records; }
+        public NdefRecord[] GetRecords() => _records;
+    }
+
+    public class NdefRecord : Java.Lang.Object
+    {
+        public const short TnfWellKnown = 1;
+        readonly byte[] _payload;
+        public NdefRecord(short tnf, byte[] type, byte[] id, byte[] payload) { Tnf = tnf; _type = type; _payload = payload; }
+        readonly byte[] _type;
+        public short Tnf { get; }
+        public byte[] GetPayload() => _payload;
+        public byte[] GetType_() => _type;
+    }
+}
