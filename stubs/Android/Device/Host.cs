@@ -68,17 +68,12 @@ namespace DeviceStandIn
         static void Launch(Intent intent, int requestCode, Action<int, Result, Intent> onResult)
         {
             var previous = Activities.LastOrDefault();
-            if (intent.Flags.HasFlag(ActivityFlags.ClearTask))
-                foreach (var a in Activities.Reverse()) Remove(a, true);
-            else if (intent.Flags.HasFlag(ActivityFlags.SingleTop) && previous?.GetType() == intent.Component)
+            if (intent.Flags.HasFlag(ActivityFlags.SingleTop) && previous?.GetType() == intent.Component)
             {
                 previous.Intent = intent;
                 Safely(() => previous.PerformNewIntent(intent));
                 return;
             }
-            else if (intent.Flags.HasFlag(ActivityFlags.ClearTop) && Activities.Any(a => a.GetType() == intent.Component))
-                while (Activities.Last().GetType() != intent.Component) Remove(Activities.Last(), true);
-            previous = Activities.LastOrDefault();
             if (previous != null && previous.Resumed) { previous.Resumed = false; Safely(previous.PerformPause); }
 
             var activity = (Activity)Activator.CreateInstance(intent.Component);
@@ -136,7 +131,6 @@ namespace DeviceStandIn
                     var top = Activities.LastOrDefault();
                     if (top != null && !top.Resumed)
                     {
-                        Safely(top.PerformRestart);
                         Safely(top.PerformStart);
                         Safely(top.PerformResume);
                         top.Resumed = true;
@@ -192,11 +186,6 @@ namespace DeviceStandIn
                     Need("dialer");
                     Device.Print("[dial] " + uri);
                     break;
-                case Intent.ActionView when scheme == "mailto":
-                case Intent.ActionSendto when scheme == "mailto":
-                    Need("email");
-                    Device.Print($"[email] to={intent.Data.SchemeSpecificPart.Split('?')[0]} subject={intent.GetStringExtra(Intent.ExtraSubject)} body={intent.GetStringExtra(Intent.ExtraText)}");
-                    break;
                 case Intent.ActionView when scheme == "smsto" || scheme == "sms":
                     Device.Print("[sms] " + uri);
                     break;
@@ -206,10 +195,6 @@ namespace DeviceStandIn
                     break;
                 case Intent.ActionView:
                     Device.Print("[view] " + uri + (intent.Type == null ? "" : " " + intent.Type));
-                    break;
-                case Intent.ActionSend when intent.GetExtra(Intent.ExtraEmail) is string[] to:
-                    Need("email");
-                    Device.Print($"[email] to={string.Join(",", to)} subject={intent.GetStringExtra(Intent.ExtraSubject)} body={intent.GetStringExtra(Intent.ExtraText)}");
                     break;
                 case Intent.ActionSend:
                     var stream = intent.GetParcelableExtra(Intent.ExtraStream) as Android.Net.Uri;
@@ -221,7 +206,6 @@ namespace DeviceStandIn
                     Device.Print("[contacts] insert name=" + intent.GetStringExtra("name") + string.Concat(rows.Select(r => " | " + r)));
                     break;
                 case Intent.ActionGetContent:
-                case Intent.ActionPick:
                     Ask("gallery", onResult, requestCode, path => new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(path))));
                     break;
                 case MediaStore.ActionImageCapture:
@@ -282,7 +266,7 @@ namespace DeviceStandIn
             var isUri = text.Contains(':');
             var payload = isUri ? new byte[] { 0 }.Concat(System.Text.Encoding.UTF8.GetBytes(text)).ToArray()
                 : new byte[] { 2, (byte)'e', (byte)'n' }.Concat(System.Text.Encoding.UTF8.GetBytes(text)).ToArray();
-            var record = new Android.Nfc.NdefRecord(Android.Nfc.NdefRecord.TnfWellKnown, new[] { (byte)(isUri ? 'U' : 'T') }, new byte[0], payload);
+            var record = new Android.Nfc.NdefRecord(Android.Nfc.NdefRecord.TnfWellKnown, payload);
             var intent = new Intent(Android.Nfc.NfcAdapter.ActionTagDiscovered) { Component = dispatch.Value.Activity.GetType() };
             intent.PutExtra(Android.Nfc.NfcAdapter.ExtraTag, new Android.Nfc.Tag());
             intent.PutParcelableArrayListExtra(Android.Nfc.NfcAdapter.ExtraNdefMessages, new List<IParcelable> { new Android.Nfc.NdefMessage(record) });

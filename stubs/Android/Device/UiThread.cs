@@ -1,5 +1,5 @@
 // Stand-in of Android's main (UI) thread and its looper: one thread running posted work in order, with a
-// SynchronizationContext so that await continuations of UI code come back to it, and delayed posts.
+// SynchronizationContext so that await continuations of UI code come back to it.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -12,7 +12,6 @@ namespace DeviceStandIn
     {
         static readonly object Gate = new object();
         static readonly Queue<Action> Queue = new Queue<Action>();
-        static readonly List<(DateTime Due, Action Action)> Timers = new List<(DateTime, Action)>();
         static Thread _thread;
         static bool _busy;
         static int _asyncOperations;
@@ -37,12 +36,6 @@ namespace DeviceStandIn
         {
             EnsureStarted();
             lock (Gate) { Queue.Enqueue(action); Monitor.PulseAll(Gate); }
-        }
-
-        public static void PostDelayed(Action action, long delayMillis)
-        {
-            EnsureStarted();
-            lock (Gate) { Timers.Add((DateTime.UtcNow.AddMilliseconds(delayMillis), action)); Monitor.PulseAll(Gate); }
         }
 
         /// <summary>Runs at once when called on the UI thread, else posts (Activity.RunOnUiThread).</summary>
@@ -70,18 +63,8 @@ namespace DeviceStandIn
                 Action next = null;
                 lock (Gate)
                 {
-                    while (next == null)
-                    {
-                        if (Queue.Count > 0) next = Queue.Dequeue();
-                        else
-                        {
-                            var now = DateTime.UtcNow;
-                            var due = Timers.Where(t => t.Due <= now).OrderBy(t => t.Due).FirstOrDefault();
-                            if (due.Action != null) { Timers.Remove(due); next = due.Action; }
-                            else if (Timers.Count > 0) Monitor.Wait(Gate, Timers.Min(t => t.Due) - now);
-                            else Monitor.Wait(Gate);
-                        }
-                    }
+                    while (Queue.Count == 0) Monitor.Wait(Gate);
+                    next = Queue.Dequeue();
                     _busy = true;
                 }
                 try { next(); }
@@ -91,13 +74,12 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// Waits until the app is quiet: no UI work queued or running, no delayed post due within
-        /// <paramref name="timerHorizonMs"/>, no HTTP request in flight, no thread-pool work queued, over a short
+        /// Waits until the app is quiet: no UI work queued or running, no HTTP request in flight, no thread-pool work queued, over a short
         /// quiet spell (a polling timer's brief ticks allowed) (longer while async void UI methods are still awaiting), no more thread-pool threads busy than before
         /// the app started (see <see cref="MarkIdle"/>; device tests must not run in parallel with others); gives up after
         /// <paramref name="timeoutMs"/>.
         /// </summary>
-        public static bool Settle(int timeoutMs = 15000, int timerHorizonMs = 1500)
+        public static bool Settle(int timeoutMs = 15000)
         {
             EnsureStarted();
             var clock = Stopwatch.StartNew();
@@ -105,11 +87,7 @@ namespace DeviceStandIn
             while (clock.ElapsedMilliseconds < timeoutMs)
             {
                 bool quiet;
-                lock (Gate)
-                {
-                    var horizon = DateTime.UtcNow.AddMilliseconds(timerHorizonMs);
-                    quiet = Queue.Count == 0 && !_busy && !Timers.Any(t => t.Due <= horizon);
-                }
+                lock (Gate) quiet = Queue.Count == 0 && !_busy;
                 quiet = quiet && HttpWatch.InFlight == 0 && ThreadPool.PendingWorkItemCount == 0 && BusyWorkers() <= _idleWorkers;
                 // Samples every 10 ms; a polling timer's short ticks may be caught now and then (up to a fifth of them).
                 window.Enqueue(quiet);
@@ -133,17 +111,10 @@ namespace DeviceStandIn
         /// <summary>Notes how many thread-pool threads are busy before the app runs (the caller's own, a test runner's).</summary>
         public static void MarkIdle() => _idleWorkers = BusyWorkers();
 
-        /// <summary>Lets time pass: delayed posts due in that time run, then the app settles.</summary>
-        public static void Wait(int milliseconds)
-        {
-            Thread.Sleep(milliseconds);
-            Settle();
-        }
-
-        /// <summary>Drops queued work and timers (a new app start on the same device).</summary>
+        /// <summary>Drops queued work (a new app start on the same device).</summary>
         public static void Reset()
         {
-            lock (Gate) { Queue.Clear(); Timers.Clear(); }
+            lock (Gate) Queue.Clear();
         }
 
         sealed class UiContext : SynchronizationContext

@@ -13,7 +13,7 @@ namespace Android.App
     public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
 
     [Flags]
-    public enum PendingIntentFlags { UpdateCurrent = 0x8000000, Immutable = 0x4000000, Mutable = 0x2000000 }
+    public enum PendingIntentFlags { Mutable = 0x2000000 }
 
     public class Application : ContextWrapper
     {
@@ -35,10 +35,8 @@ namespace Android.App
         public IWindowManager WindowManager { get; } = new WindowManagerImpl();
         public FragmentManager FragmentManager { get; }
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
-        public bool IsFinishing => Finishing;
-        public bool IsDestroyed { get; internal set; }
+        internal bool IsDestroyed;
         public bool IsTaskRoot => Host.IsTaskRoot(this);
-        public string Title { get; set; }
 
         public Activity()
         {
@@ -56,7 +54,6 @@ namespace Android.App
 
         public override void StartActivity(Intent intent) => Host.StartActivity(this, intent, -1, null);
         public virtual void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(this, intent, requestCode, null);
-        public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
 
         internal Result ResultCode = Result.Canceled;
         internal Intent ResultData;
@@ -69,11 +66,9 @@ namespace Android.App
         /// <summary>Asks the user; the device answers through OnRequestPermissionsResult (granted unless Device.Denied holds it).</summary>
         public void RequestPermissions(string[] permissions, int requestCode) => Host.RequestPermissions(this, permissions, requestCode, OnRequestPermissionsResult);
         public bool ShouldShowRequestPermissionRationale(string permission) => Device.Denied.Contains(permission);
-        public virtual void Recreate() { }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
-        protected virtual void OnRestart() { }
         protected virtual void OnResume() { }
         protected virtual void OnPostResume() { }
         protected virtual void OnPause() { }
@@ -83,13 +78,10 @@ namespace Android.App
         protected virtual void OnActivityResult(int requestCode, [Android.Runtime.GeneratedEnum] Result resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults) { }
         public virtual void OnBackPressed() => Host.Back(this);
-        public virtual bool OnCreateOptionsMenu(IMenu menu) => false;
-        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
         // Entry points the device calls (the lifecycle callbacks above are protected, as on Android).
         internal void PerformCreate(Bundle state) => OnCreate(state);
         internal void PerformStart() => OnStart();
-        internal void PerformRestart() => OnRestart();
         internal void PerformResume() { OnResume(); OnPostResume(); }
         internal void PerformPause() => OnPause();
         internal void PerformStop() => OnStop();
@@ -104,7 +96,7 @@ namespace Android.App
     }
 
     /// <summary>A dialog: shown on the device (Device.OpenDialog) with its title, message, buttons or content view.</summary>
-    public class Dialog : Java.Lang.Object, IDialogInterface
+    public class Dialog : Java.Lang.Object
     {
         public const int ButtonPositive = -1, ButtonNegative = -2, ButtonNeutral = -3;
         protected readonly DeviceDialog Shown = new DeviceDialog();
@@ -114,10 +106,9 @@ namespace Android.App
         public Dialog(Context context, int themeResId) : this(context) { }
         public Context Context { get; }
         public Window Window { get; }
-        public bool IsShowing => Device.Dialogs.Contains(Shown);
+        bool IsShowing => Device.Dialogs.Contains(Shown);
         public bool Cancelable { get; private set; } = true;
         public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
 
         public void SetContentView(View view) => Window.Content = view;
         public void SetContentView(int layoutResID) => Window.Content = LayoutInflater.From(Context).Inflate(layoutResID, null, false);
@@ -126,7 +117,6 @@ namespace Android.App
         public virtual void SetTitle(string title) => Shown.Title = title;
         public virtual void SetMessage(string message) => Shown.Message = message;
         public void SetCancelable(bool flag) => Cancelable = flag;
-        public void SetCanceledOnTouchOutside(bool cancel) { }
 
         public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler)
         {
@@ -152,7 +142,7 @@ namespace Android.App
         }
 
         public void Hide() => Dismiss();
-        public void Cancel() { CancelEvent?.Invoke(this, EventArgs.Empty); Dismiss(); }
+        public void Cancel() => Dismiss();
 
         void Press(string which)
         {
@@ -246,24 +236,13 @@ namespace Android.App
         public bool NoHistory { get; set; }
         public bool Exported { get; set; }
         public string Label { get; set; }
-        public string Theme { get; set; }
-        public string Icon { get; set; }
-        public string Name { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
-        public ConfigChanges ConfigurationChanges { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-        public SoftInput WindowSoftInputMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
-        public bool AllowBackup { get; set; }
-        public bool UsesCleartextTraffic { get; set; }
-        public bool Debuggable { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -275,23 +254,7 @@ namespace Android.App
         public string[] Categories { get; set; }
         public string[] DataSchemes { get; set; }
         public string[] DataHosts { get; set; }
-        public string DataScheme { get; set; }
-        public string DataHost { get; set; }
-        public string DataPathPrefix { get; set; }
-        public string DataMimeType { get; set; }
     }
-
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-}
-
-namespace Android.Content.PM
-{
-    [Flags] public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400, Keyboard = 0x10, KeyboardHidden = 0x20, Locale = 4 }
-}
-
-namespace Android.Views
-{
-    [Flags] public enum SoftInput { AdjustResize = 0x10, AdjustPan = 0x20, StateHidden = 2, StateAlwaysHidden = 3 }
 }
 
 namespace Android.Runtime

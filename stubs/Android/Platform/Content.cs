@@ -42,17 +42,13 @@ namespace Android.Content
         public const string ActionDial = "android.intent.action.DIAL";
         public const string ActionCall = "android.intent.action.CALL";
         public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
-        public const string ActionPick = "android.intent.action.PICK";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
         public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraStream = "android.intent.extra.STREAM";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
 
@@ -66,7 +62,6 @@ namespace Android.Content
         public string Action { get; private set; }
         public Android.Net.Uri Data { get; private set; }
         public string Type { get; private set; }
-        public string Package { get; private set; }
         public ActivityFlags Flags { get; private set; }
         public List<string> Categories { get; } = new List<string>();
         Bundle _extras;
@@ -93,20 +88,15 @@ namespace Android.Content
         public Intent PutExtra(string name, string value) { Put(name, value); return this; }
         public Intent PutExtra(string name, bool value) { Put(name, value); return this; }
         public Intent PutExtra(string name, int value) { Put(name, value); return this; }
-        public Intent PutExtra(string name, long value) { Put(name, value); return this; }
-        public Intent PutExtra(string name, double value) { Put(name, value); return this; }
-        public Intent PutExtra(string name, string[] value) { Put(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { Put(name, value); return this; }
         public Intent PutExtras(Bundle extras) { foreach (var kv in extras.Values) Put(kv.Key, kv.Value); return this; }
         public Intent PutParcelableArrayListExtra(string name, IList<IParcelable> value) { Put(name, value.ToArray()); return this; }
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
-        public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
-        public Intent SetPackage(string packageName) { Package = packageName; return this; }
+        public Intent SetPackage(string packageName) => this;
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetClass(Context packageContext, System.Type type) { Component = type; return this; }
     }
 
     public class IntentFilter : Java.Lang.Object
@@ -140,8 +130,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        GrantReadUriPermission = 1, GrantWriteUriPermission = 2, NewTask = 0x10000000, ClearTop = 0x4000000,
-        SingleTop = 0x20000000, ClearTask = 0x8000, NoHistory = 0x40000000,
+        GrantReadUriPermission = 1, GrantWriteUriPermission = 2, SingleTop = 0x20000000,
     }
 
     public class DialogClickEventArgs : EventArgs
@@ -149,8 +138,6 @@ namespace Android.Content
         public DialogClickEventArgs(int which) { Which = which; }
         public int Which { get; }
     }
-
-    public interface IDialogInterface { void Dismiss(); void Cancel(); }
 
     public class ActivityNotFoundException : Exception
     {
@@ -187,8 +174,6 @@ namespace Android.Content.Res
     public class AssetManager : Java.Lang.Object
     {
         public Stream Open(string fileName) => File.OpenRead(System.IO.Path.Combine(AppResources.AssetsDir, fileName));
-        public string[] List(string path) =>
-            Directory.GetFileSystemEntries(System.IO.Path.Combine(AppResources.AssetsDir, path)).Select(System.IO.Path.GetFileName).ToArray();
     }
 
     public class ColorStateList : Java.Lang.Object
@@ -203,9 +188,7 @@ namespace Android.Content.Res
     public class Resources : Java.Lang.Object
     {
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
-        public Configuration Configuration { get; } = new Configuration();
         public Color GetColor(int id) => AppResources.Color(id);
-        public Color GetColor(int id, Theme theme) => AppResources.Color(id);
         public string GetString(int id) => AppResources.String(id);
         public Drawable GetDrawable(int id) => AppResources.Drawable(id);
         public Stream OpenRawResource(int id) => File.OpenRead(AppResources.File("raw", id));
@@ -213,18 +196,12 @@ namespace Android.Content.Res
             defPackage == "android" ? 0 : AppResources.IdOf(defType, name);
         public int GetDimensionPixelSize(int id) => 0;
 
-        public class Theme : Java.Lang.Object { }
-
         public class NotFoundException : Exception
         {
             public NotFoundException(string message) : base(message) { }
         }
     }
 
-    public class Configuration : Java.Lang.Object
-    {
-        public Java.Util.Locale Locale => Java.Util.Locale.Default;
-    }
 }
 
 namespace Android.OS
@@ -237,17 +214,10 @@ namespace Android.OS
         public Dictionary<string, object> Values { get; }
         public Bundle() { Values = new Dictionary<string, object>(); }
         public Bundle(Bundle b) { Values = new Dictionary<string, object>(b.Values); }
-        public ICollection<string> KeySet() => Values.Keys;
-        public bool ContainsKey(string key) => Values.ContainsKey(key);
-        public object Get(string key) => Values.TryGetValue(key, out var v) ? v : null;
-        public string GetString(string key) => Get(key)?.ToString();
-        public bool GetBoolean(string key) => Get(key) is bool b && b;
-        public int GetInt(string key) => Get(key) is int i ? i : 0;
+        public string GetString(string key) => Values.TryGetValue(key, out var v) ? v?.ToString() : null;
         public void PutString(string key, string value) => Values[key] = value;
-        public void PutBoolean(string key, bool value) => Values[key] = value;
         public void PutInt(string key, int value) => Values[key] = value;
-        public void PutLong(string key, long value) => Values[key] = value;
-        public void PutDouble(string key, double value) => Values[key] = value;
+        public void PutBoolean(string key, bool value) => Values[key] = value;
         public override string ToString() => string.Join(" ", Values.Select(kv => $"{kv.Key}={kv.Value}"));
     }
 
@@ -274,25 +244,8 @@ namespace Android.OS
         public const string MediaMounted = "mounted";
         public const string DirectoryDcim = "DCIM";
         public const string DirectoryPictures = "Pictures";
-        public const string DirectoryDownloads = "Download";
         public static string ExternalStorageState => MediaMounted;
         public static Java.IO.File GetExternalStoragePublicDirectory(string type) => Device.Folder(type);
-        public static Java.IO.File ExternalStorageDirectory => Device.Folder("");
-    }
-
-    /// <summary>Runs work on the device's UI thread.</summary>
-    public class Handler : Java.Lang.Object
-    {
-        public Handler() { }
-        public Handler(Looper looper) { }
-        public bool Post(Action action) { Device.Post(action); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { UiThread.PostDelayed(action, delayMillis); return true; }
-    }
-
-    public class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-        public static Looper MyLooper() => MainLooper;
     }
 }
 

@@ -20,14 +20,10 @@ namespace Android.Animation
     {
         public interface IAnimatorUpdateListener { void OnAnimationUpdate(ValueAnimator animation); }
 
-        readonly float[] _values;
         readonly List<IAnimatorUpdateListener> _listeners = new List<IAnimatorUpdateListener>();
-        ValueAnimator(float[] values) { _values = values; }
-        public static ValueAnimator OfFloat(params float[] values) => new ValueAnimator(values);
+        public static ValueAnimator OfFloat(params float[] values) => new ValueAnimator();
         public long Duration { get; private set; }
         public float AnimatedFraction { get; private set; }
-        public Java.Lang.Object AnimatedValue => null;
-        public float AnimatedFloat => _values.Length == 0 ? 0 : _values[0] + (_values[^1] - _values[0]) * AnimatedFraction;
         public ValueAnimator SetDuration(long duration) { Duration = duration; return this; }
         public void AddUpdateListener(IAnimatorUpdateListener listener) => _listeners.Add(listener);
         public override void Start() => RunTo(1);
@@ -83,7 +79,6 @@ namespace Android.Locations
     public class Geocoder : Java.Lang.Object
     {
         public Geocoder(Context context) { }
-        public static bool IsPresent => true;
 
         public IList<Address> GetFromLocation(double latitude, double longitude, int maxResults) =>
             Device.Places.OrderBy(a => Math.Pow(a.Latitude - latitude, 2) + Math.Pow(a.Longitude - longitude, 2))
@@ -121,13 +116,10 @@ namespace Android.Nfc
     public class NfcAdapter : Java.Lang.Object
     {
         public const string ActionTagDiscovered = "android.nfc.action.TAG_DISCOVERED";
-        public const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
-        public const string ActionTechDiscovered = "android.nfc.action.TECH_DISCOVERED";
         public const string ExtraTag = "android.nfc.extra.TAG";
         public const string ExtraNdefMessages = "android.nfc.extra.NDEF_MESSAGES";
 
         public static NfcAdapter GetDefaultAdapter(Context context) => Device.Lacks("nfc") ? null : new NfcAdapter();
-        public bool IsEnabled => true;
 
         public void EnableForegroundDispatch(Activity activity, PendingIntent intent, IntentFilter[] filters, string[][] techLists) =>
             Host.NfcDispatch = (activity, intent.Intent, filters?.Select(f => f.Action).ToArray());
@@ -140,7 +132,6 @@ namespace Android.Nfc
 
     public class Tag : Java.Lang.Object, Android.OS.IParcelable
     {
-        public byte[] GetId() => new byte[] { 4, 1, 2, 3 };
     }
 
     public class NdefMessage : Java.Lang.Object, Android.OS.IParcelable
@@ -154,10 +145,8 @@ namespace Android.Nfc
     {
         public const short TnfWellKnown = 1;
         readonly byte[] _payload;
-        public NdefRecord(short tnf, byte[] type, byte[] id, byte[] payload) { Tnf = tnf; _type = type; _payload = payload; }
-        readonly byte[] _type;
+        public NdefRecord(short tnf, byte[] payload) { Tnf = tnf; _payload = payload; }
         public short Tnf { get; }
         public byte[] GetPayload() => _payload;
-        public byte[] GetType_() => _type;
     }
 }

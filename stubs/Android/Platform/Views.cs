@@ -35,16 +35,12 @@ namespace Android.Views
         public bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
         public bool LongClickable { get; set; }
-        public bool Focusable { get; set; } = true;
         public bool Selected { get; set; }
-        public bool HasFocus { get; private set; }
+        bool _hasFocus;
         public float Alpha { get; set; } = 1;
         public float RotationY { get; set; }
         public float ScaleX { get; set; } = 1;
         public float ScaleY { get; set; } = 1;
-        public float TranslationX { get; set; }
-        public float TranslationY { get; set; }
-        public float Elevation { get; set; }
         public Drawable Background { get; set; }
         public Java.Lang.Object Tag { get; set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
@@ -72,40 +68,28 @@ namespace Android.Views
         /// <summary>The size of the view's content (wrap_content).</summary>
         protected virtual int MeasureContent(bool width) => 0;
 
-        public int MeasuredWidth => Width;
-        public int MeasuredHeight => Height;
         public int Left => 0;
-        public int Top => 0;
-        public int Right => Width;
-        public int Bottom => Height;
 
         public event EventHandler Click;
-        public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
         public void SetBackgroundResource(int resid) => Background = AppResources.Drawable(resid);
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
         public void SetRenderEffect(RenderEffect renderEffect) => RenderEffect = renderEffect;
         public void RequestLayout() { }
-        public void Invalidate() { }
-        public void SetPadding(int left, int top, int right, int bottom) { }
-        public bool Post(Action action) { Device.Post(action); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { UiThread.PostDelayed(action, delayMillis); return true; }
 
         public bool RequestFocus()
         {
             if (Context is App.Activity activity && activity.ContentView != null)
-                foreach (var v in activity.ContentView.Descendants().Where(v => v.HasFocus && v != this)) v.SetFocus(false);
+                foreach (var v in activity.ContentView.Descendants().Where(v => v._hasFocus && v != this)) v.SetFocus(false);
             SetFocus(true);
             return true;
         }
 
-        public void ClearFocus() => SetFocus(false);
-
-        internal void SetFocus(bool focused)
+        void SetFocus(bool focused)
         {
-            if (HasFocus == focused) return;
-            HasFocus = focused;
+            if (_hasFocus == focused) return;
+            _hasFocus = focused;
             FocusChange?.Invoke(this, new FocusChangeEventArgs(focused));
         }
 
@@ -115,13 +99,6 @@ namespace Android.Views
             if (!Enabled) return false;
             Click?.Invoke(this, EventArgs.Empty);
             return Click != null;
-        }
-
-        public bool PerformLongClick()
-        {
-            if (!Enabled) return false;
-            LongClick?.Invoke(this, new LongClickEventArgs(true));
-            return LongClick != null;
         }
 
         public bool HasClickListener => Click != null;
@@ -173,12 +150,6 @@ namespace Android.Views
             public bool HasFocus { get; }
         }
 
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled) { Handled = handled; }
-            public bool Handled { get; set; }
-        }
-
         class Token : Java.Lang.Object, IBinder { }
     }
 
@@ -208,7 +179,6 @@ namespace Android.Views
         public void AddView(View child, LayoutParams @params) { child.LayoutParameters = @params; AddView(child); }
         public virtual void RemoveView(View view) { if (Children.Remove(view)) view.ParentGroup = null; }
         public virtual void RemoveAllViews() { foreach (var c in Children) c.ParentGroup = null; Children.Clear(); }
-        public int IndexOfChild(View child) => Children.IndexOf(child);
 
         public class LayoutParams : Java.Lang.Object
         {
@@ -292,14 +262,9 @@ namespace Android.Views
         }
 
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
         public bool RequestFeature(WindowFeatures featureId) => true;
         public void SetBackgroundDrawable(Drawable drawable) => BackgroundDrawable = drawable;
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
-        public void SetLayout(int width, int height) { }
-        public void SetSoftInputMode(SoftInput mode) { }
-        public void SetStatusBarColor(Color color) { }
 
         class FrameLayoutDecor : ViewGroup { public FrameLayoutDecor(Context c) : base(c) { } }
     }
@@ -319,7 +284,6 @@ namespace Android.Views
 
     public class Display : Java.Lang.Object
     {
-        public int Width => 1080;
         public int Height => 2340;
     }
 
@@ -332,7 +296,6 @@ namespace Android.Views
     {
         public interface IOnGlobalLayoutListener { void OnGlobalLayout(); }
         readonly List<IOnGlobalLayoutListener> _listeners = new List<IOnGlobalLayoutListener>();
-        public event EventHandler GlobalLayout;
 
         /// <summary>The device lays out once: the listener runs after the current UI work.</summary>
         public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener)
@@ -341,8 +304,6 @@ namespace Android.Views
             Device.Post(() => { if (_listeners.Contains(listener)) listener.OnGlobalLayout(); });
         }
 
-        public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => _listeners.Remove(listener);
-        public void DispatchOnGlobalLayout() { foreach (var l in _listeners.ToList()) l.OnGlobalLayout(); GlobalLayout?.Invoke(this, EventArgs.Empty); }
     }
 
     public interface ISurfaceHolder
@@ -397,14 +358,12 @@ namespace Android.Views.Animations
 
 namespace Android.Views.InputMethods
 {
-    [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
-    [Flags] public enum ShowFlags { Implicit = 1, Forced = 2 }
+    [Flags] public enum HideSoftInputFlags { None = 0 }
 
     public class InputMethodManager : Java.Lang.Object
     {
         public static InputMethodManager FromContext(Context context) => new InputMethodManager();
         public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags) => true;
-        public bool ShowSoftInput(View view, ShowFlags flags) => true;
     }
 }
 
@@ -415,12 +374,8 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 2.75f;
-        public int DensityDpi { get; set; } = 440;
         public int WidthPixels { get; set; } = 1080;
-        public int HeightPixels { get; set; } = 2340;
         public float Xdpi { get; set; } = 440;
-        public float Ydpi { get; set; } = 440;
-        public float ScaledDensity { get; set; } = 2.75f;
     }
 
     public class SparseArray : Java.Lang.Object
@@ -432,15 +387,6 @@ namespace Android.Util
         public void Append(int key, Java.Lang.Object value) => _items[key] = value;
         public int Size() => _items.Count;
         public Java.Lang.Object ValueAt(int index) => _items.Values.ElementAt(index);
-        public int KeyAt(int index) => _items.Keys.ElementAt(index);
-        public Java.Lang.Object Get(int key) => _items.TryGetValue(key, out var v) ? v : null;
     }
 
-    public static class TypedValue
-    {
-        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) =>
-            unit == ComplexUnitType.Px ? value : value * metrics.Density;
-    }
-
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
 }

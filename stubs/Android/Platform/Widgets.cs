@@ -51,24 +51,19 @@ namespace Android.Widget
 
         public string Hint { get; set; }
         public Typeface Typeface { get; private set; }
-        public Color CurrentTextColor { get; private set; } = Color.Black;
+        public Color TextColor { get; private set; } = Color.Black;
         public IMovementMethod MovementMethod { get; set; }
         public TextUtils.TruncateAt Ellipsize { get; set; }
         public int MaxLines { get; private set; } = int.MaxValue;
-        public float TextSize { get; set; } = 14;
-        public GravityFlags Gravity { get; set; }
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
-        public event EventHandler<BeforeTextChangedEventArgs> BeforeTextChanged;
 
         void OnTextChanged(string before)
         {
-            BeforeTextChanged?.Invoke(this, new BeforeTextChangedEventArgs(before, 0, before.Length, _text.Length));
-            TextChanged?.Invoke(this, new TextChangedEventArgs(_text, 0, before.Length, _text.Length));
+            TextChanged?.Invoke(this, new TextChangedEventArgs(_text));
             AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(new SpannableString(_text)));
         }
 
-        public void SetText(string text, BufferType type) => Text = text;
 
         protected override int MeasureContent(bool width)
         {
@@ -76,13 +71,9 @@ namespace Android.Widget
             return width ? Math.Min(1080, 24 * lines.Max(l => l.Length)) : Math.Min(MaxLines, lines.Length) * 50;
         }
         public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
-        public void SetTypeface(Typeface tf) => Typeface = tf;
-        public void SetTextColor(Color color) => CurrentTextColor = color;
+        public void SetTextColor(Color color) => TextColor = color;
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
-        public void SetLines(int lines) => MaxLines = lines;
-        public void SetSingleLine(bool singleLine) => MaxLines = singleLine ? 1 : int.MaxValue;
         public void SetHeight(int pixels) => LayoutParameters = new ViewGroup.LayoutParams(LayoutParameters?.Width ?? ViewGroup.LayoutParams.WrapContent, pixels);
-        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
         public int Length() => _text.Length;
 
         /// <summary>A tap on a text with clickable spans and no click listener taps its first span.</summary>
@@ -96,24 +87,12 @@ namespace Android.Widget
             return base.PerformClick();
         }
 
-        /// <summary>Taps the clickable span covering the given text (what the console's click on a link does).</summary>
-        public bool ClickSpan(string text)
-        {
-            if (!(_formatted is SpannableString s)) return false;
-            var hit = s.Spans.FirstOrDefault(x => x.What is Text.Style.ClickableSpan && _text.Substring(x.Start, x.End - x.Start).Contains(text));
-            if (hit.What == null) return false;
-            ((Text.Style.ClickableSpan)hit.What).OnClick(this);
-            return true;
-        }
-
         public override void ApplyXmlAttributes(IReadOnlyDictionary<string, string> attributes)
         {
             base.ApplyXmlAttributes(attributes);
             if (attributes.TryGetValue("android:text", out var text)) _text = AppResources.Text(text);
             if (attributes.TryGetValue("android:hint", out var hint)) Hint = AppResources.Text(hint);
         }
-
-        public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
     }
 
     public class EditText : TextView
@@ -122,7 +101,6 @@ namespace Android.Widget
         public EditText(Context context, IAttributeSet attrs) : base(context) { }
         public int SelectionStart { get; private set; }
         public void SetSelection(int index) => SelectionStart = Math.Min(index, Length());
-        public void SelectAll() => SelectionStart = 0;
     }
 
     public class Button : TextView
@@ -178,18 +156,6 @@ namespace Android.Widget
         public CheckBox(Context context, IAttributeSet attrs) : base(context) { }
     }
 
-    public class Switch : CompoundButton
-    {
-        public Switch(Context context) : base(context) { }
-        public Switch(Context context, IAttributeSet attrs) : base(context) { }
-    }
-
-    public class RadioButton : CompoundButton
-    {
-        public RadioButton(Context context) : base(context) { }
-        public RadioButton(Context context, IAttributeSet attrs) : base(context) { }
-    }
-
     public class ImageView : View
     {
         public ImageView(Context context) : base(context) { }
@@ -197,11 +163,7 @@ namespace Android.Widget
         public Drawable Drawable { get; private set; }
         public int ImageResource { get; private set; }
         public void SetImageBitmap(Bitmap bm) { Drawable = bm == null ? null : new BitmapDrawable(Context?.Resources, bm); ImageResource = 0; }
-        public void SetImageDrawable(Drawable drawable) { Drawable = drawable; ImageResource = 0; }
         public void SetImageResource(int resId) { Drawable = AppResources.Drawable(resId); ImageResource = resId; }
-        public void SetImageURI(Android.Net.Uri uri) => SetImageBitmap(BitmapFactory.DecodeFile(Device.PathOf(uri)));
-        public void SetColorFilter(Color color) { }
-        public void SetScaleType(ScaleType scaleType) { }
 
         protected override int MeasureContent(bool width) =>
             Drawable is BitmapDrawable bd && bd.Bitmap != null ? (width ? bd.Bitmap.Width : bd.Bitmap.Height) : 0;
@@ -222,14 +184,6 @@ namespace Android.Widget
             if (attributes.TryGetValue("android:src", out var src) || attributes.TryGetValue("app:srcCompat", out src))
                 ImageResource = AppResources.IdOfReference(src);
         }
-
-        public enum ScaleType { Center, CenterCrop, CenterInside, FitCenter, FitXy }
-    }
-
-    public class ImageButton : ImageView
-    {
-        public ImageButton(Context context) : base(context) { }
-        public ImageButton(Context context, IAttributeSet attrs) : base(context) { }
     }
 
     public class ProgressBar : View
@@ -237,9 +191,6 @@ namespace Android.Widget
         public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context) { }
         public Drawable IndeterminateDrawable { get; set; } = new ColorDrawable(Color.Black);
-        public bool Indeterminate { get; set; } = true;
-        public int Progress { get; set; }
-        public int Max { get; set; } = 100;
     }
 
     public class LinearLayout : ViewGroup
@@ -252,13 +203,6 @@ namespace Android.Widget
         {
             base.ApplyXmlAttributes(attributes);
             if (attributes.TryGetValue("android:orientation", out var o)) Orientation = o == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
-        }
-
-        public new class LayoutParams : MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
-            public float Weight { get; set; }
         }
     }
 
@@ -278,8 +222,6 @@ namespace Android.Widget
     {
         public GridLayout(Context context) : base(context) { }
         public GridLayout(Context context, IAttributeSet attrs) : base(context) { }
-        public int ColumnCount { get; set; }
-        public int RowCount { get; set; }
     }
 
     public class ScrollView : FrameLayout
@@ -287,20 +229,6 @@ namespace Android.Widget
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context) { }
         public bool FullScroll(FocusSearchDirection direction) => true;
-        public void ScrollTo(int x, int y) { }
-        public void SmoothScrollTo(int x, int y) { }
-    }
-
-    public class HorizontalScrollView : FrameLayout
-    {
-        public HorizontalScrollView(Context context) : base(context) { }
-        public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context) { }
-    }
-
-    public class Space : View
-    {
-        public Space(Context context) : base(context) { }
-        public Space(Context context, IAttributeSet attrs) : base(context) { }
     }
 
     /// <summary>A toast: one printed line "[toast] text".</summary>
@@ -309,9 +237,7 @@ namespace Android.Widget
         readonly string _text;
         Toast(string text) { _text = text; }
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(AppResources.String(resId));
         public void Show() => Device.Print("[toast] " + _text);
-        public void SetGravity(GravityFlags gravity, int xOffset, int yOffset) { }
     }
 }
 
@@ -324,9 +250,7 @@ namespace Android.Text
         readonly string _text;
         internal readonly List<(Java.Lang.Object What, int Start, int End)> Spans = new List<(Java.Lang.Object, int, int)>();
         public SpannableString(string source) { _text = source ?? ""; }
-        public SpannableString(Java.Lang.ICharSequence source) { _text = source?.ToString() ?? ""; }
         public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) => Spans.Add((what, start, end));
-        public void RemoveSpan(Java.Lang.Object what) => Spans.RemoveAll(s => s.What == what);
         public int Length() => _text.Length;
         public override string ToString() => _text;
         public IEnumerator<char> GetEnumerator() => _text.GetEnumerator();
@@ -335,16 +259,8 @@ namespace Android.Text
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after) { Text = text; Start = start; BeforeCount = before; AfterCount = after; }
+        public TextChangedEventArgs(IEnumerable<char> text) { Text = text; }
         public IEnumerable<char> Text { get; }
-        public int Start { get; }
-        public int BeforeCount { get; }
-        public int AfterCount { get; }
-    }
-
-    public class BeforeTextChangedEventArgs : TextChangedEventArgs
-    {
-        public BeforeTextChangedEventArgs(IEnumerable<char> text, int start, int before, int after) : base(text, start, before, after) { }
     }
 
     public class AfterTextChangedEventArgs : EventArgs
@@ -355,16 +271,12 @@ namespace Android.Text
 
     public static class TextUtils
     {
-        public static bool IsEmpty(string str) => string.IsNullOrEmpty(str);
-
         public sealed class TruncateAt : Java.Lang.Object
         {
             readonly string _name;
             TruncateAt(string name) { _name = name; }
             public static TruncateAt End { get; } = new TruncateAt("END");
             public static TruncateAt Middle { get; } = new TruncateAt("MIDDLE");
-            public static TruncateAt Start { get; } = new TruncateAt("START");
-            public static TruncateAt Marquee { get; } = new TruncateAt("MARQUEE");
             public override string ToString() => _name;
         }
     }
@@ -393,27 +305,13 @@ namespace Android.Text.Style
     public abstract class ClickableSpan : Java.Lang.Object
     {
         public abstract void OnClick(View widget);
-        public virtual void UpdateDrawState(TextPaint ds) { }
     }
 
-    public class StyleSpan : Java.Lang.Object
-    {
-        public StyleSpan(TypefaceStyle style) { Style = style; }
-        public TypefaceStyle Style { get; }
-    }
-}
-
-namespace Android.Text
-{
-    public class TextPaint : Paint
-    {
-        public bool UnderlineText { get; set; }
-    }
 }
 
 namespace Android.Webkit
 {
-    public enum CacheModes { Default = -1, NoCache = 2, CacheElseNetwork = 1, CacheOnly = 3 }
+    public enum CacheModes { Default = -1, NoCache = 2 }
 
     /// <summary>A web view: holds what it was asked to load (nothing is fetched or shown).</summary>
     public class WebView : ViewGroup
@@ -434,8 +332,6 @@ namespace Android.Webkit
     {
         public bool JavaScriptEnabled { get; set; }
         public bool DomStorageEnabled { get; set; }
-        public bool LoadWithOverviewMode { get; set; }
-        public bool UseWideViewPort { get; set; }
         public CacheModes CacheMode { get; set; }
     }
 
@@ -447,7 +343,6 @@ namespace Android.Webkit
     {
         public static CookieManager Instance { get; } = new CookieManager();
         public void RemoveAllCookies(IValueCallback callback) { }
-        public void Flush() { }
     }
 
     public class CookieSyncManager : Java.Lang.Object
