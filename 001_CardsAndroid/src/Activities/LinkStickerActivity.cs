@@ -84,8 +84,8 @@ namespace CardsAndroid.Activities
                 return;
             }
 
-            // A sticker link is an absolute URL; anything else cannot belong to the service.
-            if (!Uri.TryCreate(link.Trim(), UriKind.Absolute, out var uri) || uri.Segments.Length < 2)
+            // A sticker link is an absolute URL {site}/l/{id}; anything else cannot belong to the service.
+            if (!Uri.TryCreate(link.Trim(), UriKind.Absolute, out var uri) || uri.Segments.Length != 3 || uri.Segments[1] != "l/")
             {
                 ShowInfo("wrongQr");
                 return;

@@ -53,6 +53,7 @@ namespace CardsAndroid.Helpers
 
             var parameters = _cameraModel.Camera.GetParameters();
             var flashModes = parameters.SupportedFlashModes;
+            if (flashModes == null) return; // a camera without a flash lists no modes
             parameters.FlashMode = _cameraModel.IsTorch ? flashModes[3] : flashModes[0];
             _cameraModel.Camera.SetParameters(parameters);
         }

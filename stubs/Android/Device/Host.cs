@@ -262,9 +262,13 @@ namespace DeviceStandIn
         public static bool TouchNfc(string text)
         {
             var dispatch = NfcDispatch;
-            if (dispatch == null || Device.Lacks("nfc")) return false;
+            // The system keeps a foreground dispatch only while its activity is in front.
+            if (dispatch == null || Device.Lacks("nfc") || !dispatch.Value.Activity.Resumed) return false;
             var isUri = text.Contains(':');
-            var payload = isUri ? new byte[] { 0 }.Concat(System.Text.Encoding.UTF8.GetBytes(text)).ToArray()
+            // A URI record abbreviates its scheme into the first byte, as tag writers do (NFC Forum URI prefixes).
+            var prefixes = new[] { "", "http://www.", "https://www.", "http://", "https://" };
+            var code = isUri ? Enumerable.Range(0, prefixes.Length).Where(i => text.StartsWith(prefixes[i], StringComparison.OrdinalIgnoreCase)).OrderBy(i => -prefixes[i].Length).First() : 0;
+            var payload = isUri ? new[] { (byte)code }.Concat(System.Text.Encoding.UTF8.GetBytes(text.Substring(prefixes[code].Length))).ToArray()
                 : new byte[] { 2, (byte)'e', (byte)'n' }.Concat(System.Text.Encoding.UTF8.GetBytes(text)).ToArray();
             var record = new Android.Nfc.NdefRecord(Android.Nfc.NdefRecord.TnfWellKnown, payload);
             var intent = new Intent(Android.Nfc.NfcAdapter.ActionTagDiscovered) { Component = dispatch.Value.Activity.GetType() };
