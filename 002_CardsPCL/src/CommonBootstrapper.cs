@@ -9,6 +9,8 @@ using Microsoft.Extensions.Configuration;
 using Serilog;
 using Serilog.Core;
 using CardsPCL.Interfaces;
+using CardsPCL.Extension;
+using CardsPCL.Helper;
 
 namespace CardsPCL
 {
@@ -23,6 +25,7 @@ namespace CardsPCL
             var builder = new ContainerBuilder();
 
             var apiUrl = configuration.GetValue<string>("ApiSettings:Url");
+            GoogleFormsHelper.RateMeFormUrl = configuration.GetString("GoogleForms:RateMeFormUrl");
 
             // A caller-supplied logger configuration wins; otherwise the defaults are built from
             // the same configuration.

@@ -45,6 +45,7 @@ namespace CardsServer
             });
             app.UseRouting();
             Api.Map(app, store);
+            ApiForms.Map(app, store);
             return app;
         }
     }

@@ -175,6 +175,7 @@ namespace CardsAndroid.Activities
             // so the id can change between runs.
             _udid = Preferences.Get("Udid", Guid.NewGuid().ToString());
             _alertBuilder = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
+            _context = Activity;
         }
 
         public override void OnStart()

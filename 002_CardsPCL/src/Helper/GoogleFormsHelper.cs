@@ -9,6 +9,11 @@ namespace CardsPCL.Helper
     public class GoogleFormsHelper
     {
         /// <summary>
+        /// The rate-me form's address, set from the configuration (GoogleForms:RateMeFormUrl).
+        /// </summary>
+        public static string RateMeFormUrl { get; set; }
+
+        /// <summary>
         /// Any failure is logged and swallowed, and the caller gets no result.
         /// </summary>
         public static void FillRateMeForm(string name, string email, string comment)
@@ -22,7 +27,7 @@ namespace CardsPCL.Helper
                     {"entry.100329303", email},
                     {"entry.1364581299", commentInfo}
                 };
-                var myUri = new Uri("https://docs.google.com/forms/d/YOUR_FORM_ID/formResponse");
+                var myUri = new Uri(RateMeFormUrl);
                 FillForm(myUri, myNameValueCollection);
             }
             catch (Exception ex)

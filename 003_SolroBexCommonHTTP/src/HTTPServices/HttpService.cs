@@ -1287,6 +1287,8 @@ namespace SolroBex.Common.HTTP.HTTPServices
                 _logger.Error(exception, "CardsList2GetEtag: {ExceptionMessage}",
                     exception.Message);
                 if (exception.Message.ToLower().Contains("unauthorized")) return "unauthorized";
+                // No answer is not "no cards" (""): the caller's error path handles it.
+                throw;
             }
             catch (Exception e)
             {

@@ -72,7 +72,8 @@ namespace DeviceStandIn
             var space = line.IndexOf(' ');
             var command = space < 0 ? line : line.Substring(0, space);
             var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
-            if (command == "quit") { Quit = true; return; }
+            // Leaving the app sends it to the background first (the top activity pauses and stops).
+            if (command == "quit") { UiThread.Invoke(Host.MoveTaskToBack); UiThread.Settle(SettleTimeoutMs); Quit = true; return; }
             if (command == "screen") { Write(Screen()); return; }
             if (command == "wait")
             {
