@@ -137,6 +137,7 @@ namespace CardsAndroid.Activities
         {
             // City and detail address are joined with a space as the search text for the map; for
             // example "Berlin" and "Main St 5" become "Berlin Main St 5".
+            ApplyVariables();
             _locationModel.Address = _addressFields.CityEt.Text + " " + _addressFields.DetailAddressEt.Text;
             var intent = new Intent(this, typeof(MapActivity));
             intent.PutExtrasToMap(_locationModel.Longitude, _locationModel.Latitude, _locationModel.Address, _isCompany);

@@ -292,6 +292,9 @@ namespace CardsAndroid.Activities
             var email = FieldText(Resource.Id.companyEmailEt);
             var foundationYear = FieldText(Resource.Id.foundationYearEt);
             var error = string.IsNullOrEmpty(FieldText(Resource.Id.companyNameEt)) ? TranslationHelper.GetString("enterCompanyName")
+                : PersonalDataActivity.PhoneIsWrong(FieldText(Resource.Id.companyPhoneEt)) ? TranslationHelper.GetString("companyPhoneIncorrect")
+                : PersonalDataActivity.PhoneIsWrong(FieldText(Resource.Id.corporativePhoneEt)) ? TranslationHelper.GetString("corporativePhoneIncorrect")
+                : PersonalDataActivity.PhoneIsWrong(FieldText(Resource.Id.faxEt)) ? TranslationHelper.GetString("faxIncorrect")
                 : !string.IsNullOrEmpty(email) && !EmailValidator.IsValidEmail(email) ? TranslationHelper.GetString("emailIncorrect")
                 : !string.IsNullOrEmpty(foundationYear) && (!int.TryParse(foundationYear, out var year) || year < 1 || year > DateTime.Now.Year)
                     ? TranslationHelper.GetString("incorrectFoundationYear")

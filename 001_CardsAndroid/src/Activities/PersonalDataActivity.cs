@@ -208,6 +208,8 @@ namespace CardsAndroid.Activities
             var birthday = FieldText(Resource.Id.birthdayEt);
             var error = string.IsNullOrEmpty(FieldText(Resource.Id.nameEt)) ? TranslationHelper.GetString("enterName")
                 : string.IsNullOrEmpty(FieldText(Resource.Id.surnameEt)) ? TranslationHelper.GetString("enterSurname")
+                : PhoneIsWrong(FieldText(Resource.Id.mobilePhoneEt)) ? TranslationHelper.GetString("mobilePhoneIncorrect")
+                : PhoneIsWrong(FieldText(Resource.Id.homePhoneEt)) ? TranslationHelper.GetString("homePhoneIncorrect")
                 : !string.IsNullOrEmpty(email) && !EmailValidator.IsValidEmail(email) ? TranslationHelper.GetString("emailIncorrect")
                 : !string.IsNullOrEmpty(birthday) && !DateValidator.BirthdateIsValid(birthday, out _) ? TranslationHelper.GetString("wrongDataFormat")
                 : null;
@@ -240,6 +242,11 @@ namespace CardsAndroid.Activities
             SetResult(Result.Ok, intent);
             Finish();
         }
+
+        /// <summary>
+        /// An empty phone is allowed; PhoneValidator.IsValid is true for a phone of a wrong length.
+        /// </summary>
+        internal static bool PhoneIsWrong(string phone) => !string.IsNullOrEmpty(phone) && PhoneValidator.IsValid(phone);
 
         /// <summary>
         /// One input per network; the link typed goes straight into its model.

@@ -1,6 +1,7 @@
 // Stand-in of Google Play Services Maps (Xamarin.GooglePlayServices.Maps: Android.Gms.Maps and
 // .Model): the map keeps its state (type, UI settings, camera, markers, long-click listener); nothing is drawn.
 using System.Collections.Generic;
+using System.Linq;
 using Android.Gms.Maps.Model;
 using DeviceStandIn;
 
@@ -29,6 +30,34 @@ namespace Android.Gms.Maps
         public static MapFragment NewInstance(GoogleMapOptions options) => new MapFragment { _options = options };
 
         public void GetMapAsync(IOnMapReadyCallback callback) => Device.Post(() => callback.OnMapReady(_map ??= new GoogleMap(_options)));
+
+        public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle savedInstanceState) =>
+            new MapView(inflater.Context, () => _map);
+    }
+
+    /// <summary>The map as the screen shows it: its camera and markers (console `screen`); a long press at a point (console `longpress`).</summary>
+    public class MapView : Android.Views.View
+    {
+        readonly System.Func<GoogleMap> _map;
+        internal MapView(Android.Content.Context context, System.Func<GoogleMap> map) : base(context) { _map = map; }
+
+        public string Describe()
+        {
+            var map = _map();
+            if (map?.CameraPosition?.Target == null) return "map";
+            static string At(LatLng p) => p.Latitude.ToString("0.######", System.Globalization.CultureInfo.InvariantCulture) + ","
+                + p.Longitude.ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
+            var markers = string.Join("; ", map.Markers.Select(m => (m.Icon == null ? "" : AppResources.NameIn("mipmap", m.Icon.ResourceId) + " ") + At(m.Position)));
+            return $"map at {At(map.CameraPosition.Target)} zoom {map.CameraPosition.Zoom}" + (markers.Length > 0 ? "; markers: " + markers : "");
+        }
+
+        /// <summary>A long press on the map at a point: what the map's long-click listener gets.</summary>
+        public bool LongPress(double latitude, double longitude)
+        {
+            var listener = _map()?.LongClickListener;
+            listener?.OnMapLongClick(new LatLng(latitude, longitude));
+            return listener != null;
+        }
     }
 
     public class GoogleMap : Java.Lang.Object

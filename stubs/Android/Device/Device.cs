@@ -90,6 +90,32 @@ namespace DeviceStandIn
         /// <summary>Places the geocoder knows (there is no map service on this device).</summary>
         public static List<Android.Locations.Address> Places { get; } = new List<Android.Locations.Address>();
 
+        /// <summary>
+        /// Reads the device's gazetteer, DataDir/places.json (a JSON array of {country, region, city, street,
+        /// house, postalCode, latitude, longitude, here}), into <see cref="Places"/>; the place marked
+        /// "here": true is the device's own <see cref="Location"/>, and without one the device has no position.
+        /// </summary>
+        public static void LoadPlaces()
+        {
+            Places.Clear();
+            Location = null;
+            var file = Path.Combine(DataDir, "places.json");
+            if (!File.Exists(file)) return;
+            foreach (var p in System.Text.Json.JsonDocument.Parse(File.ReadAllText(file)).RootElement.EnumerateArray())
+            {
+                string S(string name) => p.TryGetProperty(name, out var v) && v.ValueKind == System.Text.Json.JsonValueKind.String ? v.GetString() : null;
+                var place = new Android.Locations.Address
+                {
+                    CountryName = S("country"), AdminArea = S("region"), Locality = S("city"), Thoroughfare = S("street"),
+                    SubThoroughfare = S("house"), PostalCode = S("postalCode"),
+                    Latitude = p.GetProperty("latitude").GetDouble(), Longitude = p.GetProperty("longitude").GetDouble()
+                };
+                Places.Add(place);
+                if (p.TryGetProperty("here", out var here) && here.ValueKind == System.Text.Json.JsonValueKind.True)
+                    Location = (place.Latitude, place.Longitude);
+            }
+        }
+
         /// <summary>A folder under the data folder (created).</summary>
         public static Java.IO.File Folder(string relative)
         {

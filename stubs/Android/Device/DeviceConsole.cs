@@ -1,6 +1,6 @@
 // Stand-in of the person holding the phone: the device console. It starts the app as the Android
 // launcher does and runs the console's commands (screen, click, type, check, item, menu, dialog, back,
-// pick, scan, nfc, wait, quit) on the UI thread, lets the app settle, then prints what changed.
+// longpress, pick, scan, nfc, wait, quit) on the UI thread, lets the app settle, then prints what changed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +33,7 @@ namespace DeviceStandIn
         public static DeviceConsole Start(Assembly app, string dataDir = null)
         {
             if (dataDir != null) Device.DataDir = dataDir;
+            Device.LoadPlaces();
             Device.Post = UiThread.Post;
             UiThread.Reset();
             UiThread.MarkIdle();
@@ -131,7 +132,7 @@ namespace DeviceStandIn
         {
             if (view.Visibility != ViewStates.Visible) return;
             var id = view.Id == -1 ? null : AppResources.NameIn("id", view.Id);
-            var text = view is TextView tv ? tv.Text : view is Android.Webkit.WebView wv ? wv.Url : null;
+            var text = view is TextView tv ? tv.Text : view is Android.Webkit.WebView wv ? wv.Url : view is Android.Gms.Maps.MapView mv ? mv.Describe() : null;
             var hint = view is TextView h ? h.Hint : view.GetType().GetProperty("Hint")?.GetValue(view) as string;
             var isList = IsList(view);
             var shown = id != null || !string.IsNullOrEmpty(text) || isList;
@@ -213,6 +214,17 @@ namespace DeviceStandIn
                     else if (Menus.Popup != null) Menus.Popup = null;
                     else if (Host.PendingPick != null) Host.AnswerPick(null);
                     else Device.CurrentActivity?.OnBackPressed();
+                    break;
+                case "longpress":
+                    // On a map (or the view holding it) at a point: longpress <id> <latitude> <longitude>.
+                    var pressed = Find(args.ElementAtOrDefault(0));
+                    var map = pressed as Android.Gms.Maps.MapView ?? pressed.Descendants().OfType<Android.Gms.Maps.MapView>().FirstOrDefault()
+                        ?? throw new Exception("no map in #" + args.ElementAtOrDefault(0));
+                    var at = (args.ElementAtOrDefault(1) ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (at.Length != 2 || !double.TryParse(at[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var lat)
+                        || !double.TryParse(at[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var lon))
+                        throw new Exception("longpress <id> <latitude> <longitude>");
+                    if (!map.LongPress(lat, lon)) throw new Exception("the map takes no long press");
                     break;
                 case "pick":
                     if (!File.Exists(rest)) throw new Exception("no file " + rest);

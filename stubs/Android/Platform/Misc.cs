@@ -84,9 +84,14 @@ namespace Android.Locations
             Device.Places.OrderBy(a => Math.Pow(a.Latitude - latitude, 2) + Math.Pow(a.Longitude - longitude, 2))
                 .Where(a => Math.Abs(a.Latitude - latitude) < 0.05 && Math.Abs(a.Longitude - longitude) < 0.05).Take(maxResults).ToList();
 
-        public Task<IList<Address>> GetFromLocationNameAsync(string locationName, int maxResults) =>
-            Task.FromResult<IList<Address>>(Device.Places.Where(a => a.GetAddressLine(0).IndexOf(locationName ?? "", StringComparison.OrdinalIgnoreCase) >= 0
-                || (locationName ?? "").IndexOf(a.Locality ?? "\u0000", StringComparison.OrdinalIgnoreCase) >= 0).Take(maxResults).ToList());
+        /// <summary>The places that share the most words with the name (at least one), best first.</summary>
+        public Task<IList<Address>> GetFromLocationNameAsync(string locationName, int maxResults)
+        {
+            var words = (locationName ?? "").Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            int Score(Address a) => words.Count(w => (" " + a.GetAddressLine(0).Replace(",", " ") + " ").Contains(" " + w + " ", StringComparison.OrdinalIgnoreCase));
+            return Task.FromResult<IList<Address>>(Device.Places.Select(a => (a, score: Score(a))).Where(x => x.score > 0)
+                .OrderByDescending(x => x.score).Select(x => x.a).Take(maxResults).ToList());
+        }
     }
 
     public class Criteria : Java.Lang.Object { }
