@@ -27,6 +27,8 @@ namespace CardsServer
         public int Id { get; set; }
         public string Name { get; set; }
         public DateTime ValidTill { get; set; }
+        /// <summary>A corporation's subscription: the company data of its cards is the corporation's.</summary>
+        public bool Corporate { get; set; }
     }
 
     public class PendingAction
@@ -167,12 +169,12 @@ namespace CardsServer
 
         public Account AccountByEmail(string email) => S.Accounts.FirstOrDefault(a => a.Email == email);
 
-        /// <summary>Puts a paid subscription on an account. Only a test's own call does this.</summary>
-        public void GrantPaidSubscription(string email, int id, string name, DateTime validTill)
+        /// <summary>Puts a paid (or a corporation's) subscription on an account. Only a test's own call does this.</summary>
+        public void GrantPaidSubscription(string email, int id, string name, DateTime validTill, bool corporate = false)
         {
             lock (Sync)
             {
-                AccountByEmail(NormalizeEmail(email)).Paid.Add(new PaidSubscription { Id = id, Name = name, ValidTill = validTill });
+                AccountByEmail(NormalizeEmail(email)).Paid.Add(new PaidSubscription { Id = id, Name = name, ValidTill = validTill, Corporate = corporate });
                 Save();
             }
         }
@@ -202,7 +204,8 @@ namespace CardsServer
             return (object)new
             {
                 id, name, isTrial = false, validTill,
-                features = paid ? new[] { "ExtraEmploymentData", "CompanyLogoInQr", "ExtraPersonData", "HideCardCreateLink" } : new string[0],
+                features = paid ? new[] { "ExtraEmploymentData", "CompanyLogoInQr", "ExtraPersonData", "HideCardCreateLink" }
+                    .Concat(ValidPaid(a).Any(p => p.Id == id && p.Corporate) ? new[] { "SubscriptionConstraint" } : new string[0]) : new string[0],
                 limitations = new { invitationsRemaining = 0, cardsRemaining = CardsRemaining(a, id), allowMultiClients = paid },
                 subscriptionType = new { id, name }
             };

@@ -1,0 +1,169 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Graphics.Drawables;
+using Android.Widget;
+using Cards.Tests.App;
+using CardsAndroid;
+using CardsAndroid.Activities;
+using CardsServer;
+using DeviceStandIn;
+using Microsoft.Extensions.DependencyInjection;
+using SkiaSharp;
+using SolroBex.Common.HTTP.HTTPServices;
+using SolroBex.Common.HTTP.Models;
+using Xunit;
+
+namespace Cards.Tests.Jobs
+{
+    /// <summary>Issue 7: create a card, edit its personal data, photos, company, logo and address.</summary>
+    [Collection("Device")]
+    public class CardEditingTests
+    {
+        /// <summary>A signed-in account (paid or a corporation's if asked) with one card (and a company), the app started.</summary>
+        private static async Task<(AppHarness h, HttpService http)> Start(string card, bool company = false, bool paid = false,
+            bool corporate = false, string places = null)
+        {
+            var h = await AppHarness.Start();
+            var (http, _) = await h.SignedIn("anna@example.com");
+            if (paid || corporate)
+                h.Server.App.Services.GetRequiredService<Store>().GrantPaidSubscription("anna@example.com", 7, "Premium", DateTime.UtcNow.AddDays(30), corporate);
+            if (card != null)
+                await http.CardPostAsync(new PostCardModel
+                {
+                    Name = card, Culture = "en-US", Person = new PersonModel { FirstName = "Anna", LastName = "Smirnova" },
+                    Employment = new EmploymentModel { CompanyID = company ? (await http.CompanyCreateAsync(new CompanyCardModel { Name = "Acme" })).Id : null }
+                });
+            if (places != null)
+                File.WriteAllText(Path.Combine(h.DataDir, "places.json"), places);
+            h.Launch();
+            return (h, http);
+        }
+
+        private static string Picture(AppHarness h, string name, SKColor color)
+        {
+            var path = Path.Combine(h.DataDir, name);
+            using var bitmap = new SKBitmap(64, 64);
+            bitmap.Erase(color);
+            File.WriteAllBytes(path, bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            return path;
+        }
+
+        /// <summary>The middle pixel of the picture a view shows (JPEG may shift a channel by one or two).</summary>
+        private static (int, int, int) Shown(int viewId)
+        {
+            var c = ((BitmapDrawable)Device.CurrentActivity.FindViewById<ImageView>(viewId).Drawable).Bitmap.Sk.GetPixel(32, 32);
+            return (c.Red / 8, c.Green / 8, c.Blue / 8);
+        }
+
+        [Fact]
+        public async Task J17_CreateFirstCardFromMyCard_ThenACopy()
+        {
+            var (h, http) = await Start(null, paid: true);
+            await using var _ = h;
+            Assert.IsType<MyCardActivity>(Device.CurrentActivity);
+            Assert.Contains("[toast] Enter a card name.", h.Run("click createCardBn", "click createBn"));
+            h.Run("type cardNameEt Work", "click createBn");
+            Assert.Contains("#header_tv TextView \"Work\"", h.Console.Screen());
+
+            h.Run("click adder_rl", "type cardNameEt work");
+            Assert.Contains("[toast] A card with this name already exists.", h.Run("click createBn"));
+            h.Run("type cardNameEt Second", "item cardsRv 0", "click createBn", "wait 500");
+
+            var cards = await http.CardListGetAsync();
+            Assert.Equal(new[] { "Work", "Second" }, cards.Select(c => c.Name));
+            Assert.IsType<NavigationActivity>(Device.CurrentActivity);
+            Assert.Contains("qr_views_rv RecyclerView (2 items)", h.Console.Screen());
+        }
+
+        [Fact]
+        public async Task J17_FreeAccountAtItsLimit_GetsPremiumSplash_OfflineIsRefused()
+        {
+            var (h, _) = await Start("Work");
+            await using var __ = h;
+            Assert.Contains("[activity] PremiumSplashActivity", h.Run("click adder_rl"));
+            h.Run("back");
+            Device.IsConnected = false;
+            Assert.Contains("[toast] An internet connection is required.", h.Run("click adder_rl"));
+            Assert.IsType<NavigationActivity>(Device.CurrentActivity);
+        }
+
+        [Fact]
+        public async Task J12_J16_EditPersonalDataAndPhotos()
+        {
+            var (h, http) = await Start("Work");
+            await using var _ = h;
+            string red = Picture(h, "red.png", SKColors.Red), green = Picture(h, "green.png", SKColors.Lime);
+            h.Run("click edit_card_ll", "click personalDataBn", "type nameEt Anya", "type mobilePhoneEt +7 (900) 111-22-33-44-55-66-77");
+            Assert.Contains("[toast] The mobile phone number is incorrect.", h.Run("click saveBn"));
+            System.Console.WriteLine(h.Run("type mobilePhoneEt +7 (900) 111-22-33", "type emailEt anya@example.com", "type siteEt anya.example.com",
+                "item photosRv 0", "menu itemUploadFromGallery", $"pick {red}", $"pick {red}",
+                "item photosRv 0", "menu itemUploadFromGallery", $"pick {green}", $"pick {green}",
+                "item photosRv 1", "menu itemDeletePersonalImage", "click saveBn", "click saveBn", "wait 500"));
+
+            var card = (await http.CardListGetAsync()).Single();
+            Assert.Equal(("Anya", "+79001112233", "anya@example.com", "anya.example.com"),
+                (card.Person.FirstName, card.Person.MobilePhone, card.Person.Email, card.Person.SiteUrl));
+            Assert.Single(card.Gallery);
+            Assert.Contains("#qr_fragment_name TextView \"Anya Smirnova\"", h.Console.Screen());
+            Assert.Equal((0, 31, 0), Shown(Resource.Id.qr_fragment_avatar));
+        }
+
+        [Fact]
+        public async Task J13_EditCompanyAndLogo()
+        {
+            var (h, http) = await Start("Work", company: true, paid: true);
+            await using var _ = h;
+            var blue = Picture(h, "blue.png", SKColors.Blue);
+            h.Run("click edit_card_ll", "click companyDataBn", "type companyNameEt Acme Ltd", "type foundationYearEt 3000");
+            Assert.Contains("[toast] The year founded is incorrect.", h.Run("click saveBn"));
+            h.Run("type foundationYearEt 1999", "type companyEmailEt info@acme.example", "click logoIv", "menu uploadFromGal",
+                $"pick {blue}", $"pick {blue}", "click saveBn", "click saveBn", "wait 500");
+
+            var company = (await http.CardListGetAsync()).Single().Company;
+            Assert.Equal(("Acme Ltd", 1999, "info@acme.example"), (company.Name, company.FoundedYear, company.Email));
+            Assert.NotNull(company.Logo);
+            Assert.Equal((0, 0, 31), Shown(Resource.Id.qr_fragment_logo));
+        }
+
+        [Fact]
+        public async Task J13_CorporateCompany_IsReadOnly()
+        {
+            var (h, http) = await Start("Work", company: true, corporate: true);
+            await using var _ = h;
+            h.Run("click edit_card_ll", "click companyDataBn");
+            var screen = h.Console.Screen();
+            Assert.Contains("#companyNameEt TextInputEditText \"Acme\" [disabled]", screen);
+            Assert.DoesNotContain("#saveBn", screen);
+            Assert.Contains("error: disabled", h.Run("type companyNameEt Other"));
+            Assert.Contains("[toast] Company details are managed by your company", h.Run("click logoIv"));
+            h.Run("back", "click saveBn", "wait 500");
+            Assert.Equal("Acme", (await http.CardListGetAsync()).Single().Company.Name);
+        }
+
+        [Fact]
+        public async Task J14_J15_AddressFromTheMap()
+        {
+            var (h, http) = await Start("Work", places: "[" +
+                "{\"country\":\"Russia\",\"region\":\"Moscow\",\"city\":\"Moscow\",\"street\":\"Arbat\",\"house\":\"10\",\"postalCode\":\"119002\",\"latitude\":55.7512,\"longitude\":37.5947,\"here\":true}," +
+                "{\"country\":\"Russia\",\"region\":\"Moscow\",\"city\":\"Moscow\",\"street\":\"Tverskaya\",\"house\":\"7\",\"postalCode\":\"125009\",\"latitude\":55.7575,\"longitude\":37.613}]");
+            await using var _ = h;
+            h.Run("click edit_card_ll", "click personalDataBn", "click addressBn", "type cityEt Moscow");
+            Assert.Contains("Go back without saving the changes?", h.Run("back"));
+            h.Run("dialog negative", "type detailAddressEt Tverskaya 7");
+
+            h.Run("click mapAddressBn");
+            Assert.Contains("markers: pressed_icon 55.7512,37.5947; unpressed_marker 55.7575,37.613", h.Console.Screen());
+            h.Run("longpress mapFragment 55.7513 37.5948", "click applyAddress");
+            Assert.Contains("Replace the address with the one of the marked point?", Device.OpenDialog?.Message);
+            Assert.Contains("#detailAddressEt EditText \"Arbat 10\"", h.Run("dialog negative"));
+            h.Run("click confirmAdressBn");
+            Assert.Contains("#addressTv TextView \"Russia, Moscow, Moscow, Arbat 10, 119002\"", h.Console.Screen());
+
+            h.Run("click saveBn", "click saveBn", "wait 500");
+            var location = (await http.CardListGetAsync()).Single().Person.Location;
+            Assert.Equal(("Arbat 10", "55.7513", "37.5948"), (location.Address, location.Latitude, location.Longitude));
+        }
+    }
+}
