@@ -26,14 +26,13 @@ namespace CardsAndroid.Fragments
         private WebView _webView;
 
         /// <summary>
-        /// The report is fetched from OnCreate, before the view exists. If the fetch finishes
-        /// before ProvideFragmentView has set _webView or _headerTv, the call fails and the catch
-        /// only logs it. Exceptions are caught here because an async void method would otherwise
+        /// The report is fetched once the view exists (the offline snackbar needs _headerTv).
+        /// Exceptions are caught here because an async void method would otherwise
         /// crash the process.
         /// </summary>
-        public override async void OnCreate(Bundle savedInstanceState)
+        public override async void OnViewCreated(View view, Bundle savedInstanceState)
         {
-            base.OnCreate(savedInstanceState);
+            base.OnViewCreated(view, savedInstanceState);
             
             try
             {

@@ -33,7 +33,7 @@ namespace CardsAndroid.Helpers
     {
         private static readonly NativeMethods _nativeMethods = new NativeMethods();
 
-        private static readonly IHttpService _httpService =
+        private static IHttpService _httpService =>
             CommonServiceLocator.ServiceLocator.Current.GetInstance<IHttpService>();
 
         public static async Task<List<AccountContact>> GetContactsList()

@@ -11,7 +11,7 @@ namespace CardsPCL.Helper
         /// Resolved once, on first use of this type, so the service locator must be configured
         /// before then.
         /// </summary>
-        private static readonly IHttpService _httpService = ServiceLocator.Current.GetInstance<IHttpService>();
+        private static IHttpService _httpService => ServiceLocator.Current.GetInstance<IHttpService>();
 
         public static async Task<string> GetReport(int cardId = 0)
         {

@@ -161,10 +161,10 @@ namespace DeviceStandIn
         /// <summary>Activity.OnBackPressed's default: finish the activity.</summary>
         internal static void Back(Activity activity) => activity.Finish();
 
-        /// <summary>The user answers a permission request: every permission is granted except those in Device.Denied.</summary>
+        /// <summary>The user answers a permission request (see Device.AnswerPermissions).</summary>
         public static void RequestPermissions(Activity activity, string[] permissions, int requestCode, Action<int, string[], Permission[]> answer)
         {
-            var results = permissions.Select(p => Device.IsGranted(p) ? Permission.Granted : Permission.Denied).ToArray();
+            var results = Device.AnswerPermissions(permissions).Select(g => g ? Permission.Granted : Permission.Denied).ToArray();
             Device.Post(() => answer(requestCode, permissions, results));
         }
 
