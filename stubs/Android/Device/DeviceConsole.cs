@@ -170,6 +170,7 @@ namespace DeviceStandIn
             switch (command)
             {
                 case "click":
+                    if (args.Length > 1) { (Find(args[0]) as TextView ?? throw new Exception("not a text")).TapSpanOver(args[1]); break; }
                     Click(Find(args.ElementAtOrDefault(0)));
                     break;
                 case "type":

@@ -87,6 +87,14 @@ namespace Android.Widget
             return base.PerformClick();
         }
 
+        /// <summary>A tap on the given words of a text: the clickable span under them gets the click.</summary>
+        public void TapSpanOver(string words)
+        {
+            var at = _text.IndexOf(words, StringComparison.OrdinalIgnoreCase);
+            var span = (_formatted as SpannableString)?.Spans.FirstOrDefault(x => x.What is Text.Style.ClickableSpan && x.Start <= at && at < x.End).What;
+            ((span as Text.Style.ClickableSpan) ?? throw new Exception($"no link over \"{words}\"")).OnClick(this);
+        }
+
         public override void ApplyXmlAttributes(IReadOnlyDictionary<string, string> attributes)
         {
             base.ApplyXmlAttributes(attributes);
