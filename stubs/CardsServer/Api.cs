@@ -109,6 +109,8 @@ namespace CardsServer
                     var now = DateTime.UtcNow;
                     if (s.Actions.Any(x => x.Email == email && x.Processed == null && x.RepeatAfter > now))
                         return Error(ctx, 409, "RetryTest", "The time to repeat the request has not yet come");
+                    // A new link replaces the e-mail's earlier unconfirmed ones: they no longer confirm.
+                    s.Actions.Where(x => x.Email == email && x.Processed == null).ToList().ForEach(x => x.ValidTill = now);
                     var action = new PendingAction
                     {
                         ActionJwt = Store.NewToken(), ActionToken = Store.NewToken(), Email = email,
