@@ -108,8 +108,13 @@ namespace DeviceStandIn
             return max - free;
         }
 
-        /// <summary>Notes how many thread-pool threads are busy before the app runs (the caller's own, a test runner's).</summary>
-        public static void MarkIdle() => _idleWorkers = BusyWorkers();
+        /// <summary>Notes how many thread-pool threads are busy before the app runs (the caller's own, a test runner's):
+        /// the fewest over a short spell, so work just finishing (a server starting or stopping) is not counted as idle.</summary>
+        public static void MarkIdle()
+        {
+            _idleWorkers = BusyWorkers();
+            for (var i = 0; i < 20; i++, Thread.Sleep(10)) _idleWorkers = Math.Min(_idleWorkers, BusyWorkers());
+        }
 
         /// <summary>Drops queued work (a new app start on the same device).</summary>
         public static void Reset()
