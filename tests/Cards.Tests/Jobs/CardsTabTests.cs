@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -21,29 +22,39 @@ namespace Cards.Tests.Jobs
     {
         private const string Email = "anna@example.com";
 
-        /// <summary>A signed-in account holding the named cards (the first is the primary one); more than one needs a paid subscription.</summary>
-        private static async Task<AppHarness> WithCards(params string[] names)
+        /// <summary>
+        /// A signed-in account holding the named cards (the first is the primary one, with the photo if given);
+        /// more than one card needs a paid subscription.
+        /// </summary>
+        private static async Task<AppHarness> WithCards(params string[] names) => await WithCards(null, names);
+
+        private static async Task<AppHarness> WithCards(byte[] photo, params string[] names)
         {
             var h = await AppHarness.Start();
             var (http, _) = await h.SignedIn(Email);
+            var photoIds = photo == null ? null : new List<int> { (await http.AttachmentsUploadAsync(photo)).Id };
             if (names.Length > 1)
                 h.Server.App.Services.GetRequiredService<Store>().GrantPaidSubscription(Email, 3, "Premium", DateTime.UtcNow.AddYears(1));
             foreach (var name in names)
                 await http.CardPostAsync(new PostCardModel { Name = name, Culture = "en-US", IsPrimary = name == names[0],
-                    Person = new PersonModel { FirstName = name + "Anna", LastName = "Ivanova" } });
+                    Person = new PersonModel { FirstName = name + "Anna", LastName = "Ivanova", Attachments = name == names[0] ? photoIds : null } });
             return h;
         }
 
         [Fact]
         public async Task BrowseOwnCards_PrimaryFirst_Carousel_CachedAndFlipKeptAcrossRestart()
         {
-            await using var h = await WithCards("Work", "Home");
+            using var red = new SKBitmap(64, 64);
+            red.Erase(SKColors.Red);
+            await using var h = await WithCards(SKImage.FromBitmap(red).Encode(SKEncodedImageFormat.Png, 100).ToArray(), "Work", "Home");
             h.Launch();
             h.Run("wait 2500"); // "Saving data…" while the cards are cached
 
             Assert.Contains("#header_tv TextView \"Work\"", h.Console.Screen());
             Assert.Contains("#header_tv TextView \"Home\"", h.Run("item qr_views_rv 1", "wait 200"));
             Assert.Equal(2, Directory.GetFiles(Path.Combine(h.DataDir, "files", "OfflineQrCache")).Length);
+            using (var cachedPhoto = SKBitmap.Decode(Path.Combine(h.DataDir, "files", "OfflinePhotoCache", "0.jpeg")))
+                Assert.True(cachedPhoto.GetPixel(cachedPhoto.Width / 2, cachedPhoto.Height / 2).Red > 200);
             h.Run("item qr_views_rv 1 qr_card_front_edit_button", "quit");
 
             h.Launch();
