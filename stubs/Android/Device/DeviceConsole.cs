@@ -35,6 +35,8 @@ namespace DeviceStandIn
             if (dataDir != null) Device.DataDir = dataDir;
             Device.LoadPlaces();
             Device.Post = UiThread.Post;
+            // A new start ends the app's previous run, which went to the background first (its timers stop).
+            UiThread.Invoke(Host.MoveTaskToBack);
             UiThread.Reset();
             UiThread.MarkIdle();
             Host.Reset();

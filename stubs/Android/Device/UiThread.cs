@@ -111,15 +111,22 @@ namespace DeviceStandIn
         /// <summary>Notes how many thread-pool threads are busy before the app runs (the caller's own, a test runner's).</summary>
         public static void MarkIdle() => _idleWorkers = BusyWorkers();
 
-        /// <summary>Drops queued work (a new app start on the same device).</summary>
+        static int _run;
+
+        /// <summary>The app's current run (each start on the device is a new process).</summary>
+        public static int CurrentRun => Volatile.Read(ref _run);
+
+        /// <summary>Drops queued work (a new app start on the same device): the previous run's awaits no longer come back.</summary>
         public static void Reset()
         {
-            lock (Gate) Queue.Clear();
+            lock (Gate) { Queue.Clear(); _run++; _asyncOperations = 0; }
+            Post(() => SynchronizationContext.SetSynchronizationContext(new UiContext()));
         }
 
         sealed class UiContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => UiThread.Post(() => d(state));
+            readonly int _ofRun = CurrentRun;
+            public override void Post(SendOrPostCallback d, object state) { if (_ofRun == CurrentRun) UiThread.Post(() => d(state)); }
             public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
             public override void OperationStarted() => Interlocked.Increment(ref _asyncOperations);
             public override void OperationCompleted() => Interlocked.Decrement(ref _asyncOperations);

@@ -62,7 +62,9 @@ namespace Android.App
         public virtual void Finish() => Host.Finish(this);
         public void FinishAffinity() => Host.FinishAffinity(this);
         public bool MoveTaskToBack(bool nonRoot) { Host.MoveTaskToBack(); return true; }
-        public void RunOnUiThread(Action action) => UiThread.Run(action);
+        readonly int _run = UiThread.CurrentRun;
+        /// <summary>Dropped for an activity of an earlier run of the app (that process is gone).</summary>
+        public void RunOnUiThread(Action action) { if (_run == UiThread.CurrentRun) UiThread.Run(action); }
         /// <summary>Asks the user; the device answers through OnRequestPermissionsResult (granted unless Device.Denied holds it).</summary>
         public void RequestPermissions(string[] permissions, int requestCode) => Host.RequestPermissions(this, permissions, requestCode, OnRequestPermissionsResult);
         public bool ShouldShowRequestPermissionRationale(string permission) => Device.Denied.Contains(permission);
