@@ -14,7 +14,7 @@ namespace CardsAndroid.Helpers
         /// <summary>
         /// Resolved once, when the class is first used.
         /// </summary>
-        private static readonly IHttpService _httpService = ServiceLocator.Current.GetInstance<IHttpService>();
+        private static IHttpService _httpService => ServiceLocator.Current.GetInstance<IHttpService>();
 
         /// <summary>
         /// Uploads the logo and images that have no server id yet and returns all their ids. Items

@@ -97,10 +97,10 @@ namespace Cards.Tests.Jobs
             string red = Picture(h, "red.png", SKColors.Red), green = Picture(h, "green.png", SKColors.Lime);
             h.Run("click edit_card_ll", "click personalDataBn", "type nameEt Anya", "type mobilePhoneEt +7 (900) 111-22-33-44-55-66-77");
             Assert.Contains("[toast] The mobile phone number is incorrect.", h.Run("click saveBn"));
-            System.Console.WriteLine(h.Run("type mobilePhoneEt +7 (900) 111-22-33", "type emailEt anya@example.com", "type siteEt anya.example.com",
+            h.Run("type mobilePhoneEt +7 (900) 111-22-33", "type emailEt anya@example.com", "type siteEt anya.example.com",
                 "item photosRv 0", "menu itemUploadFromGallery", $"pick {red}", $"pick {red}",
                 "item photosRv 0", "menu itemUploadFromGallery", $"pick {green}", $"pick {green}",
-                "item photosRv 1", "menu itemDeletePersonalImage", "click saveBn", "click saveBn", "wait 500"));
+                "item photosRv 1", "menu itemDeletePersonalImage", "click saveBn", "click saveBn", "wait 500");
 
             var card = (await http.CardListGetAsync()).Single();
             Assert.Equal(("Anya", "+79001112233", "anya@example.com", "anya.example.com"),
