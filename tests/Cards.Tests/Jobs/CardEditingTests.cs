@@ -58,21 +58,28 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J17_CreateFirstCardFromMyCard_ThenACopy()
+        public async Task J17_AccountWithoutCards_CreatesItsFirstFromMyCard()
         {
-            var (h, http) = await Start(null, paid: true);
+            var (h, http) = await Start(null);
             await using var _ = h;
             Assert.IsType<MyCardActivity>(Device.CurrentActivity);
             Assert.Contains("[toast] Enter a card name.", h.Run("click createCardBn", "click createBn"));
             h.Run("type cardNameEt Work", "click createBn");
             Assert.Contains("#header_tv TextView \"Work\"", h.Console.Screen());
+            Assert.Equal("Work", (await http.CardListGetAsync()).Single().Name);
+        }
 
+        [Fact]
+        public async Task J17_CreateCard_CopyingAnExistingOne()
+        {
+            var (h, http) = await Start("Work", paid: true);
+            await using var _ = h;
             h.Run("click adder_rl", "type cardNameEt work");
             Assert.Contains("[toast] A card with this name already exists.", h.Run("click createBn"));
             h.Run("type cardNameEt Second", "item cardsRv 0", "click createBn", "wait 500");
 
-            var cards = await http.CardListGetAsync();
-            Assert.Equal(new[] { "Work", "Second" }, cards.Select(c => c.Name));
+            var second = (await http.CardListGetAsync()).Single(c => c.Name == "Second");
+            Assert.Equal(("Anna", "Smirnova"), (second.Person.FirstName, second.Person.LastName));
             Assert.IsType<NavigationActivity>(Device.CurrentActivity);
             Assert.Contains("qr_views_rv RecyclerView (2 items)", h.Console.Screen());
         }
