@@ -221,7 +221,8 @@ namespace DeviceStandIn
                     });
                     break;
                 case Settings.ActionApplicationDetailsSettings:
-                    Device.Print("[settings] " + uri);
+                case "android.settings.LOCATION_SOURCE_SETTINGS":
+                    Device.Print("[settings] " + (uri ?? intent.Action));
                     break;
                 default:
                     throw new ActivityNotFoundException("No Activity found to handle Intent { act=" + intent.Action + " dat=" + uri + " }");
