@@ -242,15 +242,16 @@ namespace CardsAndroid.Activities
                         SetLogo(null, true);
                         break;
                     default:
-                        // Both pickers need the camera and storage permissions; after a request
-                        // the user picks again.
+                        // Both pickers need the camera and storage permissions; once granted, the
+                        // chosen picker opens.
+                        var fromCamera = args.Item.ItemId == Resource.Id.takePhoto;
                         if (IsNeedRequestCameraAndImagePermission(action => action()))
                         {
-                            OnPermissionGranted = () => { };
+                            OnPermissionGranted = () => PickLogo(fromCamera);
                             return;
                         }
 
-                        PickLogo(args.Item.ItemId == Resource.Id.takePhoto);
+                        PickLogo(fromCamera);
                         break;
                 }
             };

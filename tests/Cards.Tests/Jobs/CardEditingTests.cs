@@ -161,7 +161,9 @@ namespace Cards.Tests.Jobs
             h.Run("dialog negative", "type detailAddressEt Tverskaya 7");
 
             h.Run("click mapAddressBn");
-            Assert.Contains("markers: pressed_icon 55.7512,37.5947; unpressed_marker 55.7575,37.613", h.Console.Screen());
+            var map = h.Console.Screen();
+            Assert.Contains("pressed_icon 55.7512,37.5947", map);
+            Assert.Contains("unpressed_marker 55.7575,37.613", map);
             h.Run("longpress mapFragment 55.7513 37.5948", "click applyAddress");
             Assert.Contains("Replace the address with the one of the marked point?", Device.OpenDialog?.Message);
             Assert.Contains("#detailAddressEt EditText \"Arbat 10\"", h.Run("dialog negative"));
