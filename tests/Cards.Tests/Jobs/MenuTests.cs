@@ -39,6 +39,10 @@ namespace Cards.Tests.Jobs
             return app;
         }
 
+        /// <summary>The language header the app's HTTP client sends with every call.</summary>
+        private static string AcceptLanguage() => ((HttpClient)typeof(HttpService).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance)
+            .GetValue(ServiceLocator.Current.GetInstance<IHttpService>())).DefaultRequestHeaders.AcceptLanguage.ToString();
+
         private static string Row(int n) => $"item rvMenu {n}";
 
         [Fact]
@@ -48,12 +52,11 @@ namespace Cards.Tests.Jobs
 
             app.Run(Row(Settings), "check languageRuCheckBox");
             Assert.Contains("#tvTitle TextView \"Меню\"", app.Run("back", "screen"));
-            var http = (HttpClient)typeof(HttpService).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(ServiceLocator.Current.GetInstance<IHttpService>());
-            Assert.Equal("ru-RU", http.DefaultRequestHeaders.AcceptLanguage.ToString());
+            Assert.Equal("ru-RU", AcceptLanguage());
 
             app.Launch();
             Assert.Contains("#contacts \"Контакты\"", app.Run("menu more", "screen"));
+            Assert.Equal("ru-RU", AcceptLanguage());
             Assert.Contains("#header_tv TextView \"Settings\"", app.Run(Row(Settings), "check languageEnCheckBox", "screen"));
         }
 
