@@ -22,10 +22,10 @@ namespace Cards.Tests.Library
         [Fact]
         public void KeyWithoutRussianTextFallsBackToEnglish()
         {
-            var english = TranslationHelper.GetString("search");
+            var english = TranslationHelper.GetString("soonCorpUrl");
             SetCulture("ru-RU");
             Assert.False(string.IsNullOrEmpty(english));
-            Assert.Equal(english, TranslationHelper.GetString("search"));
+            Assert.Equal(english, TranslationHelper.GetString("soonCorpUrl"));
             Assert.Null(TranslationHelper.GetString("noSuchKey"));
         }
     }
