@@ -44,7 +44,9 @@ namespace Cards.Tests.Jobs
             var (app, cardId) = await OnStickerScreen();
             await using var _ = app;
 
-            var printed = app.Run("click scanQrBn", "scan " + QrPng(app, app.Server.Url + "l/st-1"));
+            app.Run("click scanQrBn", "click btn_flash");
+            Assert.True(Device.Torch);
+            var printed = app.Run("scan " + QrPng(app, app.Server.Url + "l/st-1"));
 
             Assert.Contains("[dialog]  / The QR code is linked to the card.", printed);
             Assert.Equal(cardId, Link(app, "st-1").CardId);
