@@ -46,6 +46,7 @@ namespace CardsServer
             app.UseRouting();
             Api.Map(app, store);
             ApiForms.Map(app, store);
+            ApiStickers.Map(app, store);
             return app;
         }
     }
