@@ -131,7 +131,7 @@ namespace CardsAndroid.Activities
         private void CloseCancelPopUp(object sender, EventArgs e)
         {
             FirebaseAnalyticsUtils.LogEvent("click_close_on_cancel_subscription_popup", true, false);
-            FindViewById<RelativeLayout>(Resource.Id.cancelPremiumLayout).Visibility = ViewStates.Gone;
+            FindViewById<RelativeLayout>(Resource.Id.stopSubPopup).Visibility = ViewStates.Gone;
         }
 
         private void OnYesCancelBnClick(object sender, EventArgs e)

@@ -86,6 +86,7 @@ namespace CardsAndroid.Fragments
         public override async void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            _alertBuilder = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
             var stringResult = await _httpService.AccountAuthorizeAsync(_databaseMethods.GetAccessJwt(), _udid);
             AuthorizeAfterPurchase(stringResult);
         }
