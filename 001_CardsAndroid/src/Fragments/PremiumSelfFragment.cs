@@ -80,12 +80,12 @@ namespace CardsAndroid.Fragments
         }
 
         /// <summary>
-        /// Async void: the authorization result arrives after OnCreate returns, possibly after
-        /// views are built, and exceptions from the await are not caught here.
+        /// Async void: the authorization is asked for once the views it fills exist, and
+        /// exceptions from the await are not caught here.
         /// </summary>
-        public override async void OnCreate(Bundle savedInstanceState)
+        public override async void OnViewCreated(View view, Bundle savedInstanceState)
         {
-            base.OnCreate(savedInstanceState);
+            base.OnViewCreated(view, savedInstanceState);
             _alertBuilder = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
             var stringResult = await _httpService.AccountAuthorizeAsync(_databaseMethods.GetAccessJwt(), _udid);
             AuthorizeAfterPurchase(stringResult);

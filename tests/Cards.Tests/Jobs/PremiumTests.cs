@@ -141,11 +141,7 @@ namespace Cards.Tests.Jobs
             var row = menu.FindLastIndex(menu.FindIndex(l => l.Contains("\"Premium\"")), l => l.TrimStart().StartsWith("["));
             _app.Run("item rvMenu " + menu[row].Trim().Trim('[', ']'));
 
-            System.Console.WriteLine("BEFORE:[" + _app.Console.Screen() + "]");
             var popUp = _app.Run("click subInfo");
-            System.Console.WriteLine("AFTER:[" + _app.Console.Screen() + "]");
-            foreach (var f in Directory.GetFiles(_app.DataDir, "*.log", SearchOption.AllDirectories)) System.Console.WriteLine("LOG:" + File.ReadAllText(f));
-            System.Console.WriteLine("POPUP:[" + popUp + "]");
             Assert.Contains("#cancel_popup_yes Button", popUp);
             _app.Run("click cancel_popup_no", "click subInfo");
             Assert.Contains("#cancel_popup_yes Button", _app.Console.Screen());
