@@ -1,10 +1,14 @@
-// Stand-in of Plugin.InAppBilling. There is no store on the stand-in device: it knows no product and
-// no purchase goes through (the app stays unpaid). Only a test's own code may put products into
-// Store.Products or set Store.ApprovePurchases to let a purchase complete.
+// Stand-in of Plugin.InAppBilling. The stand-in device's store lists what the device's store listing
+// file holds (DataDir/store-products.json) but no purchase goes through (the app stays unpaid). Only a
+// test's own code may put products into Store.Products or set Store.ApprovePurchases to let a purchase
+// complete.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
+using DeviceStandIn;
 
 namespace Plugin.InAppBilling
 {
@@ -67,8 +71,18 @@ namespace Plugin.InAppBilling
 
         public Task DisconnectAsync() => Task.CompletedTask;
 
-        public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds) =>
-            Task.FromResult<IEnumerable<InAppBillingProduct>>(Products.Where(p => productIds.Contains(p.ProductId)).ToList());
+        /// <summary>
+        /// Products and the store listing, DataDir/store-products.json (a JSON array of {productId, name,
+        /// localizedPrice}); a listed product can be looked at, not bought.
+        /// </summary>
+        public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds)
+        {
+            var file = Path.Combine(Device.DataDir, "store-products.json");
+            var listed = File.Exists(file)
+                ? JsonSerializer.Deserialize<List<InAppBillingProduct>>(File.ReadAllText(file), new JsonSerializerOptions { PropertyNameCaseInsensitive = true })
+                : new List<InAppBillingProduct>();
+            return Task.FromResult<IEnumerable<InAppBillingProduct>>(Products.Concat(listed).Where(p => productIds.Contains(p.ProductId)).ToList());
+        }
 
         public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, string payload)
         {

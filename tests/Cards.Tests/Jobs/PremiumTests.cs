@@ -71,7 +71,8 @@ namespace Cards.Tests.Jobs
         [Fact]
         public async Task BuyPremium_StoreRefuses_ErrorPopUpAndServerToldNothingGranted()
         {
-            CrossInAppBilling.Store.Products.Add(new InAppBillingProduct { ProductId = "year_with_promo_auto_subscription", LocalizedPrice = "$29.99" });
+            Directory.CreateDirectory(_app.DataDir);
+            File.WriteAllText(Path.Combine(_app.DataDir, "store-products.json"), "[{\"productId\":\"year_with_promo_auto_subscription\",\"localizedPrice\":\"$29.99\"}]");
             await OpenPremium();
 
             var printed = _app.Run("click premButton");
