@@ -143,14 +143,16 @@ namespace Cards.Tests.Jobs
             _app.Run("item rvMenu " + menu[row].Trim().Trim('[', ']'));
 
             var popUp = _app.Run("click subInfo");
-            Assert.Contains("#cancel_popup_yes Button", popUp);
+            Assert.Contains("#cancel_relative_layout_tv TextView \"Cancel Premium? You will lose:\"", popUp);
+            Assert.Contains("#premiumAdvantageText TextView \"Your extra cards\"", popUp);
             _app.Run("click cancel_popup_no", "click subInfo");
             Assert.Contains("#cancel_popup_yes Button", _app.Console.Screen());
 
             _app.Run("click cancel_popup_yes");
             Assert.IsType<PremiumCancelActivity>(Device.CurrentActivity);
-            var links = _app.Run("click premiumCancelSite", "click premiumCancelAppStore", "click premiumCancelSupport");
-            Assert.Equal(2, links.Split('\n').Count(l => l.StartsWith("[browser] ")));
+            var links = _app.Run("click premiumCancelSite", "click premiumCancelAppStore", "click premiumCancelGooglePlay open your store subscriptions",
+                "click premiumCancelGooglePlay Step-by-step guide", "click premiumCancelSupport");
+            Assert.Equal(4, links.Split('\n').Count(l => l.StartsWith("[browser] ")));
             Assert.Contains("[email] to=help@support.example", links);
         }
     }
