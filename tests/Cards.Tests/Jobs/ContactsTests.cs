@@ -63,7 +63,7 @@ namespace Cards.Tests.Jobs
             Assert.Contains($"Statistics: {Email}", await CardsServerHost.Browser.GetStringAsync(url));
 
             Device.IsConnected = false;
-            app.Run("menu cards", "menu analytics");
+            app.Run("menu more", "menu analytics");
             Assert.Contains("[snackbar] " + T("connectionRequired"), Device.Printed);
         }
 
