@@ -85,19 +85,20 @@ namespace DeviceStandIn
         /// <summary>Permissions the user refuses (every other one is granted when asked).</summary>
         public static HashSet<string> Denied { get; } = new HashSet<string>();
 
-        /// <summary>Whether the app holds the permission: the user granted it when asked (kept in the data folder, as a phone keeps it).</summary>
-        public static bool IsGranted(string permission) => !Denied.Contains(permission) && File.Exists(GrantsFile) && File.ReadAllLines(GrantsFile).Contains(permission);
+        /// <summary>Permissions not granted yet (a test's switch): the app has to ask, and the user's grant then holds.</summary>
+        public static HashSet<string> Ungranted { get; } = new HashSet<string>();
 
-        /// <summary>The user answers the system's permission request: granted unless Denied holds one (printed).</summary>
+        public static bool IsGranted(string permission) => !Denied.Contains(permission) && !Ungranted.Contains(permission);
+
+        /// <summary>The user answers the system's permission request, shown (printed) only when one is not held: granted unless Denied holds it.</summary>
         public static bool[] AnswerPermissions(string[] permissions)
         {
             var answers = permissions.Select(p => !Denied.Contains(p)).ToArray();
-            File.AppendAllLines(GrantsFile, permissions.Where((p, i) => answers[i]));
-            Print("[permission] " + string.Join(", ", permissions) + (answers.All(a => a) ? " granted" : " denied"));
+            if (!permissions.All(IsGranted))
+                Print("[permission] " + string.Join(", ", permissions) + (answers.All(a => a) ? " granted" : " denied"));
+            Ungranted.ExceptWith(permissions.Where((p, i) => answers[i]));
             return answers;
         }
-
-        static string GrantsFile => Path.Combine(DataDir, "permissions.txt");
 
         /// <summary>Places the geocoder knows (there is no map service on this device).</summary>
         public static List<Android.Locations.Address> Places { get; } = new List<Android.Locations.Address>();

@@ -55,6 +55,7 @@ namespace Cards.Tests.App
             Device.IsConnected = true;
             Device.Missing.Clear();
             Device.Denied.Clear();
+            Device.Ungranted.Clear();
             Device.DataDir = _savedDataDir;
             await Server.DisposeAsync();
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
