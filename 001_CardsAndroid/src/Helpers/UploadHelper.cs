@@ -12,7 +12,7 @@ namespace CardsAndroid.Helpers
     public class UploadHelper
     {
         /// <summary>
-        /// Resolved once, when the class is first used.
+        /// Resolved from the service locator on each use.
         /// </summary>
         private static IHttpService _httpService => ServiceLocator.Current.GetInstance<IHttpService>();
 

@@ -8,8 +8,7 @@ namespace CardsPCL.Helper
     public class BIAnalyticsHelper 
     {
         /// <summary>
-        /// Resolved once, on first use of this type, so the service locator must be configured
-        /// before then.
+        /// Resolved from the service locator on each use, so it must be configured before then.
         /// </summary>
         private static IHttpService _httpService => ServiceLocator.Current.GetInstance<IHttpService>();
 
