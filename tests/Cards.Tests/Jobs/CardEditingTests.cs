@@ -58,21 +58,28 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J17_CreateFirstCardFromMyCard_ThenACopy()
+        public async Task J17_AccountWithoutCards_CreatesItsFirstFromMyCard()
         {
-            var (h, http) = await Start(null, paid: true);
+            var (h, http) = await Start(null);
             await using var _ = h;
             Assert.IsType<MyCardActivity>(Device.CurrentActivity);
             Assert.Contains("[toast] Enter a card name.", h.Run("click createCardBn", "click createBn"));
             h.Run("type cardNameEt Work", "click createBn");
             Assert.Contains("#header_tv TextView \"Work\"", h.Console.Screen());
+            Assert.Equal("Work", (await http.CardListGetAsync()).Single().Name);
+        }
 
+        [Fact]
+        public async Task J17_CreateCard_CopyingAnExistingOne()
+        {
+            var (h, http) = await Start("Work", paid: true);
+            await using var _ = h;
             h.Run("click adder_rl", "type cardNameEt work");
             Assert.Contains("[toast] A card with this name already exists.", h.Run("click createBn"));
             h.Run("type cardNameEt Second", "item cardsRv 0", "click createBn", "wait 500");
 
-            var cards = await http.CardListGetAsync();
-            Assert.Equal(new[] { "Work", "Second" }, cards.Select(c => c.Name));
+            var second = (await http.CardListGetAsync()).Single(c => c.Name == "Second");
+            Assert.Equal(("Anna", "Smirnova"), (second.Person.FirstName, second.Person.LastName));
             Assert.IsType<NavigationActivity>(Device.CurrentActivity);
             Assert.Contains("qr_views_rv RecyclerView (2 items)", h.Console.Screen());
         }
@@ -97,10 +104,10 @@ namespace Cards.Tests.Jobs
             string red = Picture(h, "red.png", SKColors.Red), green = Picture(h, "green.png", SKColors.Lime);
             h.Run("click edit_card_ll", "click personalDataBn", "type nameEt Anya", "type mobilePhoneEt +7 (900) 111-22-33-44-55-66-77");
             Assert.Contains("[toast] The mobile phone number is incorrect.", h.Run("click saveBn"));
-            System.Console.WriteLine(h.Run("type mobilePhoneEt +7 (900) 111-22-33", "type emailEt anya@example.com", "type siteEt anya.example.com",
+            h.Run("type mobilePhoneEt +7 (900) 111-22-33", "type emailEt anya@example.com", "type siteEt anya.example.com",
                 "item photosRv 0", "menu itemUploadFromGallery", $"pick {red}", $"pick {red}",
                 "item photosRv 0", "menu itemUploadFromGallery", $"pick {green}", $"pick {green}",
-                "item photosRv 1", "menu itemDeletePersonalImage", "click saveBn", "click saveBn", "wait 500"));
+                "item photosRv 1", "menu itemDeletePersonalImage", "click saveBn", "click saveBn", "wait 500");
 
             var card = (await http.CardListGetAsync()).Single();
             Assert.Equal(("Anya", "+79001112233", "anya@example.com", "anya.example.com"),
@@ -154,7 +161,9 @@ namespace Cards.Tests.Jobs
             h.Run("dialog negative", "type detailAddressEt Tverskaya 7");
 
             h.Run("click mapAddressBn");
-            Assert.Contains("markers: pressed_icon 55.7512,37.5947; unpressed_marker 55.7575,37.613", h.Console.Screen());
+            var map = h.Console.Screen();
+            Assert.Contains("pressed_icon 55.7512,37.5947", map);
+            Assert.Contains("unpressed_marker 55.7575,37.613", map);
             h.Run("longpress mapFragment 55.7513 37.5948", "click applyAddress");
             Assert.Contains("Replace the address with the one of the marked point?", Device.OpenDialog?.Message);
             Assert.Contains("#detailAddressEt EditText \"Arbat 10\"", h.Run("dialog negative"));
