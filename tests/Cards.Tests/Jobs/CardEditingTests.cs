@@ -64,7 +64,7 @@ namespace Cards.Tests.Jobs
             await using var _ = h;
             Assert.IsType<MyCardActivity>(Device.CurrentActivity);
             Assert.Contains("[toast] Enter a card name.", h.Run("click createCardBn", "click createBn"));
-            h.Run("type cardNameEt Work", "click createBn");
+            h.Run("type cardNameEt Work", "click createBn", "wait 300");
             Assert.Contains("#header_tv TextView \"Work\"", h.Console.Screen());
             Assert.Equal("Work", (await http.CardListGetAsync()).Single().Name);
         }
