@@ -51,6 +51,8 @@ namespace Cards.Tests.App
 
         public async ValueTask DisposeAsync()
         {
+            // The user leaves the app: it saves its state into this test's device folder and goes quiet.
+            Console?.Execute("quit");
             Environment.SetEnvironmentVariable("ApiSettings__Url", null);
             Device.IsConnected = true;
             Device.Missing.Clear();
