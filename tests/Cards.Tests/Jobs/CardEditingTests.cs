@@ -57,6 +57,15 @@ namespace Cards.Tests.Jobs
             return (c.Red / 8, c.Green / 8, c.Blue / 8);
         }
 
+        /// <summary>The cards screen once its cards are downloaded ("Saving data…" gone).</summary>
+        private static string Synced(AppHarness h)
+        {
+            var screen = h.Console.Screen();
+            for (var i = 0; i < 20 && screen.Contains("#loading_ll"); i++)
+                screen = h.Run("wait 250", "screen");
+            return screen;
+        }
+
         [Fact]
         public async Task J17_AccountWithoutCards_CreatesItsFirstFromMyCard()
         {
@@ -64,8 +73,8 @@ namespace Cards.Tests.Jobs
             await using var _ = h;
             Assert.IsType<MyCardActivity>(Device.CurrentActivity);
             Assert.Contains("[toast] Enter a card name.", h.Run("click createCardBn", "click createBn"));
-            h.Run("type cardNameEt Work", "click createBn", "wait 300");
-            Assert.Contains("#header_tv TextView \"Work\"", h.Console.Screen());
+            h.Run("type cardNameEt Work", "click createBn");
+            Assert.Contains("#header_tv TextView \"Work\"", Synced(h));
             Assert.Equal("Work", (await http.CardListGetAsync()).Single().Name);
         }
 
@@ -81,7 +90,7 @@ namespace Cards.Tests.Jobs
             var second = (await http.CardListGetAsync()).Single(c => c.Name == "Second");
             Assert.Equal(("Anna", "Smirnova"), (second.Person.FirstName, second.Person.LastName));
             Assert.IsType<NavigationActivity>(Device.CurrentActivity);
-            Assert.Contains("qr_views_rv RecyclerView (2 items)", h.Console.Screen());
+            Assert.Contains("qr_views_rv RecyclerView (2 items)", Synced(h));
         }
 
         [Fact]
@@ -113,7 +122,7 @@ namespace Cards.Tests.Jobs
             Assert.Equal(("Anya", "+79001112233", "anya@example.com", "anya.example.com"),
                 (card.Person.FirstName, card.Person.MobilePhone, card.Person.Email, card.Person.SiteUrl));
             Assert.Single(card.Gallery);
-            Assert.Contains("#qr_fragment_name TextView \"Anya Smirnova\"", h.Console.Screen());
+            Assert.Contains("#qr_fragment_name TextView \"Anya Smirnova\"", Synced(h));
             Assert.Equal((0, 31, 0), Shown(Resource.Id.qr_fragment_avatar));
         }
 
@@ -128,6 +137,7 @@ namespace Cards.Tests.Jobs
             h.Run("type foundationYearEt 1999", "type companyEmailEt info@acme.example", "click logoIv", "menu uploadFromGal",
                 $"pick {blue}", $"pick {blue}", "click saveBn", "click saveBn", "wait 500");
 
+            Synced(h);
             var company = (await http.CardListGetAsync()).Single().Company;
             Assert.Equal(("Acme Ltd", 1999, "info@acme.example"), (company.Name, company.FoundedYear, company.Email));
             Assert.NotNull(company.Logo);
