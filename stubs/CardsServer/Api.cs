@@ -1,4 +1,4 @@
-// Stands in for the card service's routes (shared/notes/http-api.md §5). Every non-2xx answer is
+// Stands in for the card service's routes. Every non-2xx answer is
 // application/json [{traceIdentifier, code, message}]; every answer is computed from the Store.
 using System;
 using System.Collections.Generic;
@@ -490,7 +490,7 @@ namespace CardsServer
                 });
             });
 
-            // The contact id is in the body. A null AttachmentID keeps the photo.
+            // The contact id is in the body. A null AttachmentID leaves the contact without a photo.
             app.MapPut("/accounts/contacts", async (HttpContext ctx) =>
             {
                 var body = await Body(ctx) as JsonObject;
@@ -509,7 +509,7 @@ namespace CardsServer
                     c.Position = Str(body["Position"]);
                     c.CompanyName = Str(body["CompanyName"]);
                     c.Description = Str(body["Description"]);
-                    c.AttachmentId = attachmentId ?? c.AttachmentId;
+                    c.AttachmentId = attachmentId;
                     store.Save();
                     return Results.NoContent();
                 });

@@ -147,7 +147,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task Edit_SavesFieldsAndPhoto_ServerAndListShowIt()
+        public async Task Edit_SavesFieldsAndPhoto_ServerAndListShowIt_RemovedPhotoIsGone()
         {
             var (app, http, _) = await OnContacts(2);
             await using var _app = app;
@@ -156,12 +156,22 @@ namespace Cards.Tests.Jobs
             app.Run("item contact_recycle_view 1 infoBn", "click comment_rl", "type companyEtv Globex Ltd", "type commentEtv Call in June",
                 "click AvatarImageEt", "menu uploadFromGal", "pick " + photo, "pick " + photo, "click UpdateContactDataBn");
 
-            var olga = (await http.TryGetAccountsContactList()).Single(c => c.FirstName == "Olga");
+            // Waited for on this thread: the app settles only while the test holds no extra pool thread.
+            AccountContact Olga() => Task.Run(http.TryGetAccountsContactList).GetAwaiter().GetResult().Single(c => c.FirstName == "Olga");
+            var olga = Olga();
             Assert.Equal(("Globex Ltd", "Call in June"), (olga.CompanyName, olga.Description));
             Assert.NotNull(olga.Image);
             var screen = app.Console.Screen();
             Assert.Contains("#contactInfoCompanyTv TextView \"Globex Ltd, Manager\"", screen);
             Assert.Contains("#contactCommentTv TextView \"Call in June\"", screen);
+
+            // An edit that leaves the photo alone keeps it; removing it leaves initials and the default picture.
+            Assert.DoesNotContain("#contactImageTv TextView \"SO\"", app.Run("item contact_recycle_view 1 infoBn", "click comment_rl", "type commentEtv Call in July", "click UpdateContactDataBn", "screen"));
+            Assert.NotNull(Olga().Image);
+            app.Run("item contact_recycle_view 1 infoBn", "click comment_rl", "click AvatarImageEt", "menu removePhoto", "click UpdateContactDataBn");
+            Assert.Null(Olga().Image);
+            Assert.Contains("#contactImageTv TextView \"SO\"", app.Run("screen", "item contact_recycle_view 1"));
+            Assert.Equal(CardsAndroid.Resource.Drawable.defaultUserPhotoIc, Device.CurrentActivity.FindViewById<Android.Widget.ImageView>(CardsAndroid.Resource.Id.contactPhotoIv).ImageResource);
         }
 
         [Fact]
