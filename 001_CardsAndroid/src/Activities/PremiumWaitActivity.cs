@@ -68,6 +68,7 @@ namespace CardsAndroid.Activities
 
                 var authorizeRootObject = await _httpService.AccountAuthorizeAsync(_databaseMethods.GetAccessJwt(), Preferences.Get("Udid", Guid.NewGuid().ToString()));
                 _subscriptionService.ApplySubscriptions(authorizeRootObject.Subscriptions);
+                _subscriptionService.IsWaitPremiumPurchase = !string.IsNullOrEmpty(subscriptionJson) && !_subscriptionService.IsPremium;
                 await SecureStorage.SetAsync("subscribeIsStartScreenSS", bool.FalseString);
 
                 StartActivity(typeof(NavigationActivity));

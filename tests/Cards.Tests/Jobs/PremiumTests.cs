@@ -130,6 +130,10 @@ namespace Cards.Tests.Jobs
             Assert.Equal("{\"SubscriptionId\":3,\"Receipt\":\"eyJ9\"}", Assert.Single(Server.S.SubscribeRequests).Body);
             Assert.Equal("", await SecureStorage.GetAsync("subcriptionJSONSS"));
             Assert.Empty(Server.S.Accounts.Single().Paid);
+
+            var premium = _app.Run("click adv_rl", "screen");
+            Assert.Contains("#subTimeInfo TextView \"Your purchase is being processed\"", premium);
+            Assert.DoesNotContain("#premButton", premium);
         }
 
         [Fact]
