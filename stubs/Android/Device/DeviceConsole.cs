@@ -250,6 +250,8 @@ namespace DeviceStandIn
         {
             if (!Visible(view)) throw new Exception("not visible");
             if (!view.Enabled) throw new Exception("disabled");
+            // A tap reaches a click listener only while the view is clickable.
+            if (view.HasClickListener && !view.Clickable) throw new Exception("not clickable");
             view.PerformClick();
         }
 

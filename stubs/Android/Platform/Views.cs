@@ -70,7 +70,9 @@ namespace Android.Views
 
         public int Left => 0;
 
-        public event EventHandler Click;
+        EventHandler _click;
+        /// <summary>Attaching a click listener makes the view clickable, as SetOnClickListener does.</summary>
+        public event EventHandler Click { add { _click += value; Clickable = true; } remove => _click -= value; }
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
         public void SetBackgroundResource(int resid) => Background = AppResources.Drawable(resid);
@@ -97,11 +99,11 @@ namespace Android.Views
         public virtual bool PerformClick()
         {
             if (!Enabled) return false;
-            Click?.Invoke(this, EventArgs.Empty);
-            return Click != null;
+            _click?.Invoke(this, EventArgs.Empty);
+            return _click != null;
         }
 
-        public bool HasClickListener => Click != null;
+        public bool HasClickListener => _click != null;
 
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
         public View FindViewById(int id) => id == -1 ? null : Descendants().FirstOrDefault(v => v.Id == id);

@@ -160,7 +160,9 @@ namespace Cards.Tests.Jobs
                 h.Launch();
                 Assert.Contains("#rate_me_header_tv TextView \"Do you like the app?\"", h.Console.Screen());
 
-                h.Run("click rate_me_dislike_bn", "type dislike_text Too few colours", "click rate_me_dislike_send_bn");
+                Assert.Contains("error: not clickable", h.Run("click rate_me_dislike_bn", "click rate_me_dislike_send_bn"));
+                Assert.False(File.Exists(Path.Combine(h.Server.Dir, "forms.txt")));
+                h.Run("type dislike_text Too few colours", "click rate_me_dislike_send_bn");
                 var form = File.ReadAllText(Path.Combine(h.Server.Dir, "forms.txt"));
                 Assert.Contains("\"form\":\"rate-me\"", form);
                 Assert.Contains("\"entry.1452197887\":\"Ivanova WorkAnna\",\"entry.100329303\":\"" + Email + "\",\"entry.1364581299\":\"Too few colours", form);
