@@ -1,6 +1,6 @@
-// Stands in for the card service's HTTP API (shared/notes/http-api.md §5). Settings (command line or
+// Stands in for the card service's HTTP API. Settings (command line or
 // environment): --urls, --state <file> (default data/state.json under the program's folder),
-// --outbox <file> (default data/outbox.txt), --contacts <seed file> (see Store.SeedContacts),
+// --outbox <file> (default outbox.txt beside the state file), --contacts <seed file> (see Store.SeedContacts),
 // --stickers <file> (see Store.SeedStickers).
 using System;
 using System.IO;
@@ -23,8 +23,9 @@ namespace CardsServer
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var config = builder.Configuration;
             var dataDir = Path.Combine(AppContext.BaseDirectory, "data");
-            var store = new Store(config["state"] ?? Path.Combine(dataDir, "state.json"),
-                config["outbox"] ?? Path.Combine(dataDir, "outbox.txt"));
+            var statePath = config["state"] ?? Path.Combine(dataDir, "state.json");
+            var store = new Store(statePath,
+                config["outbox"] ?? Path.Combine(Path.GetDirectoryName(Path.GetFullPath(statePath)), "outbox.txt"));
             if (!string.IsNullOrEmpty(config["contacts"]))
                 store.SeedContacts(config["contacts"]);
             if (!string.IsNullOrEmpty(config["stickers"]))

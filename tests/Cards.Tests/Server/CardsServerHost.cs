@@ -29,8 +29,8 @@ namespace Cards.Tests.Server
             Dir = dir;
             _args = new[]
             {
-                "--urls", "http://127.0.0.1:0", "--state", Path.Combine(dir, "state.json"),
-                "--outbox", Path.Combine(dir, "outbox.txt"), "--Logging:LogLevel:Default", "Warning"
+                // The outbox (and the forms file beside it) default to the state file's folder.
+                "--urls", "http://127.0.0.1:0", "--state", Path.Combine(dir, "state.json"), "--Logging:LogLevel:Default", "Warning"
             }.Concat(extra).ToArray();
         }
 
