@@ -101,14 +101,15 @@ namespace DeviceStandIn
 
         static int _idleWorkers;
 
+        /// <summary>Busy thread-pool threads besides the caller: a caller that moves between pool threads (an awaiting test) counts the same.</summary>
         static int BusyWorkers()
         {
             ThreadPool.GetMaxThreads(out var max, out _);
             ThreadPool.GetAvailableThreads(out var free, out _);
-            return max - free;
+            return max - free - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
         }
 
-        /// <summary>Notes how many thread-pool threads are busy before the app runs (the caller's own, a test runner's):
+        /// <summary>Notes how many thread-pool threads are busy before the app runs (a test runner's):
         /// the fewest over a short spell, so work just finishing (a server starting or stopping) is not counted as idle.</summary>
         public static void MarkIdle()
         {

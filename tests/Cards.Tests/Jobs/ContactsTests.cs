@@ -156,9 +156,8 @@ namespace Cards.Tests.Jobs
             app.Run("item contact_recycle_view 1 infoBn", "click comment_rl", "type companyEtv Globex Ltd", "type commentEtv Call in June",
                 "click AvatarImageEt", "menu uploadFromGal", "pick " + photo, "pick " + photo, "click UpdateContactDataBn");
 
-            // Waited for on this thread: the app settles only while the test holds no extra pool thread.
-            AccountContact Olga() => Task.Run(http.TryGetAccountsContactList).GetAwaiter().GetResult().Single(c => c.FirstName == "Olga");
-            var olga = Olga();
+            async Task<AccountContact> Olga() => (await http.TryGetAccountsContactList()).Single(c => c.FirstName == "Olga");
+            var olga = await Olga();
             Assert.Equal(("Globex Ltd", "Call in June"), (olga.CompanyName, olga.Description));
             Assert.NotNull(olga.Image);
             var screen = app.Console.Screen();
@@ -167,9 +166,9 @@ namespace Cards.Tests.Jobs
 
             // An edit that leaves the photo alone keeps it; removing it leaves initials and the default picture.
             Assert.DoesNotContain("#contactImageTv TextView \"SO\"", app.Run("item contact_recycle_view 1 infoBn", "click comment_rl", "type commentEtv Call in July", "click UpdateContactDataBn", "screen"));
-            Assert.NotNull(Olga().Image);
+            Assert.NotNull((await Olga()).Image);
             app.Run("item contact_recycle_view 1 infoBn", "click comment_rl", "click AvatarImageEt", "menu removePhoto", "click UpdateContactDataBn");
-            Assert.Null(Olga().Image);
+            Assert.Null((await Olga()).Image);
             Assert.Contains("#contactImageTv TextView \"SO\"", app.Run("screen", "item contact_recycle_view 1"));
             Assert.Equal(CardsAndroid.Resource.Drawable.defaultUserPhotoIc, Device.CurrentActivity.FindViewById<Android.Widget.ImageView>(CardsAndroid.Resource.Id.contactPhotoIv).ImageResource);
         }
