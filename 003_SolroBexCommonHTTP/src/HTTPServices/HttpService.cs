@@ -163,7 +163,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
 
         /// <summary>
         /// AccountActionsGet reads this flag. Once set, it stops the recursive retry that follows a
-        /// 401.
+        /// 401 and the polling until the action is processed.
         /// </summary>
         [Obsolete]
         public bool CycledRequestCancelled { get; set; }
@@ -280,8 +280,8 @@ namespace SolroBex.Common.HTTP.HTTPServices
         public async Task<string> AccountActionsGet(string actionJwt, string udid)
         {
             _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", actionJwt);
-            // Headers.Add does not replace an existing value. Each recursive call adds another
-            // xClientIdentifier value to the default headers.
+            // Headers.Add does not replace an existing value, so the one of the previous call goes first.
+            _client.DefaultRequestHeaders.Remove("xClientIdentifier");
             _client.DefaultRequestHeaders.Add("xClientIdentifier", udid);
             string response = "";
 
@@ -296,7 +296,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             }
 
             // proceed status asynchronously
-            if (!response.Contains("processed"))
+            if (!response.Contains("processed") && !CycledRequestCancelled)
             {
                 await Task.Delay(5000);
                 response = await AccountActionsGet(actionJwt, udid);
@@ -441,8 +441,9 @@ namespace SolroBex.Common.HTTP.HTTPServices
                 _logger.Debug("Result: {Response}", content);
                 return content;
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                _logger.Error(exception, "AccountAuthorize: {ExceptionMessage}", exception.Message);
                 return null;
             }
         }
@@ -1103,8 +1104,8 @@ namespace SolroBex.Common.HTTP.HTTPServices
         }
 
         /// <summary>
-        /// Failures turn into a fake response whose status comes from keywords in the exception
-        /// message. Later checks win, and "ok" matches many messages, so the mapping depends on the
+        /// Failures turn into a fake response: 503 Service Unavailable, unless keywords in the exception
+        /// message name another status. Later checks win, and "ok" matches many messages, so the mapping depends on the
         /// order of the checks.
         /// </summary>
         [Obsolete]
@@ -1120,7 +1121,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             }
             catch (HttpRequestException exception)
             {
-                var res = new HttpResponseMessage();
+                var res = new HttpResponseMessage(HttpStatusCode.ServiceUnavailable);
                 if (exception.Message.ToLower().Contains("unauthorized")) res.StatusCode = HttpStatusCode.Unauthorized;
                 if (exception.Message.ToLower().Contains("forbidden")) res.StatusCode = HttpStatusCode.Forbidden;
                 if (exception.Message.ToLower().Contains("notfound")) res.StatusCode = HttpStatusCode.NotFound;
@@ -1579,13 +1580,12 @@ namespace SolroBex.Common.HTTP.HTTPServices
         }
 
         /// <summary>
-        /// A null companyId is not caught here, because null &lt;= 0 is false. It produces a URL
-        /// with an empty id.
+        /// A null companyId is refused as well: it would make a URL with an empty id.
         /// </summary>
         public async Task<IdResponse> CompanyUpdateAsync(CompanyCardModel companyCardObj, int? companyId)
         {
 
-            if (companyCardObj == null || companyId <= 0)
+            if (companyCardObj == null || companyId == null || companyId <= 0)
             {
                 throw new InvalidDataException();
             }

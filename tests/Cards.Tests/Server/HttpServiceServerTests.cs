@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -10,6 +11,7 @@ using CardsPCL.Constants;
 using Newtonsoft.Json;
 using SolroBex.Common.HTTP.Enums;
 using SolroBex.Common.HTTP.Exceptions;
+using SolroBex.Common.HTTP.HTTPServices;
 using SolroBex.Common.HTTP.Models;
 using Xunit;
 
@@ -124,6 +126,18 @@ namespace Cards.Tests.Server
             Assert.NotNull(revoked.Errors);
             // The card list answers its ETag on errors too, so the client gets the body instead of a missing-header fault.
             Assert.Contains("Unauthorized", await http.CardsList2GetEtag("revoked", null, null));
+
+            // The old action poll ends once cancelled, with one device id header; a card link it can't fetch is no success.
+            var client = new HttpClient();
+            var old = new HttpService(server.Url, client, Serilog.Core.Logger.None);
+            var polling = old.AccountActionsGet("revoked", "udid");
+            await Task.Delay(300);
+            old.CycledRequestCancelled = true;
+            Assert.Same(polling, await Task.WhenAny(polling, Task.Delay(10000)));
+            Assert.Equal("udid", Assert.Single(client.DefaultRequestHeaders.GetValues("xClientIdentifier")));
+            var offline = new HttpService("http://127.0.0.1:1", new HttpClient(), Serilog.Core.Logger.None);
+            offline.SetCulture(new System.Globalization.CultureInfo("en"));
+            Assert.False((await offline.CardsLinksGet("jwt", "udid", "link")).IsSuccessStatusCode);
         }
     }
 }
