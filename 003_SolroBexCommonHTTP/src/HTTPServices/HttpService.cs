@@ -1105,8 +1105,8 @@ namespace SolroBex.Common.HTTP.HTTPServices
 
         /// <summary>
         /// Failures turn into a fake response: 503 Service Unavailable, unless keywords in the exception
-        /// message name another status. Later checks win, and "ok" matches many messages, so the mapping depends on the
-        /// order of the checks.
+        /// message name another status. Later checks win, and "ok" matches many messages, so the mapping
+        /// depends on the order of the checks.
         /// </summary>
         [Obsolete]
         public async Task<HttpResponseMessage> CardsLinksGet(string accessJwt, string udid, string cardLinkId)
