@@ -289,7 +289,7 @@ namespace CardsAndroid.Activities
                 }
             }
 
-            if (PhoneValidator.IsValid(_mobilePhoneEt.Text, false))
+            if (!string.IsNullOrWhiteSpace(_mobilePhoneEt.Text) && !PhoneValidator.IsValid(_mobilePhoneEt.Text, false))
             {
                 errorMessage.Append(TranslationHelper.GetString("mobilePhoneIncorrect") + " ");
             }

@@ -244,9 +244,9 @@ namespace CardsAndroid.Activities
         }
 
         /// <summary>
-        /// An empty phone is allowed; PhoneValidator.IsValid is true for a phone of a wrong length.
+        /// An empty phone is allowed; PhoneValidator.IsValid is false for a phone of a wrong length.
         /// </summary>
-        internal static bool PhoneIsWrong(string phone) => !string.IsNullOrEmpty(phone) && PhoneValidator.IsValid(phone);
+        internal static bool PhoneIsWrong(string phone) => !string.IsNullOrEmpty(phone) && !PhoneValidator.IsValid(phone);
 
         /// <summary>
         /// One input per network; the link typed goes straight into its model.

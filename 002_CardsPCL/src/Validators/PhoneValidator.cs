@@ -17,9 +17,9 @@ namespace CardsPCL.Validators
                 return false;
 
             if (number.Length <= (isWithExtras ? 32 : 16))
-                return number.Length <= 2;
+                return number.Length > 2;
             
-            return true;
+            return false;
         }
 
         /// <summary>

@@ -184,6 +184,7 @@ namespace Cards.Tests.Jobs
             Assert.Contains("[snackbar] " + T("enterEmailOrNumber"), app.Run("type nameEtv Ivan", "type emailEtv ", "type numberEtv ", "click UpdateContactDataBn"));
             Assert.Contains("[snackbar] " + T("emailIncorrect"), app.Run("type emailEtv bad@", "click UpdateContactDataBn"));
             Assert.Contains("512", app.Run("type emailEtv c0@example.com", "type commentEtv " + new string('x', 513), "click UpdateContactDataBn"));
+            Assert.Contains("[snackbar] " + T("mobilePhoneIncorrect"), app.Run("type commentEtv Met", "type numberEtv 12", "click UpdateContactDataBn"));
 
             Assert.IsType<EditPersonalContactDataActivity>(Device.CurrentActivity);
             Assert.Equal("c0@example.com", (await http.TryGetAccountsContactList()).Single().Email);

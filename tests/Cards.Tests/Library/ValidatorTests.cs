@@ -19,12 +19,13 @@ namespace Cards.Tests.Library
         [Fact]
         public void PhoneValidatorFlagsTooShortOrTooLongNumbers()
         {
-            // IsValid answers "needs the incorrect-phone message" (its caller appends it on true).
-            Assert.False(PhoneValidator.IsValid("+79123456789"));
+            Assert.True(PhoneValidator.IsValid("+79123456789"));
+            Assert.True(PhoneValidator.IsValid("89123456789"));
             Assert.False(PhoneValidator.IsValid(" "));
-            Assert.True(PhoneValidator.IsValid("12"));
-            Assert.True(PhoneValidator.IsValid(new string('1', 17)));
-            Assert.False(PhoneValidator.IsValid(new string('1', 32), isWithExtras: true));
+            Assert.False(PhoneValidator.IsValid("12"));
+            Assert.False(PhoneValidator.IsValid(new string('1', 17)));
+            Assert.False(PhoneValidator.IsValid(new string('1', 40)));
+            Assert.True(PhoneValidator.IsValid(new string('1', 32), isWithExtras: true));
             Assert.Equal("+79123456789", PhoneValidator.DeleteNotValidChars("+7 (912) 345-67-89"));
             Assert.True(PhoneValidator.IsValidChars("+79123456789"));
             Assert.False(PhoneValidator.IsValidChars("12345"));
