@@ -88,7 +88,7 @@ namespace CardsAndroid.Activities
         {
             base.OnResume();
 
-            _initFinished = false;
+            _initFinished = true;
             BindHandlers();
         }
 
@@ -517,7 +517,7 @@ namespace CardsAndroid.Activities
             }
             else
             {
-                Regex.Replace(_editContactData.FirstName, "[ ]+", " ");
+                _editContactData.FirstName = Regex.Replace(_editContactData.FirstName, "[ ]+", " ");
 
                 string[] nameArray = _editContactData.FirstName.Split(new char[] { ' ' }, 2);
 

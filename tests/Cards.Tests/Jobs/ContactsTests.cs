@@ -186,6 +186,9 @@ namespace Cards.Tests.Jobs
             Assert.Contains("512", app.Run("type emailEtv c0@example.com", "type commentEtv " + new string('x', 513), "click UpdateContactDataBn"));
             Assert.Contains("[snackbar] " + T("mobilePhoneIncorrect"), app.Run("type commentEtv Met", "type numberEtv 12", "click UpdateContactDataBn"));
 
+            // Going back with unsaved edits asks first.
+            app.Run("click backBn");
+            Assert.Equal(T("goBackWithoutSavingData"), Device.OpenDialog?.Message);
             Assert.IsType<EditPersonalContactDataActivity>(Device.CurrentActivity);
             Assert.Equal("c0@example.com", (await http.TryGetAccountsContactList()).Single().Email);
         }
