@@ -18,8 +18,8 @@ namespace CardsPCL.Validators
 
         public bool NicknameChecker(string input)
         {
-            // Throws on an empty string; callers reject null and empty input first.
-            if (input[0] == '@')
+            // An empty input gives an empty nickname, which NicknameValidation then rejects.
+            if (input.StartsWith('@'))
                 input = input.Substring(1);
 
             // Lower-casing first means only lower-case letters, digits, "_", "." and "-" reach the
@@ -351,7 +351,7 @@ namespace CardsPCL.Validators
             if (!Regex.IsMatch(input, matchPattern))
                 return false;
 
-            _nickname = Regex.Replace(input, replacePattern, "", _regexOptions, TimeSpan.FromSeconds(2));
+            _nickname = Regex.Replace(RemoveSpacesAndSlashesFromLink(input), replacePattern, "", _regexOptions, TimeSpan.FromSeconds(2));
 
             if (!NicknameValidation(4))
                 return false;
@@ -376,7 +376,8 @@ namespace CardsPCL.Validators
         {
             input = Regex.Replace(input, "%2B", "+");
             bool resultForPreValidation = UrlAndNumberPatternValidation(input, "(.*viber://contact\\?number=)|(.*viber://chat\\?number=)", "(.*viber://contact\\?number=)|(.*viber://chat\\?number=)");
-            _nickname = Regex.Replace(_nickname, "\\+", "%2B");
+            if (resultForPreValidation)
+                _nickname = Regex.Replace(_nickname, "\\+", "%2B");
 
             return resultForPreValidation;
         }
