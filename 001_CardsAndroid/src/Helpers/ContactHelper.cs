@@ -92,7 +92,7 @@ namespace CardsAndroid.Helpers
             SaveContactAfterPermission(context, contact);
         }
 
-        private static void SaveContactAfterPermission(Context context, AccountContact contact)
+        private static async void SaveContactAfterPermission(Context context, AccountContact contact)
         {
             // The name travels as plain extras on the insert intent, and every other field travels
             // as a data row in the "data" list.
@@ -108,7 +108,7 @@ namespace CardsAndroid.Helpers
             SetContactName(contact.FirstName, contact.LastName, intent);
             // The photo row is added only if its download succeeds. A failure shows a toast, but
             // the rest of the contact is still offered for saving.
-            SaveImageContact(context, contact, contactData);
+            await SaveImageContact(context, contact, contactData);
 
             try
             {
@@ -122,7 +122,7 @@ namespace CardsAndroid.Helpers
             }
         }
 
-        private static void SaveImageContact(Context context, AccountContact contact, List<ContentValues> ops)
+        private static async Task SaveImageContact(Context context, AccountContact contact, List<ContentValues> ops)
         {
             if (contact.Image != null)
             {
@@ -130,8 +130,7 @@ namespace CardsAndroid.Helpers
                 {
                     // Waits for the download before building the row; any exception, including one
                     // from a null model, ends in the catch below.
-                    var imageModel = Task.Run(async () =>
-                        await NativeMethods.DownloadFromUrl(contact?.Image?.Url)).Result;
+                    var imageModel = await NativeMethods.DownloadFromUrl(contact?.Image?.Url);
 
                     var stream = new MemoryStream();
 
