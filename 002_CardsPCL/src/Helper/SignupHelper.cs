@@ -77,8 +77,8 @@ namespace CardsPCL.Helper
         }
 
         /// <summary>
-        /// Catch order matters: the specific exceptions must come before Exception. Bad requests
-        /// and cancellations are only logged, with no alert.
+        /// Catch order matters: the specific exceptions must come before Exception. Cancellations
+        /// are only logged, with no alert.
         /// </summary>
         public static async Task HandlingAuthorizeServerErrors(Func<Task> signUpTask, Action<string> alertAction, Action onErrorFinallyAction = null)
         {
@@ -94,7 +94,7 @@ namespace CardsPCL.Helper
             catch (HttpServiceStatusCodeException e)
             {
                 Log.Error(e, $"HTTP error with status code {e.StatusCode}");
-                // Same Conflict mapping as EnterHelper. Any other status gives no alert.
+                // Same Conflict mapping as EnterHelper. Any other status gives the generic alert.
                 if (e.StatusCode == HttpStatusCode.Conflict)
                 {
                     var error = e.Errors?.FirstOrDefault(x => System.Enum.TryParse(x.Code, true, out InnerCode _));
@@ -114,10 +114,15 @@ namespace CardsPCL.Helper
                                 break;
                     }
                 }
+                else
+                {
+                    alertAction.Invoke(TranslationHelper.GetString("smthngWentWrong"));
+                }
             }
             catch (BadRequestException e)
             {
                 Log.Error(e, "Bad request error");
+                alertAction.Invoke(TranslationHelper.GetString("smthngWentWrong"));
             }
             catch (OperationCanceledException e)
             {

@@ -73,6 +73,7 @@ namespace Cards.Tests.Library
                 TranslationHelper.GetString("requestReExecutionTimeHasNotYetCome"),
                 TranslationHelper.GetString("incorrectData") + ". " + TranslationHelper.GetString("tryOnceMore"),
                 TranslationHelper.GetString("smthngWentWrong"),
+                TranslationHelper.GetString("smthngWentWrong"),
                 "bad json"
             }, alerts);
             Assert.Equal(5, finished);
