@@ -88,7 +88,7 @@ namespace CardsAndroid.Activities
         {
             base.OnResume();
 
-            _initFinished = false;
+            _initFinished = true;
             BindHandlers();
         }
 
@@ -289,7 +289,7 @@ namespace CardsAndroid.Activities
                 }
             }
 
-            if (PhoneValidator.IsValid(_mobilePhoneEt.Text, false))
+            if (!string.IsNullOrWhiteSpace(_mobilePhoneEt.Text) && !PhoneValidator.IsValid(_mobilePhoneEt.Text, false))
             {
                 errorMessage.Append(TranslationHelper.GetString("mobilePhoneIncorrect") + " ");
             }
@@ -517,7 +517,7 @@ namespace CardsAndroid.Activities
             }
             else
             {
-                Regex.Replace(_editContactData.FirstName, "[ ]+", " ");
+                _editContactData.FirstName = Regex.Replace(_editContactData.FirstName, "[ ]+", " ");
 
                 string[] nameArray = _editContactData.FirstName.Split(new char[] { ' ' }, 2);
 
