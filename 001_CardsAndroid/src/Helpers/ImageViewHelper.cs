@@ -36,7 +36,7 @@ namespace CardsAndroid.Helpers
             AndroidX.AppCompat.App.AlertDialog.Builder alertBuilder)
         {
             // The static CameraOrGalleryIndicator chooses the source; any other value does
-            // nothing. The camera case runs whatever the result code is.
+            // nothing.
             switch (CameraOrGalleryIndicator)
             {
                 case "gallery":
@@ -58,6 +58,9 @@ namespace CardsAndroid.Helpers
                 }
                 case "camera":
                 {
+                    if (resultCode != Result.Ok)
+                        return;
+
                     OpenImageFromCamera(activity);
                     break;
                 }
@@ -79,6 +82,9 @@ namespace CardsAndroid.Helpers
 
                 case "camera":
                 {
+                    if (resultCode != Result.Ok)
+                        return;
+
                     OpenImageFromCamera(activity);
                     break;
                 }

@@ -112,6 +112,10 @@ namespace Cards.Tests.Jobs
             await using var _ = h;
             string red = Picture(h, "red.png", SKColors.Red), green = Picture(h, "green.png", SKColors.Lime);
             h.Run("click edit_card_ll", "click personalDataBn", "type nameEt Anya", "type mobilePhoneEt +7 (900) 111-22-33-44-55-66-77");
+            // A cancelled camera opens no cropper.
+            var cancelled = h.Run("item photosRv 0", "menu itemTakePhoto", "back");
+            Assert.Contains("[camera] waiting", cancelled);
+            Assert.DoesNotContain("[crop]", cancelled);
             Assert.Contains("[toast] The mobile phone number is incorrect.", h.Run("click saveBn"));
             h.Run("type mobilePhoneEt +7 (900) 111-22-33", "type emailEt anya@example.com", "type siteEt anya.example.com",
                 "item photosRv 0", "menu itemUploadFromGallery", $"pick {red}", $"pick {red}",
@@ -134,6 +138,9 @@ namespace Cards.Tests.Jobs
             var blue = Picture(h, "blue.png", SKColors.Blue);
             h.Run("click edit_card_ll", "click companyDataBn", "type companyNameEt Acme Ltd", "type foundationYearEt 3000");
             Assert.Contains("[toast] The year founded is incorrect.", h.Run("click saveBn"));
+            var cancelled = h.Run("click logoIv", "menu takePhoto", "back");
+            Assert.Contains("[camera] waiting", cancelled);
+            Assert.DoesNotContain("[crop]", cancelled);
             h.Run("type foundationYearEt 1999", "type companyEmailEt info@acme.example", "click logoIv", "menu uploadFromGal",
                 $"pick {blue}", $"pick {blue}", "click saveBn", "click saveBn", "wait 500");
 
