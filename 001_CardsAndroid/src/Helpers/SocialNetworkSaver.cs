@@ -41,12 +41,15 @@ namespace CardsAndroid.Helpers
             databaseMethodsClearNetwork();
             foreach (var item in socialNetworks)
             {
-                // Matches by Id; a server network with no local model makes Find return null and
-                // the next line throws.
+                // Matches by Id; a server network with no local model updates no model but is
+                // still stored.
                 var socialNetworksModel = socialNetworksModels.Find((SocialNetworkModel x) => item.Id == x.Id);                
                 // Set even when empty, so a cleared link on the server also clears the local
                 // model.
-                socialNetworksModel.UsersUrl = item.ContactUrl;
+                if (socialNetworksModel != null)
+                {
+                    socialNetworksModel.UsersUrl = item.ContactUrl;
+                }
                 if (!string.IsNullOrEmpty(item.ContactUrl))
                 {
                     databaseMethodsInsertNetwork(new ApiSocialNetworkModel
