@@ -98,7 +98,7 @@ namespace CardsAndroid.Helpers
                 fileFormat = ".jpeg";
             }
 
-            var bitmap = GetBitmapByArray(imageBytes, imageFormat);
+            var bitmap = imageBytes != null ? GetBitmapByArray(imageBytes, imageFormat) : null;
 
                 
             
