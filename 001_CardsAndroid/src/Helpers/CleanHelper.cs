@@ -20,7 +20,7 @@ namespace CardsAndroid.Helpers
 				await _nativeMethods.RemovePersonalImages();
 				await _nativeMethods.RemoveLogo();
 				await _nativeMethods.RemoveContactImages();
-			});
+			}).Unwrap();
 
 			_databaseMethods.CleanPersonalNetworksTable();
             _databaseMethods.CleanCompanyNetworksTable();
