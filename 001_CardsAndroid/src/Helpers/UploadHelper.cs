@@ -79,6 +79,7 @@ namespace CardsAndroid.Helpers
                         };
                     }
 
+                    item.Id = idResponse.Id;
                     idsTemp.Add(idResponse.Id);
                 }
             }
@@ -116,6 +117,7 @@ namespace CardsAndroid.Helpers
                     };
                 }
 
+                image.Id = idResponse.Id;
                 result.LogoId = idResponse.Id;
             }
 
