@@ -130,7 +130,7 @@ namespace CardsAndroid.Helpers
 
                 var matrix = SKMatrix.MakeScale(scaleCoefficient, scaleCoefficient);
 
-                var bitmap = new SKBitmap((int) (sourceWidth * scaleCoefficient),
+                using var bitmap = new SKBitmap((int) (sourceWidth * scaleCoefficient),
                     (int) (sourceHeight * scaleCoefficient));
 
                 using (var canvas = new SKCanvas(bitmap))
@@ -146,6 +146,7 @@ namespace CardsAndroid.Helpers
         {
             // Encode defaults to PNG; the encoded bytes are decoded again by Android to get a
             // platform Bitmap.
+            using (image)
             using (var data = image.Encode())
             using (var stream = data.AsStream())
             {
