@@ -25,13 +25,14 @@ namespace CardsAndroid.Helpers
                 return;
             }
 
-            if (string.IsNullOrWhiteSpace(input) && !Regex.IsMatch(input, @"[^\d]"))
+            if (string.IsNullOrWhiteSpace(input) || !Regex.IsMatch(input, @"[^\d]"))
             {
                 return;
             }
 
             input = PhoneValidator.DeleteNotDigitChars(input);
-            editText.Text.Insert(0, input);
+            editText.Text = input;
+            editText.SetSelection(editText.Text.Length);
         }
 
         public static void OnPhoneChanged(EditText editText, string input)
