@@ -141,12 +141,13 @@ namespace CardsAndroid.Adapters
                     case Resource.Id.itemChangePersonalImage:
                         {
                             // The spinner replaces the image while the bitmap is exported to a URI
-                            // for the crop screen.
-                            _personalImageViewHolder.ActivityIndicator.Visibility = ViewStates.Visible;
-                            _personalImageViewHolder.ImageIv.Visibility = ViewStates.Gone;
+                            // for the crop screen, on the tapped tile (view is its image).
+                            var activityIndicator = ((View)view.Parent).FindViewById<ProgressBar>(Resource.Id.activityIndicator);
+                            activityIndicator.Visibility = ViewStates.Visible;
+                            view.Visibility = ViewStates.Gone;
                             var uri = await _nativeMethods.ExportBitmapAndGetUri(Photos[position]);
-                            _personalImageViewHolder.ActivityIndicator.Visibility = ViewStates.Gone;
-                            _personalImageViewHolder.ImageIv.Visibility = ViewStates.Visible;
+                            activityIndicator.Visibility = ViewStates.Gone;
+                            view.Visibility = ViewStates.Visible;
                             if (_context is IImageCropableActivity activity)
                             {
                                 // The position is passed so the cropped result can replace the
