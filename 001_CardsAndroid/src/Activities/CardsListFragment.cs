@@ -810,9 +810,9 @@ namespace CardsAndroid.Activities
 
             try
             {
-                // On API levels above 26 the image is saved through MediaStore into DCIM/TalnoLor.
-                // Older versions write straight to the public DCIM folder.
-                if ((int)Build.VERSION.SdkInt > 26)
+                // From API level 29, which has the relative-path column, the image is saved through
+                // MediaStore into DCIM/TalnoLor. Older versions write straight to the public DCIM folder.
+                if ((int)Build.VERSION.SdkInt >= 29)
                 {
                     SaveQrHigherVersion(bitmap, name);
                 }
@@ -860,19 +860,18 @@ namespace CardsAndroid.Activities
 
             var file = new Java.IO.File(path, "TalnoLor " + name + ".jpg");
 
-            // The scan is requested before the file is written. The media scanner may therefore
-            // index the file before it has any content.
+            using (var stream = new FileStream(file.ToString(), FileMode.Create))
+            {
+                bitmap.Compress(Bitmap.CompressFormat.Jpeg, 95, stream);
+            }
+
+            // The scan is requested after the file is written, so the media scanner indexes the
+            // finished image.
             Android.Media.MediaScannerConnection.ScanFile(Activity, new[] { file.ToString() }, new[]
             {
                 "image/jpeg",
                 "image/png",
             }, null);
-
-
-            using (var stream = new FileStream(file.ToString(), FileMode.Create))
-            {
-                bitmap.Compress(Bitmap.CompressFormat.Jpeg, 95, stream);
-            }
         }
 
         private async Task InitializeCards()

@@ -155,7 +155,10 @@ namespace DeviceStandIn
             var id = System.Threading.Interlocked.Increment(ref _inserted);
             if (url.ToString().Contains("media"))
             {
-                values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.RelativePath, out var rel);
+                // The relative-path column exists from API level 29 (Q) on.
+                if (values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.RelativePath, out var rel)
+                    && Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.Q)
+                    throw new ArgumentException("Unknown column " + Android.Provider.MediaStore.IMediaColumns.RelativePath);
                 values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.DisplayName, out var name);
                 values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.MimeType, out var mime);
                 var file = Path.Combine(Folder((rel as string ?? "DCIM").Trim('/')).Path, name as string ?? $"image{id}");

@@ -234,7 +234,8 @@ namespace Android.OS
 
         public static class VERSION
         {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.UpsideDownCake;
+            /// <summary>The device's API level (a test may set an older one).</summary>
+            public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.UpsideDownCake;
             public static string Release => "14";
         }
     }

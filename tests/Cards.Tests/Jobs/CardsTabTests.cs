@@ -122,6 +122,15 @@ namespace Cards.Tests.Jobs
             var pixels = bitmap.Copy(SKColorType.Rgba8888).Bytes;
             var qr = new BarcodeReaderGeneric().Decode(new RGBLuminanceSource(pixels, bitmap.Width, bitmap.Height, RGBLuminanceSource.BitmapFormat.RGBA32));
             Assert.Equal(CardUrl(h), qr?.Text);
+
+            // API level 28 has no relative-path column: the picture is written to the DCIM folder itself.
+            File.Delete(saved);
+            h.Run("quit");
+            h.Launch();
+            Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
+            try { Assert.Contains("[gallery] saved " + saved, h.Run("click show_qr_ll", "click save_qr_bn")); }
+            finally { Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.UpsideDownCake; }
+            Assert.True(new FileInfo(saved).Length > 0);
         }
 
         [Fact]
