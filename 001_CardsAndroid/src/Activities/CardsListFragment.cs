@@ -507,11 +507,12 @@ namespace CardsAndroid.Activities
 
             _headerTv.Text = CardNames[0];
 
-            // A card that was just created but is not downloaded yet is put into the names list in
-            // second place. This lets the header show it before the next sync.
+            // A card that was just created but is not downloaded yet is put at the end of the names
+            // list, after the cached cards the adapter shows, so each shown card keeps its own name
+            // in the header while the new name still counts as taken until the next sync.
             if (ShowWeHaveNotDownloadedCard && !string.IsNullOrEmpty(JustCreatedCardName))
             {
-                CardNames.Insert(1, JustCreatedCardName);
+                CardNames.Add(JustCreatedCardName);
                 _cardsCount++;
             }
 

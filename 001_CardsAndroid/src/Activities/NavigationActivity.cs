@@ -52,7 +52,8 @@ namespace CardsAndroid.Activities
         private void AddFragmentMain(Bundle savedInstanceState)
         {
             // A non-null bundle means the fragment manager restores the previous fragments itself,
-            // so the list is added only on a first launch to avoid stacking a second copy.
+            // so the list is added (and the cards tab recorded as the current page) only on a
+            // first launch to avoid stacking a second copy.
             if (savedInstanceState is null)
             {
                 FirebaseAnalyticsHelper.LogEvent("open_main_screen_from_fragment");
@@ -62,6 +63,7 @@ namespace CardsAndroid.Activities
                 fragmentTransaction.AddToBackStack(null);
                 fragmentTransaction.Add(Resource.Id.container, fragment);
                 fragmentTransaction.Commit();
+                _currentPage = Resource.Id.cards;
             }
         }
 

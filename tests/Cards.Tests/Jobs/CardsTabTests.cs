@@ -85,6 +85,36 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
+        public async Task BrowseOwnCards_OfflineRightAfterACardWasCreated_EachShownCardKeepsItsName()
+        {
+            await using var h = await WithCards("Work", "Home");
+            h.Launch();
+            h.Run("wait 2500", "quit");
+            // What the creating screen leaves for a card the server has not sent yet.
+            CardsListFragment.JustCreatedCardName = "Second";
+            CardsListFragment.ShowWeHaveNotDownloadedCard = true;
+            try
+            {
+                Device.IsConnected = false;
+                h.Launch();
+                Assert.Contains("#header_tv TextView \"Home\"", h.Run("item qr_views_rv 1", "wait 200"));
+            }
+            finally
+            {
+                CardsListFragment.ShowWeHaveNotDownloadedCard = false;
+            }
+        }
+
+        [Fact]
+        public async Task BrowseOwnCards_BackOnTheCardsTab_SendsTheAppToTheBackground()
+        {
+            await using var h = await WithCards("Work");
+            h.Launch();
+
+            Assert.Contains("[activity] (background)", h.Run("back"));
+        }
+
+        [Fact]
         public async Task BrowseOwnCards_WithoutCards_OpensMyCard()
         {
             await using var h = await WithCards();
