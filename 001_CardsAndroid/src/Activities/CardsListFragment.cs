@@ -684,6 +684,8 @@ namespace CardsAndroid.Activities
             catch (Exception ex)
             {
                 _logger.Error(ex, "Ошибка при десериализации визиток");
+                SnackbarHelper.CallSnackBar(_context, _headerTv, TranslationHelper.GetString("smthngWentWrong"));
+                return;
             }
 
             try
@@ -1101,8 +1103,8 @@ namespace CardsAndroid.Activities
                         _logger.Error(ex, "Set cardPhoto error");
                         // One failure here stops caching for all the remaining cards. Those cards
                         // then have no cache files, so the count check in FirstCheck starts a
-                        // redownload on the next resume.
-                        return;
+                        // redownload on the next resume; the ETag is still stored and the cards shown.
+                        break;
                     }
                 }
             }
@@ -1112,7 +1114,8 @@ namespace CardsAndroid.Activities
             }
 
             // The new ETag is stored only after the cache has been rebuilt. A later 304 response
-            // then means the cached files and the database rows match what the server sent.
+            // then means the database rows match what the server sent; missing cache files are
+            // caught by the count check in FirstCheck.
             _databaseMethods.InsertEtag(_httpService.ETagNew);
 
             await ShowCachedQRs();
