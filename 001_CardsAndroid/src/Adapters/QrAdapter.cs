@@ -37,7 +37,7 @@ namespace CardsAndroid.Adapters
             // built.
             CardsListFragment.CurrentPosition = position;
 
-            AndroidUri uri = AndroidUri.Parse(QrsList[position]?.Url);
+            AndroidUri uri = AndroidUri.Parse(QrsList[position]?.Url ?? string.Empty);
             string name = QrsList[position]?.Person?.FirstName;
             string surname = QrsList[position]?.Person?.LastName;
 
@@ -90,7 +90,8 @@ namespace CardsAndroid.Adapters
             else
             {
                 // The placeholder is set as the background, which is why the background is cleared
-                // at the start of every bind.
+                // at the start of every bind; a logo bitmap from an earlier card is cleared too.
+                qrViewHolder.CompanyLogoIv.SetImageBitmap(null);
                 qrViewHolder.CompanyLogoIv.SetBackgroundResource(Resource.Drawable.defaultCompanyLogoIc);
             }
 
@@ -114,12 +115,14 @@ namespace CardsAndroid.Adapters
         }
 
         /// <summary>
-        /// Sets the photo only when a bitmap exists. Otherwise the avatar view is not touched.
+        /// Sets the photo only when a bitmap exists. Otherwise the avatar view is cleared, so a
+        /// recycled holder does not keep an earlier card's photo.
         /// </summary>
         private static void SetPhoto(QrModelAndroid card, QrViewHolder qrViewHolder)
         {
             if (card?.PhotoImage?.Bitmap == null)
             {
+                qrViewHolder.AvatarOnCard.SetImageBitmap(null);
                 return;
             }
 
