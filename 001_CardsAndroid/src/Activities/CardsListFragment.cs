@@ -738,7 +738,8 @@ namespace CardsAndroid.Activities
                 // with the display density.
                 if (DeviceInfo.Version.Major >= 9 && !DisplayHelper.IsSmallDisplay())
                 {
-                    _recyclerView.AddItemDecoration(new PagerIndicatorDecoration(Activity));
+                    if (_recyclerView.ItemDecorationCount == 0)
+                        _recyclerView.AddItemDecoration(new PagerIndicatorDecoration(Activity));
                 }
                 else
                 {

@@ -25,10 +25,10 @@ namespace CardsAndroid.Helpers
         private const int Padding = 18;
 
         /// <summary>
-        /// Density is cast to int before multiplying, so at 2.625 the height is 16 × 2 = 32 px,
-        /// while the dot sizes use the full 2.625.
+        /// The product is cast to int, so at 2.625 the height is 16 × 2.625 = 42 px, matching the
+        /// dot sizes that use the full 2.625.
         /// </summary>
-        private readonly int _indicatorHeight = IndicatorHeight * (int) _dp;
+        private readonly int _indicatorHeight = (int) (IndicatorHeight * _dp);
 
         private readonly float _dotRadius = DotRadius * _dp;
         private readonly float _activeDotWidth = ActiveDotWidth * _dp;

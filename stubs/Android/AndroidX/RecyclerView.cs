@@ -50,6 +50,7 @@ namespace AndroidX.RecyclerView.Widget
 
         public LayoutManager GetLayoutManager() => _layout;
         public void AddItemDecoration(ItemDecoration decor) { _decorations.Add(decor); RequestItems(); }
+        public int ItemDecorationCount => _decorations.Count;
         public void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
         public RecycledViewPool GetRecycledViewPool() => _pool;
         public void SetItemViewCacheSize(int size) { }
