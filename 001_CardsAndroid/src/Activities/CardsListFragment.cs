@@ -507,11 +507,12 @@ namespace CardsAndroid.Activities
 
             _headerTv.Text = CardNames[0];
 
-            // A card that was just created but is not downloaded yet is put into the names list in
-            // second place. This lets the header show it before the next sync.
+            // A card that was just created but is not downloaded yet is put at the end of the names
+            // list, after the cached cards the adapter shows, so each shown card keeps its own name
+            // in the header while the new name still counts as taken until the next sync.
             if (ShowWeHaveNotDownloadedCard && !string.IsNullOrEmpty(JustCreatedCardName))
             {
-                CardNames.Insert(1, JustCreatedCardName);
+                CardNames.Add(JustCreatedCardName);
                 _cardsCount++;
             }
 
@@ -683,6 +684,8 @@ namespace CardsAndroid.Activities
             catch (Exception ex)
             {
                 _logger.Error(ex, "Ошибка при десериализации визиток");
+                SnackbarHelper.CallSnackBar(_context, _headerTv, TranslationHelper.GetString("smthngWentWrong"));
+                return;
             }
 
             try
@@ -735,7 +738,8 @@ namespace CardsAndroid.Activities
                 // with the display density.
                 if (DeviceInfo.Version.Major >= 9 && !DisplayHelper.IsSmallDisplay())
                 {
-                    _recyclerView.AddItemDecoration(new PagerIndicatorDecoration(Activity));
+                    if (_recyclerView.ItemDecorationCount == 0)
+                        _recyclerView.AddItemDecoration(new PagerIndicatorDecoration(Activity));
                 }
                 else
                 {
@@ -810,9 +814,9 @@ namespace CardsAndroid.Activities
 
             try
             {
-                // On API levels above 26 the image is saved through MediaStore into DCIM/TalnoLor.
-                // Older versions write straight to the public DCIM folder.
-                if ((int)Build.VERSION.SdkInt > 26)
+                // From API level 29, which has the relative-path column, the image is saved through
+                // MediaStore into DCIM/TalnoLor. Older versions write straight to the public DCIM folder.
+                if ((int)Build.VERSION.SdkInt >= 29)
                 {
                     SaveQrHigherVersion(bitmap, name);
                 }
@@ -860,19 +864,18 @@ namespace CardsAndroid.Activities
 
             var file = new Java.IO.File(path, "TalnoLor " + name + ".jpg");
 
-            // The scan is requested before the file is written. The media scanner may therefore
-            // index the file before it has any content.
+            using (var stream = new FileStream(file.ToString(), FileMode.Create))
+            {
+                bitmap.Compress(Bitmap.CompressFormat.Jpeg, 95, stream);
+            }
+
+            // The scan is requested after the file is written, so the media scanner indexes the
+            // finished image.
             Android.Media.MediaScannerConnection.ScanFile(Activity, new[] { file.ToString() }, new[]
             {
                 "image/jpeg",
                 "image/png",
             }, null);
-
-
-            using (var stream = new FileStream(file.ToString(), FileMode.Create))
-            {
-                bitmap.Compress(Bitmap.CompressFormat.Jpeg, 95, stream);
-            }
         }
 
         private async Task InitializeCards()
@@ -1101,8 +1104,8 @@ namespace CardsAndroid.Activities
                         _logger.Error(ex, "Set cardPhoto error");
                         // One failure here stops caching for all the remaining cards. Those cards
                         // then have no cache files, so the count check in FirstCheck starts a
-                        // redownload on the next resume.
-                        return;
+                        // redownload on the next resume; the ETag is still stored and the cards shown.
+                        break;
                     }
                 }
             }
@@ -1112,7 +1115,8 @@ namespace CardsAndroid.Activities
             }
 
             // The new ETag is stored only after the cache has been rebuilt. A later 304 response
-            // then means the cached files and the database rows match what the server sent.
+            // then means the database rows match what the server sent; missing cache files are
+            // caught by the count check in FirstCheck.
             _databaseMethods.InsertEtag(_httpService.ETagNew);
 
             await ShowCachedQRs();

@@ -85,6 +85,36 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
+        public async Task BrowseOwnCards_OfflineRightAfterACardWasCreated_EachShownCardKeepsItsName()
+        {
+            await using var h = await WithCards("Work", "Home");
+            h.Launch();
+            h.Run("wait 2500", "quit");
+            // What the creating screen leaves for a card the server has not sent yet.
+            CardsListFragment.JustCreatedCardName = "Second";
+            CardsListFragment.ShowWeHaveNotDownloadedCard = true;
+            try
+            {
+                Device.IsConnected = false;
+                h.Launch();
+                Assert.Contains("#header_tv TextView \"Home\"", h.Run("item qr_views_rv 1", "wait 200"));
+            }
+            finally
+            {
+                CardsListFragment.ShowWeHaveNotDownloadedCard = false;
+            }
+        }
+
+        [Fact]
+        public async Task BrowseOwnCards_BackOnTheCardsTab_SendsTheAppToTheBackground()
+        {
+            await using var h = await WithCards("Work");
+            h.Launch();
+
+            Assert.Contains("[activity] (background)", h.Run("back"));
+        }
+
+        [Fact]
         public async Task BrowseOwnCards_WithoutCards_OpensMyCard()
         {
             await using var h = await WithCards();
@@ -122,6 +152,15 @@ namespace Cards.Tests.Jobs
             var pixels = bitmap.Copy(SKColorType.Rgba8888).Bytes;
             var qr = new BarcodeReaderGeneric().Decode(new RGBLuminanceSource(pixels, bitmap.Width, bitmap.Height, RGBLuminanceSource.BitmapFormat.RGBA32));
             Assert.Equal(CardUrl(h), qr?.Text);
+
+            // API level 28 has no relative-path column: the picture is written to the DCIM folder itself.
+            File.Delete(saved);
+            h.Run("quit");
+            h.Launch();
+            Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
+            try { Assert.Contains("[gallery] saved " + saved, h.Run("click show_qr_ll", "click save_qr_bn")); }
+            finally { Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.UpsideDownCake; }
+            Assert.True(new FileInfo(saved).Length > 0);
         }
 
         [Fact]
