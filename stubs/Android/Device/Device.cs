@@ -45,7 +45,7 @@ namespace DeviceStandIn
         /// <summary>The device's own position, when it has one.</summary>
         public static (double Latitude, double Longitude)? Location { get; set; }
 
-        /// <summary>Features/apps this device lacks ("email", "dialer", "nfc", "torch", "contacts", "browser").</summary>
+        /// <summary>Features/apps this device lacks ("email", "dialer", "nfc", "torch", "contacts", "browser", "geocoder").</summary>
         public static HashSet<string> Missing { get; } = new HashSet<string>();
 
         public static bool Lacks(string feature) => Missing.Contains(feature);

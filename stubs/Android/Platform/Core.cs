@@ -59,6 +59,12 @@ namespace Java.IO
         }
         public override string ToString() => Path;
     }
+
+    /// <summary>An I/O failure reported by a platform service (the geocoder's "Service not Available").</summary>
+    public class IOException : System.Exception
+    {
+        public IOException(string message) : base(message) { }
+    }
 }
 
 namespace Java.Util

@@ -80,18 +80,22 @@ namespace Android.Locations
     {
         public Geocoder(Context context) { }
 
-        public IList<Address> GetFromLocation(double latitude, double longitude, int maxResults) =>
+        public IList<Address> GetFromLocation(double latitude, double longitude, int maxResults) => Device.Lacks("geocoder") ? throw NoService() :
             Device.Places.OrderBy(a => Math.Pow(a.Latitude - latitude, 2) + Math.Pow(a.Longitude - longitude, 2))
                 .Where(a => Math.Abs(a.Latitude - latitude) < 0.05 && Math.Abs(a.Longitude - longitude) < 0.05).Take(maxResults).ToList();
 
         /// <summary>The places that share the most words with the name (at least one), best first.</summary>
         public Task<IList<Address>> GetFromLocationNameAsync(string locationName, int maxResults)
         {
+            if (Device.Lacks("geocoder")) return Task.FromException<IList<Address>>(NoService());
             var words = (locationName ?? "").Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
             int Score(Address a) => words.Count(w => (" " + a.GetAddressLine(0).Replace(",", " ") + " ").Contains(" " + w + " ", StringComparison.OrdinalIgnoreCase));
             return Task.FromResult<IList<Address>>(Device.Places.Select(a => (a, score: Score(a))).Where(x => x.score > 0)
                 .OrderByDescending(x => x.score).Select(x => x.a).Take(maxResults).ToList());
         }
+
+        /// <summary>A device without a geocoder service behind it ("geocoder" in Device.Missing) answers as Android does.</summary>
+        static Java.IO.IOException NoService() => new Java.IO.IOException("Service not Available");
     }
 
     public class Criteria : Java.Lang.Object { }
