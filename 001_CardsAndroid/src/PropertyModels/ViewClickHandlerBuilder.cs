@@ -23,10 +23,9 @@ namespace CardsAndroid.PropertyModels
 
         public ViewClickHandlerBuilder Remove(View view)
         {
-            // Matches by the view's Tag, not by the view itself. Views sharing a tag, including a
-            // null tag, resolve to the first one added.
-            var removeClickHandler = _viewHandlers.Find(x => x.ClickableView.Tag == view.Tag);
-            removeClickHandler.Unbind();
+            // Matches by the view itself; a view with no pair leaves the list as it is.
+            var removeClickHandler = _viewHandlers.Find(x => x.ClickableView == view);
+            removeClickHandler?.Unbind();
             _viewHandlers.Remove(removeClickHandler);
             return this;
         }
