@@ -16,6 +16,7 @@ using Newtonsoft.Json;
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using static Android.Graphics.Typeface;
 
 namespace CardsAndroid.Activities
@@ -92,12 +93,14 @@ namespace CardsAndroid.Activities
 
         /// <summary>
         /// Handlers are detached on every pause and attached again on every resume, which keeps
-        /// each one subscribed exactly once.
+        /// each one subscribed exactly once. The edited fields are copied into the model, so the
+        /// fill on resume shows them again.
         /// </summary>
         protected override void OnPause()
         {
             base.OnPause();
             UnbindHandlers();
+            ApplyVariables();
         }
 
         private void BindHandlers()
@@ -136,11 +139,12 @@ namespace CardsAndroid.Activities
         private void OnMapAddressBnClick(object s, EventArgs e)
         {
             // City and detail address are joined with a space as the search text for the map; for
-            // example "Berlin" and "Main St 5" become "Berlin Main St 5".
+            // example "Berlin" and "Main St 5" become "Berlin Main St 5". The model keeps the detail
+            // address alone.
             ApplyVariables();
-            _locationModel.Address = _addressFields.CityEt.Text + " " + _addressFields.DetailAddressEt.Text;
+            var searchAddress = _addressFields.CityEt.Text + " " + _addressFields.DetailAddressEt.Text;
             var intent = new Intent(this, typeof(MapActivity));
-            intent.PutExtrasToMap(_locationModel.Longitude, _locationModel.Latitude, _locationModel.Address, _isCompany);
+            intent.PutExtrasToMap(_locationModel.Longitude, _locationModel.Latitude, searchAddress, _isCompany);
             StartActivityForResult(intent, 72003);
 
         }
@@ -165,8 +169,8 @@ namespace CardsAndroid.Activities
 
         private void FillFields()
         {
-            // This strips the city out of the stored address first, so the detail field does not
-            // show it twice.
+            // This strips a leading city out of the stored address first, so the detail field does
+            // not show it twice.
             FullAddressFill();
 
             if(!string.IsNullOrEmpty(_locationModel?.Country))
@@ -209,22 +213,22 @@ namespace CardsAndroid.Activities
         private void FullAddressFill()
         {
             // Nothing is removed when the address is blank, the city is empty, or the address does
-            // not contain the city.
-            if (string.IsNullOrWhiteSpace(_locationModel?.Address) || string.IsNullOrEmpty(_locationModel.City) || !_locationModel.Address.Contains(_locationModel.City))
+            // not start with the city and a space.
+            if (string.IsNullOrWhiteSpace(_locationModel?.Address) || string.IsNullOrEmpty(_locationModel.City) || !_locationModel.Address.StartsWith(_locationModel.City + " "))
             {
                 return;
             }
 
-            // Every occurrence of the city is removed and the surrounding spaces stay; for example
-            // "Berlin Main St 5" with city "Berlin" becomes " Main St 5".
-            _locationModel.Address = _locationModel.Address.Replace(_locationModel.City, "");
+            // Only the leading city and its space are removed, so a street named after the city
+            // keeps its name; for example "Berlin Main St 5" with city "Berlin" becomes "Main St 5".
+            _locationModel.Address = _locationModel.Address.Substring(_locationModel.City.Length + 1);
         }
 
-        private void ReverseValues()
+        private async void ReverseValues()
         {
-            // The geocoding is posted to the UI thread, so the model may not be updated yet when
-            // InitializeReverseValues copies it to the fields.
-            ReverseGeocodeToConsoleAsync();
+            // The geocoding is awaited, so InitializeReverseValues copies the updated model to the
+            // fields.
+            await ReverseGeocodeToConsoleAsync();
             InitializeReverseValues();
         }
 
@@ -255,22 +259,27 @@ namespace CardsAndroid.Activities
             }
         }
 
-        private void ReverseGeocodeToConsoleAsync()
+        private async Task ReverseGeocodeToConsoleAsync()
         {
-            RunOnUiThread(() =>
+            if (string.IsNullOrEmpty(_locationModel.Latitude) || string.IsNullOrEmpty(_locationModel.Longitude))
             {
-                if (string.IsNullOrEmpty(_locationModel.Latitude) || string.IsNullOrEmpty(_locationModel.Longitude))
-                {
-                    return;
-                }
+                return;
+            }
 
-                FormatCoordinates();
+            FormatCoordinates();
 
-                var addresses = GetAddressesFromCoordinates();
+            try
+            {
+                // The geocoder may wait on the network, so it runs off the UI thread.
+                var addresses = await Task.Run(GetAddressesFromCoordinates);
 
                 // Only one result is requested, so at most one address is written into the model.
                 addresses?.ToList().ForEach(WriteAddressToModel);
-            });
+            }
+            catch (Java.IO.IOException)
+            {
+                // Without the geocoder service the model is left as it is.
+            }
         }
 
         private void WriteAddressToModel(Address address)
