@@ -46,10 +46,10 @@ namespace CardsAndroid.Activities
     public class MapActivity : BaseActivity, IOnMapReadyCallback, GoogleMap.IOnMapLongClickListener
     {
         /// <summary>
-        /// Starts non-null so apply can read it before any fix. GeoLocation may later set it to
-        /// null.
+        /// Null until a fix, so apply before any fix returns no coordinates. GeoLocation may later
+        /// set it to null.
         /// </summary>
-        private Location _myPosition = new();
+        private Location _myPosition;
         private GoogleMap _map;
         private RelativeLayout _hintRl, _backRl;
         private Button _okBn, _neverShowBn, _centerPositionBn, _applyAddressBn;
@@ -98,12 +98,13 @@ namespace CardsAndroid.Activities
             base.OnResume();
             // With no connection the map is never requested and the click handlers are not bound.
             if (!ConnectionCheck(activity: this)) return;
-            // Reuses the fragment tagged "map" so a resume does not add a second map.
+            // Reuses the fragment tagged "map" so a resume does not add a second map. The map is
+            // asked for until it is ready, so a resume keeps its markers and the pending choice.
             var mapFragment
                 = FragmentManager?.FindFragmentByTag(tag: "map") is MapFragment mFragment
                     ? mFragment
                     : InitMapFragment();
-            mapFragment.GetMapAsync(callback: this);
+            if (_map is null) mapFragment.GetMapAsync(callback: this);
             InitElements();
             if (!bjd.GetShowMapHint())
             {
@@ -169,8 +170,18 @@ namespace CardsAndroid.Activities
             // A blank address leaves no work marker, and the camera stays where FindLocation left
             // it.
             if (string.IsNullOrWhiteSpace(value: address)) return;
-            var searchAddress = await new Android.Locations.Geocoder(context: this)
+            IList<Android.Locations.Address> searchAddress;
+            try
+            {
+                searchAddress = await new Android.Locations.Geocoder(context: this)
                                       .GetFromLocationNameAsync(locationName: address, maxResults: 1);
+            }
+            catch (Java.IO.IOException ioEx)
+            {
+                // Without the geocoder service or network no work marker is set.
+                _logger.Error(exception: ioEx, messageTemplate: "Ошибка геокодирования адреса");
+                return;
+            }
             // Map and marker calls are marshalled to the UI thread.
             RunOnUiThread(action:
                           () => searchAddress?.ToList().ForEach(action: SetWorkMarker));
@@ -413,6 +424,8 @@ namespace CardsAndroid.Activities
             RunOnUiThread(
                 action: () =>
                 {
+                    // Before the map is ready there is nothing to mark; OnMapReady locates again.
+                    if (_map is null) return;
                     var position = new LatLng(latitude: ToDouble(value: _myPosition.Latitude),
                                               longitude: ToDouble(value: _myPosition.Longitude));
                     _myMarker = new MarkerOptions();
