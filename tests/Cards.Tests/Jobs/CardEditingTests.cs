@@ -174,7 +174,11 @@ namespace Cards.Tests.Jobs
             var map = h.Console.Screen();
             Assert.Contains("pressed_icon 55.7512,37.5947", map);
             Assert.Contains("unpressed_marker 55.7575,37.613", map);
-            h.Run("longpress mapFragment 55.7513 37.5948", "click applyAddress");
+            h.Run("longpress mapFragment 55.7513 37.5948");
+            // The map is left for another screen and come back to: its markers and the chosen point stay.
+            UiThread.Invoke(() => Device.CurrentActivity.StartActivity(typeof(AboutActivity)));
+            Assert.Contains("markers: pressed_icon 55.7512,37.5947; unpressed_marker 55.7513,37.5948", h.Run("wait 100", "back", "screen"));
+            h.Run("click applyAddress");
             Assert.Contains("Replace the address with the one of the marked point?", Device.OpenDialog?.Message);
             Assert.Contains("#detailAddressEt EditText \"Arbat 10\"", h.Run("dialog negative"));
             h.Run("click confirmAdressBn");
@@ -183,6 +187,53 @@ namespace Cards.Tests.Jobs
             h.Run("click saveBn", "click saveBn", "wait 500");
             var location = (await http.CardListGetAsync()).Single().Person.Location;
             Assert.Equal(("Arbat 10", "55.7513", "37.5948"), (location.Address, location.Latitude, location.Longitude));
+        }
+
+        [Fact]
+        public async Task J14_J15_AddressKeepsStreetAndEdits_MapWithoutAFixGivesNoCoordinates()
+        {
+            var (h, _) = await Start("Work");
+            await using var __ = h;
+            h.Run("click edit_card_ll", "click personalDataBn", "click addressBn", "type cityEt Kazan", "type detailAddressEt Kazanskaya 5",
+                "click confirmAdressBn", "click addressBn");
+            Assert.Contains("#detailAddressEt EditText \"Kazanskaya 5\"", h.Console.Screen());
+            h.Run("type detailAddressEt Kazanskaya 7");
+            UiThread.Invoke(() => Device.CurrentActivity.StartActivity(typeof(AboutActivity)));
+            Assert.Contains("#detailAddressEt EditText \"Kazanskaya 7\"", h.Run("wait 100", "back", "screen"));
+
+            // Without the location permission and without a marker, the map's confirm brings back no coordinates.
+            Device.Denied.UnionWith(new[] { "android.permission.ACCESS_FINE_LOCATION", "android.permission.ACCESS_COARSE_LOCATION" });
+            h.Run("click mapAddressBn", "click applyAddress", "dialog positive");
+            Assert.Contains("#coordsEt EditText \"\"", h.Console.Screen());
+        }
+
+        [Fact]
+        public async Task J14_J15_MapWithoutGeocoder_OrCentredBeforeItIsReady_DoesNotCrash()
+        {
+            var (h, _) = await Start("Work", places: "[{\"country\":\"Russia\",\"region\":\"Moscow\",\"city\":\"Moscow\",\"street\":\"Arbat\"," +
+                "\"house\":\"10\",\"postalCode\":\"119002\",\"latitude\":55.7512,\"longitude\":37.5947,\"here\":true}]");
+            await using var __ = h;
+            Exception crashed = null;
+            var crash = UiThread.Crash;
+            UiThread.Crash = e => { crashed ??= e; crash(e); };
+            try
+            {
+                Device.Missing.Add("geocoder");
+                h.Run("click edit_card_ll", "click personalDataBn", "click addressBn", "type detailAddressEt Tverskaya 7");
+                // The centre button is tapped twice while the map is still on its way.
+                UiThread.Invoke(() =>
+                {
+                    Device.CurrentActivity.FindViewById(Resource.Id.mapAddressBn).PerformClick();
+                    for (var i = 0; i < 2; i++) Device.Post(() => Device.CurrentActivity.FindViewById(Resource.Id.centerPositionBn).PerformClick());
+                });
+                Assert.Contains("markers: pressed_icon 55.7512,37.5947\"", h.Run("wait 100", "screen"));
+                h.Run("longpress mapFragment 55.7513 37.5948", "click applyAddress", "dialog negative");
+                var screen = h.Console.Screen();
+                Assert.Contains("#detailAddressEt EditText \"Tverskaya 7\"", screen);
+                Assert.Contains("#coordsEt EditText \"N55.7513 E37.5948\"", screen);
+            }
+            finally { UiThread.Crash = crash; }
+            Assert.Null(crashed);
         }
     }
 }
