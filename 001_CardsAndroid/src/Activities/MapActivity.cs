@@ -99,12 +99,14 @@ namespace CardsAndroid.Activities
             // With no connection the map is never requested and the click handlers are not bound.
             if (!ConnectionCheck(activity: this)) return;
             // Reuses the fragment tagged "map" so a resume does not add a second map. The map is
-            // asked for until it is ready, so a resume keeps its markers and the pending choice.
+            // asked for until it is ready, so a resume keeps its markers and the pending choice;
+            // a ready map without a fix (e.g. back from the location settings) looks it up again.
             var mapFragment
                 = FragmentManager?.FindFragmentByTag(tag: "map") is MapFragment mFragment
                     ? mFragment
                     : InitMapFragment();
             if (_map is null) mapFragment.GetMapAsync(callback: this);
+            else if (_userMarker is null && !_userDeclinedPermission) _ = FindLocation();
             InitElements();
             if (!bjd.GetShowMapHint())
             {

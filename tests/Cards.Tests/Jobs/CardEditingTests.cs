@@ -197,7 +197,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J14_J15_AddressKeepsStreetAndEdits_MapWithoutAFixGivesNoCoordinates()
+        public async Task J14_J15_AddressKeepsStreetAndEdits_MapWithoutAFixGivesNoCoordinates_LocatesOnReturnFromSettings()
         {
             var (h, _) = await Start("Work");
             await using var __ = h;
@@ -212,6 +212,15 @@ namespace Cards.Tests.Jobs
             Device.Denied.UnionWith(new[] { "android.permission.ACCESS_FINE_LOCATION", "android.permission.ACCESS_COARSE_LOCATION" });
             h.Run("click mapAddressBn", "click applyAddress", "dialog positive");
             Assert.Contains("#coordsEt EditText \"\"", h.Console.Screen());
+
+            // Location services off: "yes" opens their settings; switched on there, the map finds the position on return.
+            Device.Denied.Clear();
+            Assert.Contains("[settings] android.settings.LOCATION_SOURCE_SETTINGS", h.Run("click mapAddressBn", "dialog negative"));
+            File.WriteAllText(Path.Combine(h.DataDir, "places.json"), "[{\"country\":\"Russia\",\"city\":\"Kazan\",\"street\":\"Bauman\"," +
+                "\"house\":\"1\",\"latitude\":55.79,\"longitude\":49.12,\"here\":true}]");
+            Device.LoadPlaces();
+            UiThread.Invoke(() => Device.CurrentActivity.StartActivity(typeof(AboutActivity)));
+            Assert.Contains("markers: pressed_icon 55.79,49.12", h.Run("wait 100", "back", "screen"));
         }
 
         [Fact]
