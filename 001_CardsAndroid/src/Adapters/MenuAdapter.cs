@@ -32,6 +32,8 @@ namespace CardsAndroid.Adapters
             _menuViewHolder.MenuIv.SetBackgroundResource(_menuItems[position].Image);
             _menuViewHolder.MenuIv.Visibility = ViewStates.Visible;
             _menuViewHolder.MenuTv.SetTypeface(_tf, TypefaceStyle.Normal);
+            // A recycled row still holds the click of the item it showed before.
+            foreach (var menuItem in _menuItems) _menuViewHolder.MenuRl.Click -= menuItem.OnClick;
             _menuViewHolder.MenuRl.Click += _menuItems[position].OnClick;
 
             // A null Color leaves the text color the view already has.

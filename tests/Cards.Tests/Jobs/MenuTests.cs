@@ -1,9 +1,12 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
+using AndroidX.RecyclerView.Widget;
 using Cards.Tests.App;
 using CardsAndroid.Activities;
+using CardsAndroid.ViewHolders;
 using CardsPCL.Database;
 using CardsServer;
 using CommonServiceLocator;
@@ -91,6 +94,27 @@ namespace Cards.Tests.Jobs
             var id = app.Server.App.Services.GetRequiredService<Store>().AccountByEmail("anna@example.com").Id;
 
             Assert.Contains($"[share] https://cardsapp.example/invite?ref={id}", app.Run(Row(Friend)));
+        }
+
+        [Fact]
+        public async Task RecycledRow_RunsOnlyTheItemItShowsNow()
+        {
+            await using var app = await OnMenu();
+            var printed = Device.Printed.Count;
+
+            UiThread.Invoke(() =>
+            {
+                // What the list does when a scrolled-away row comes back as another item.
+                var list = Device.CurrentActivity.FindViewById<RecyclerView>(CardsAndroid.Resource.Id.rvMenu);
+                var row = (MenuViewHolder)list.GetAdapter().OnCreateViewHolder(list, 0);
+                list.GetAdapter().OnBindViewHolder(row, Friend);
+                list.GetAdapter().OnBindViewHolder(row, Shop);
+                row.MenuRl.PerformClick();
+            });
+
+            var tapped = Device.Printed.Skip(printed).ToList();
+            Assert.Contains("[browser] https://cardsapp.example/shop?utm_source=app_shop_menu", tapped);
+            Assert.DoesNotContain(tapped, l => l.StartsWith("[share]"));
         }
 
         [Fact]
