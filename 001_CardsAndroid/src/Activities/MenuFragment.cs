@@ -56,10 +56,10 @@ namespace CardsAndroid.Activities
             InitElements(_view);
 		}
 
-		public override void OnPause ()
+		public override void OnStop ()
 		{
-			base.OnPause ();
-            // Detached on pause and attached again by InitElements in OnStart when the fragment
+			base.OnStop ();
+            // Detached on stop and attached again by InitElements in OnStart when the fragment
             // comes back.
             _includeAdv.Click -= AdvInMenuClick;
         }

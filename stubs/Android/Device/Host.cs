@@ -158,6 +158,20 @@ namespace DeviceStandIn
             Device.Output?.Invoke("[activity] (background)");
         }
 
+        /// <summary>
+        /// A translucent screen of the system (a chooser, a dialog-style activity) opens over the app and
+        /// closes: the top activity pauses and resumes without stopping.
+        /// </summary>
+        public static void PauseAndResume()
+        {
+            var top = Activities.LastOrDefault();
+            if (top == null || !top.Resumed) return;
+            top.Resumed = false;
+            Safely(top.PerformPause);
+            Safely(top.PerformResume);
+            top.Resumed = true;
+        }
+
         /// <summary>Activity.OnBackPressed's default: finish the activity.</summary>
         internal static void Back(Activity activity) => activity.Finish();
 

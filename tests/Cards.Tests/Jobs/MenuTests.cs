@@ -88,12 +88,17 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task InviteFriend_SharesTheInviteWithTheUserId()
+        public async Task InviteFriend_SharesTheInviteWithTheUserId_AndThePremiumBannerAnswersAfterTheChooser()
         {
             await using var app = await OnMenu();
             var id = app.Server.App.Services.GetRequiredService<Store>().AccountByEmail("anna@example.com").Id;
 
             Assert.Contains($"[share] https://cardsapp.example/invite?ref={id}", app.Run(Row(Friend)));
+
+            // The share chooser covered the menu and closed: the menu paused and resumed, never stopped.
+            UiThread.Invoke(Host.PauseAndResume);
+            app.Run("click includeAdv");
+            Assert.IsType<PremiumActivity>(Device.CurrentActivity);
         }
 
         [Fact]
