@@ -28,7 +28,7 @@ namespace CardsAndroid.Activities
         #region setup
 
         View _view;
-        readonly Android.Graphics.Typeface _tf = null;
+        Android.Graphics.Typeface _tf;
         View _includeAdv;
 
         public override View ProvideFragmentView(LayoutInflater inflater, ViewGroup parent, Bundle savedInstanceState)
@@ -69,7 +69,7 @@ namespace CardsAndroid.Activities
 
         void InitElements(View view)
         {
-            var tf = Android.Graphics.Typeface.CreateFromAsset(Activity.Assets, "FiraSansRegular.ttf");
+            _tf = Android.Graphics.Typeface.CreateFromAsset(Activity.Assets, "FiraSansRegular.ttf");
             
             var rvMenu = view.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(Resource.Id.rvMenu);
             var tvTitle = view.FindViewById<TextView>(Resource.Id.tvTitle);
@@ -77,14 +77,14 @@ namespace CardsAndroid.Activities
             InitAdvPremium(view);
 
             tvTitle.Text = TranslationHelper.GetString("menu");
-            tvTitle.SetTypeface(tf, Android.Graphics.TypefaceStyle.Normal);
+            tvTitle.SetTypeface(_tf, Android.Graphics.TypefaceStyle.Normal);
 
             var lm = new LinearLayoutManager(Activity, LinearLayoutManager.Vertical, false);
             rvMenu.SetLayoutManager(lm);
 
             var data = GetDefaultList();
 
-            var menuAdapter = new MenuAdapter(tf, data);
+            var menuAdapter = new MenuAdapter(_tf, data);
             rvMenu.SetAdapter(menuAdapter);
 
         }
