@@ -308,9 +308,13 @@ namespace CardsAndroid.Fragments
             }
             
             var accountId = await AuthorizeAndPrepareData();
-            // A null account means either the several-devices limit or an unreadable reply; the
-            // spinner stays until the next resume.
-            if (accountId == null) return;
+            // A null account means the several-devices limit, no answer or an empty reply; the
+            // buy button comes back.
+            if (accountId == null)
+            {
+                ResetUiAfterProcess();
+                return;
+            }
             var purchase = await MakePurchase(subId, accountId.Value, inAppBillingService);
 
             if (purchase != null)
@@ -379,8 +383,8 @@ namespace CardsAndroid.Fragments
         }
         
         /// <summary>
-        /// Returns null when the server answers "unauthorized" or the reply deserializes to null;
-        /// otherwise the account id from the reply.
+        /// Returns null when the server answers "unauthorized", does not answer, or the reply
+        /// deserializes to null; otherwise the account id from the reply.
         /// </summary>
         private async Task<int?> AuthorizeAndPrepareData()
         {
@@ -392,7 +396,7 @@ namespace CardsAndroid.Fragments
                 return null;
             }
 
-            var response = JsonConvert.DeserializeObject<AuthorizeRootObject>(authStatus);
+            var response = authStatus == null ? null : JsonConvert.DeserializeObject<AuthorizeRootObject>(authStatus);
             return response?.AccountID;
         }
         
@@ -419,7 +423,7 @@ namespace CardsAndroid.Fragments
         }
 
         /// <summary>
-        /// Only errors from sending the notification are rethrown; the purchase error itself is
+        /// Only errors from showing the error pop-up are rethrown; the purchase error itself is
         /// logged here and not rethrown.
         /// </summary>
         private async Task HandlePurchaseError(Exception e, string jsonObj, string productId)
@@ -605,9 +609,8 @@ namespace CardsAndroid.Fragments
  
         
         /// <summary>
-        /// Notifies the server about the failed subscription, then shows the error pop-up. Only
-        /// HttpServiceStatusCodeException is caught; other exceptions skip the pop-up and reach
-        /// HandlePurchaseError.
+        /// Notifies the server about the failed subscription, then shows the error pop-up. A
+        /// notification that fails, e.g. without a network, is logged and the pop-up still shows.
         /// </summary>
         private async Task SendEmail()
         {
@@ -617,7 +620,7 @@ namespace CardsAndroid.Fragments
             {
                 await _httpService.AccountActionsNotificationSendAsync(email, Preferences.Get("Udid", Guid.NewGuid().ToString()));
             }
-            catch (HttpServiceStatusCodeException ex)
+            catch (Exception ex)
             {
                 _logger.Error(ex, "Возникла ошибка при попытке отправить письмо про подписки");
             }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cards.Tests.App;
 using CardsAndroid.Activities;
+using CardsPCL.Database;
 using CardsServer;
 using DeviceStandIn;
 using Microsoft.Extensions.DependencyInjection;
@@ -82,6 +83,25 @@ namespace Cards.Tests.Jobs
             Assert.Contains($"[mail] to={Email} subject=Subscription notification", File.ReadAllText(Path.Combine(_app.Server.Dir, "outbox.txt")));
             Assert.Empty(Server.S.Accounts.Single().Paid);
             Assert.Empty(Server.S.SubscribeRequests);
+        }
+
+        [Fact]
+        public async Task BuyPremium_NoticeCannotBeSentOrServerUnreachable_NoCrashAndTheBuyButtonComesBack()
+        {
+            await OpenPremium();
+            // The store refuses, and the failure notice cannot go out: the account's e-mail is not stored yet.
+            new DatabaseMethods().InsertAccountEmail(null);
+
+            var printed = _app.Run("click premButton", "screen");
+            Assert.DoesNotContain("[crash]", printed);
+            Assert.Contains("#layoutIAPHead TextView \"The purchase did not go through\"", printed);
+            Assert.Contains("#premButton Button \"Try for free\"", printed);
+
+            await _app.Server.App.StopAsync();
+            printed = _app.Run("click layoutIAPButton", "click premButton", "screen");
+            Assert.DoesNotContain("[crash]", printed);
+            Assert.Contains("#premButton Button \"Try for free\"", printed);
+            Assert.DoesNotContain("#progressBar", printed);
         }
 
         [Fact]
