@@ -413,9 +413,14 @@ namespace CardsAndroid.Fragments
             {
                 return await inAppBillingService.PurchaseSubscription(productId, base64JsonObj);
             }
+            catch (InAppBillingPurchaseException exception) when (exception.PurchaseError == PurchaseError.UserCancelled)
+            {
+                // The user closed the store's dialog: no error to report.
+                return null;
+            }
             catch (Exception exception)
             {
-                // A failed or cancelled purchase returns null, so nothing is sent to the server
+                // A failed purchase returns null, so nothing is sent to the server
                 // and the UI is reset by the caller.
                 await HandlePurchaseError(exception, jsonObj, productId);
                 return null;
