@@ -53,8 +53,8 @@ namespace CardsAndroid.Helpers
 
             var parameters = _cameraModel.Camera.GetParameters();
             var flashModes = parameters.SupportedFlashModes;
-            if (flashModes == null) return; // a camera without a flash lists no modes
-            parameters.FlashMode = _cameraModel.IsTorch ? flashModes[3] : flashModes[0];
+            if (flashModes == null || !flashModes.Contains(Camera.Parameters.FlashModeTorch)) return; // a camera without a torch lists no torch mode
+            parameters.FlashMode = _cameraModel.IsTorch ? Camera.Parameters.FlashModeTorch : Camera.Parameters.FlashModeOff;
             _cameraModel.Camera.SetParameters(parameters);
         }
 

@@ -82,6 +82,9 @@ namespace DeviceStandIn
         /// <summary>Whether the torch is on.</summary>
         public static bool Torch { get; set; }
 
+        /// <summary>The flash modes the camera lists, in its order (cameras differ); null: off, auto, on, torch.</summary>
+        public static string[] FlashModes { get; set; }
+
         /// <summary>Permissions the user refuses (every other one is granted when asked).</summary>
         public static HashSet<string> Denied { get; } = new HashSet<string>();
 

@@ -54,7 +54,7 @@ namespace Android.Hardware
         {
             public const string FlashModeTorch = "torch", FlashModeOff = "off", FlashModeAuto = "auto", FlashModeOn = "on";
             public IList<Size> SupportedPictureSizes { get; } = new List<Size> { new Size(1920, 1080), new Size(1280, 720), new Size(640, 480) };
-            public IList<string> SupportedFlashModes => Device.Lacks("torch") ? null : new List<string> { FlashModeOff, FlashModeAuto, FlashModeOn, FlashModeTorch }; // the order cameras report
+            public IList<string> SupportedFlashModes => Device.Lacks("torch") ? null : (Device.FlashModes ?? new[] { FlashModeOff, FlashModeAuto, FlashModeOn, FlashModeTorch }).ToList(); // the order many cameras report
             public string FlashMode { get; set; }
         }
     }

@@ -54,6 +54,19 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
+        public async Task Flash_OnACameraListingFewerModes_TurnsTheTorchOnAndOff()
+        {
+            var (app, _) = await OnStickerScreen();
+            await using var __ = app;
+            Device.FlashModes = new[] { "off", "torch" };
+
+            app.Run("click scanQrBn", "click btn_flash");
+            Assert.True(Device.Torch);
+            app.Run("click btn_flash");
+            Assert.False(Device.Torch);
+        }
+
+        [Fact]
         public async Task TouchNfcSticker_BindsItToTheCard()
         {
             var (app, cardId) = await OnStickerScreen();
