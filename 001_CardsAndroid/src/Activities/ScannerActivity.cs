@@ -74,8 +74,9 @@ namespace CardsAndroid.Activities
         public void ReceiveDetections(Detector.Detections detections)
         {
             SparseArray qrCodes = detections.DetectedItems;
-            // Frames with no code leave the scanner running.
-            if (qrCodes.Size() != 0)
+            // Frames with no code leave the scanner running; frames after the first code arrive
+            // while the activity is finishing and are dropped.
+            if (qrCodes.Size() != 0 && !IsFinishing)
             {
                 // Only the first detected code is used; any others in the same frame are ignored.
                 // Detections arrive off the UI thread, and the linking screen reads QrResult after

@@ -37,6 +37,7 @@ namespace Android.App
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         internal bool IsDestroyed;
         public bool IsTaskRoot => Host.IsTaskRoot(this);
+        public bool IsFinishing => Finishing;
 
         public Activity()
         {
