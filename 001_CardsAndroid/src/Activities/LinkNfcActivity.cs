@@ -82,6 +82,8 @@ namespace CardsAndroid.Activities
         {
             base.OnPause();
             UnbindHandlers();
+            // Foreground dispatch must end before the activity leaves the front; OnResume enables it again.
+            _nfcAdapter?.DisableForegroundDispatch(this);
         }
 
         protected override void OnNewIntent(Intent intent)
