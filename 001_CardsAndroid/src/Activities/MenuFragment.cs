@@ -28,7 +28,7 @@ namespace CardsAndroid.Activities
         #region setup
 
         View _view;
-        readonly Android.Graphics.Typeface _tf = null;
+        Android.Graphics.Typeface _tf;
         View _includeAdv;
 
         public override View ProvideFragmentView(LayoutInflater inflater, ViewGroup parent, Bundle savedInstanceState)
@@ -56,10 +56,10 @@ namespace CardsAndroid.Activities
             InitElements(_view);
 		}
 
-		public override void OnPause ()
+		public override void OnStop ()
 		{
-			base.OnPause ();
-            // Detached on pause and attached again by InitElements in OnStart when the fragment
+			base.OnStop ();
+            // Detached on stop and attached again by InitElements in OnStart when the fragment
             // comes back.
             _includeAdv.Click -= AdvInMenuClick;
         }
@@ -69,7 +69,7 @@ namespace CardsAndroid.Activities
 
         void InitElements(View view)
         {
-            var tf = Android.Graphics.Typeface.CreateFromAsset(Activity.Assets, "FiraSansRegular.ttf");
+            _tf = Android.Graphics.Typeface.CreateFromAsset(Activity.Assets, "FiraSansRegular.ttf");
             
             var rvMenu = view.FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(Resource.Id.rvMenu);
             var tvTitle = view.FindViewById<TextView>(Resource.Id.tvTitle);
@@ -77,14 +77,14 @@ namespace CardsAndroid.Activities
             InitAdvPremium(view);
 
             tvTitle.Text = TranslationHelper.GetString("menu");
-            tvTitle.SetTypeface(tf, Android.Graphics.TypefaceStyle.Normal);
+            tvTitle.SetTypeface(_tf, Android.Graphics.TypefaceStyle.Normal);
 
             var lm = new LinearLayoutManager(Activity, LinearLayoutManager.Vertical, false);
             rvMenu.SetLayoutManager(lm);
 
             var data = GetDefaultList();
 
-            var menuAdapter = new MenuAdapter(tf, data);
+            var menuAdapter = new MenuAdapter(_tf, data);
             rvMenu.SetAdapter(menuAdapter);
 
         }
@@ -334,9 +334,9 @@ namespace CardsAndroid.Activities
                 return;
             }
 
-            // A positive card allowance, or the prohibition feature flag, goes straight to card
-            // creation. The checks below only run when neither holds.
-            if (_subscriptionService.CardsRemaining > 0 || _subscriptionService.Features.IsProhibitionCorporateCardData)
+            // A positive card allowance goes straight to card creation, unless corporate card data
+            // is prohibited and the free card is already made. The checks below run otherwise.
+            if (_subscriptionService.CardsRemaining > 0 && (!_subscriptionService.Features.IsProhibitionCorporateCardData || !_subscriptionService.IsFreeCardCreated))
             {
                 Activity.StartActivity(typeof(CreatingCardActivity));
                 return;

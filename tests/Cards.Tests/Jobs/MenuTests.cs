@@ -1,9 +1,12 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
+using AndroidX.RecyclerView.Widget;
 using Cards.Tests.App;
 using CardsAndroid.Activities;
+using CardsAndroid.ViewHolders;
 using CardsPCL.Database;
 using CardsServer;
 using CommonServiceLocator;
@@ -21,16 +24,16 @@ namespace Cards.Tests.Jobs
     public class MenuTests
     {
         // Rows of a free or premium personal account, in the order the menu lists them.
-        private const int GetCard = 1, Corp = 2, Shop = 3, Friend = 4, Partner = 5, Settings = 7, Support = 8, About = 9, Enter = 10;
+        private const int CreateCard = 0, GetCard = 1, Corp = 2, Shop = 3, Friend = 4, Partner = 5, Settings = 7, Support = 8, About = 9, Enter = 10;
 
-        /// <summary>Anna signed in (optionally premium), the app on its menu tab.</summary>
-        private static async Task<AppHarness> OnMenu(bool premium = false)
+        /// <summary>Anna signed in (optionally premium, or on her company's subscription), the app on its menu tab.</summary>
+        private static async Task<AppHarness> OnMenu(bool premium = false, bool corporate = false)
         {
             var app = await AppHarness.Start();
-            if (premium)
+            if (premium || corporate)
             {
                 await app.Server.SignIn("anna@example.com");
-                app.Server.App.Services.GetRequiredService<Store>().GrantPaidSubscription("anna@example.com", 3, "Premium", DateTime.UtcNow.AddYears(1));
+                app.Server.App.Services.GetRequiredService<Store>().GrantPaidSubscription("anna@example.com", corporate ? 7 : 3, "Premium", DateTime.UtcNow.AddYears(1), corporate);
             }
             var (http, _) = await app.SignedIn("anna@example.com");
             await http.CardPostAsync(new PostCardModel { Name = "Work", Culture = "en-US", Person = new PersonModel { FirstName = "Anna" } });
@@ -85,12 +88,47 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task InviteFriend_SharesTheInviteWithTheUserId()
+        public async Task InviteFriend_SharesTheInviteWithTheUserId_AndThePremiumBannerAnswersAfterTheChooser()
         {
             await using var app = await OnMenu();
             var id = app.Server.App.Services.GetRequiredService<Store>().AccountByEmail("anna@example.com").Id;
 
             Assert.Contains($"[share] https://cardsapp.example/invite?ref={id}", app.Run(Row(Friend)));
+
+            // The share chooser covered the menu and closed: the menu paused and resumed, never stopped.
+            UiThread.Invoke(Host.PauseAndResume);
+            app.Run("click includeAdv");
+            Assert.IsType<PremiumActivity>(Device.CurrentActivity);
+        }
+
+        [Fact]
+        public async Task RecycledRow_RunsOnlyTheItemItShowsNow()
+        {
+            await using var app = await OnMenu();
+            var printed = Device.Printed.Count;
+
+            UiThread.Invoke(() =>
+            {
+                // What the list does when a scrolled-away row comes back as another item.
+                var list = Device.CurrentActivity.FindViewById<RecyclerView>(CardsAndroid.Resource.Id.rvMenu);
+                var row = (MenuViewHolder)list.GetAdapter().OnCreateViewHolder(list, 0);
+                list.GetAdapter().OnBindViewHolder(row, Friend);
+                list.GetAdapter().OnBindViewHolder(row, Shop);
+                row.MenuRl.PerformClick();
+            });
+
+            var tapped = Device.Printed.Skip(printed).ToList();
+            Assert.Contains("[browser] https://cardsapp.example/shop?utm_source=app_shop_menu", tapped);
+            Assert.DoesNotContain(tapped, l => l.StartsWith("[share]"));
+        }
+
+        [Fact]
+        public async Task CreateCard_CompanyProhibitsIt_SaysSoInsteadOfOpeningTheEditor()
+        {
+            await using var app = await OnMenu(corporate: true);
+
+            Assert.Contains("[toast] Your company does not allow creating cards.", app.Run(Row(CreateCard)));
+            Assert.IsType<NavigationActivity>(Device.CurrentActivity);
         }
 
         [Fact]
