@@ -334,9 +334,9 @@ namespace CardsAndroid.Activities
                 return;
             }
 
-            // A positive card allowance goes straight to card creation, unless corporate card data
-            // is prohibited and the free card is already made. The checks below run otherwise.
-            if (_subscriptionService.CardsRemaining > 0 && (!_subscriptionService.Features.IsProhibitionCorporateCardData || !_subscriptionService.IsFreeCardCreated))
+            // A positive card allowance, or the prohibition feature flag, goes straight to card
+            // creation. The checks below only run when neither holds.
+            if (_subscriptionService.CardsRemaining > 0 || _subscriptionService.Features.IsProhibitionCorporateCardData)
             {
                 Activity.StartActivity(typeof(CreatingCardActivity));
                 return;

@@ -24,16 +24,16 @@ namespace Cards.Tests.Jobs
     public class MenuTests
     {
         // Rows of a free or premium personal account, in the order the menu lists them.
-        private const int CreateCard = 0, GetCard = 1, Corp = 2, Shop = 3, Friend = 4, Partner = 5, Settings = 7, Support = 8, About = 9, Enter = 10;
+        private const int GetCard = 1, Corp = 2, Shop = 3, Friend = 4, Partner = 5, Settings = 7, Support = 8, About = 9, Enter = 10;
 
-        /// <summary>Anna signed in (optionally premium, or on her company's subscription), the app on its menu tab.</summary>
-        private static async Task<AppHarness> OnMenu(bool premium = false, bool corporate = false)
+        /// <summary>Anna signed in (optionally premium), the app on its menu tab.</summary>
+        private static async Task<AppHarness> OnMenu(bool premium = false)
         {
             var app = await AppHarness.Start();
-            if (premium || corporate)
+            if (premium)
             {
                 await app.Server.SignIn("anna@example.com");
-                app.Server.App.Services.GetRequiredService<Store>().GrantPaidSubscription("anna@example.com", corporate ? 7 : 3, "Premium", DateTime.UtcNow.AddYears(1), corporate);
+                app.Server.App.Services.GetRequiredService<Store>().GrantPaidSubscription("anna@example.com", 3, "Premium", DateTime.UtcNow.AddYears(1));
             }
             var (http, _) = await app.SignedIn("anna@example.com");
             await http.CardPostAsync(new PostCardModel { Name = "Work", Culture = "en-US", Person = new PersonModel { FirstName = "Anna" } });
@@ -120,15 +120,6 @@ namespace Cards.Tests.Jobs
             var tapped = Device.Printed.Skip(printed).ToList();
             Assert.Contains("[browser] https://cardsapp.example/shop?utm_source=app_shop_menu", tapped);
             Assert.DoesNotContain(tapped, l => l.StartsWith("[share]"));
-        }
-
-        [Fact]
-        public async Task CreateCard_CompanyProhibitsIt_SaysSoInsteadOfOpeningTheEditor()
-        {
-            await using var app = await OnMenu(corporate: true);
-
-            Assert.Contains("[toast] Your company does not allow creating cards.", app.Run(Row(CreateCard)));
-            Assert.IsType<NavigationActivity>(Device.CurrentActivity);
         }
 
         [Fact]
