@@ -28,8 +28,8 @@ namespace CardsPCL.Helper
         }
 
         /// <summary>
-        /// Only 409 Conflict produces a message. Any other status is logged and textAction is never
-        /// called.
+        /// 409 Conflict produces a message by its inner code; any other status gives the generic
+        /// message.
         /// </summary>
         public static void HandleHttpServiceStatusCodeException(
             HttpServiceStatusCodeException e,
@@ -57,6 +57,10 @@ namespace CardsPCL.Helper
                             textAction.Invoke(TranslationHelper.GetString("smthngWentWrong"));
                             break;
                     }
+            }
+            else
+            {
+                textAction.Invoke(TranslationHelper.GetString("smthngWentWrong"));
             }
         }
 
