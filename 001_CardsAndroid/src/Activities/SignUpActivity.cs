@@ -568,9 +568,9 @@ namespace CardsAndroid.Activities
                 s => Toast.MakeText(this, s, ToastLength.Short)?.Show(),
                 OnErrorFinallyAction);
 
-            // The button stays disabled after success or error handling. Only OnBackPressed
-            // re-enables it.
-            _nextButton.Clickable = false;
+            // The button stays disabled while the waiting overlay shows. A failure has already
+            // hidden it through OnBackPressed, which re-enabled the button for a retry.
+            _nextButton.Clickable = _waitingEmailView.RelativeLayout.Visibility != ViewStates.Visible;
         }
 
         /// <summary>
@@ -698,15 +698,17 @@ namespace CardsAndroid.Activities
             private async Task TryAuthorizeAsync(AccountVerificationModel accountVerificationModel)
             {
                 var authorizeRootObject = await _context._enterHelper.TryAuthorizeAsync(ShowDataAquisition, accountVerificationModel, _context._cancellationTokenSource.Token);
-                // Cancels the shared token once authorization returns, which stops any polling
-                // still tied to it.
-                _context._cancellationTokenSource.Cancel();
                 // If the activity was destroyed while waiting, the card is not created and nothing
-                // navigates.
+                // navigates. OnDestroy has already cancelled and disposed the token then.
                 if (!_context.Lifecycle.CurrentState.IsAtLeast(Lifecycle.State.Initialized))
                 {
                     return;
                 }
+                // Cancels the shared token once authorization returns, which stops any polling
+                // still tied to it, and puts a fresh one in its place for a later wait (Next or
+                // Resend after a failed card creation).
+                _context._cancellationTokenSource.Cancel();
+                _context._cancellationTokenSource = new CancellationTokenSource();
                 await AfterAuthorize(authorizeRootObject);
             }
 

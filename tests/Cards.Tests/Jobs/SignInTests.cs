@@ -119,6 +119,26 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
+        public async Task J03_CardCreationFailed_NextAgainFinishesTheSignUp()
+        {
+            await using var app = await AppHarness.Start();
+            app.Launch();
+            EnterEmail(app, "bob@example.com");
+            // Meanwhile the same e-mail signs up on another phone and uses its free card there.
+            await WithCard(await app.Server.SignIn("bob@example.com"));
+            app.Run("type surname_et Brown", "type name_et Bob", "click btn_next");
+            await OpenMailLink(app, "bob@example.com");
+            Assert.Contains(Toast("smthngWentWrong"), app.Run("wait 6000"));
+
+            // The other phone's card is gone, so pressing next again waits anew and creates this one.
+            lock (app.Server.App.Services.GetRequiredService<Store>().Sync)
+                ServerState(app).Cards.Clear();
+            app.Run("click btn_next", "wait 6000");
+            Assert.IsType<NavigationActivity>(Device.CurrentActivity);
+            Assert.Equal("Bob", (string)ServerState(app).Cards.Single().Data["Person"]["FirstName"]);
+        }
+
+        [Fact]
         public async Task J03_MissingNamesOrPositionWithoutCompany_AreRefusedBeforeAnyMail()
         {
             await using var app = await AppHarness.Start();
