@@ -67,6 +67,9 @@ namespace CardsAndroid.Activities
 
         private CancellationTokenSource _cancellationTokenSource;
 
+        private EventHandler _popUpOkClick;
+        private EventHandler _popUpBackClick;
+
         private bool _isFromOnboarding = false;
 
         /// <summary>
@@ -198,17 +201,24 @@ namespace CardsAndroid.Activities
 
             var okBn = FindViewById<Button>(Resource.Id.okBtn)!;
             okBn.Text = TranslationHelper.GetString("ok");
-            okBn.Click += (_, _) =>
+            // The popup can be shown again (e.g. after another denial), so the handlers of the
+            // earlier showing are removed first; else one tap would request once per showing.
+            okBn.Click -= _popUpOkClick;
+            _popUpOkClick = (_, _) =>
             {
                 popUp.Visibility = ViewStates.Gone;
                 showCameraAndImagePermissionAction();
             };
+            okBn.Click += _popUpOkClick;
 
-            FindViewById<RelativeLayout>(Resource.Id.backBn)!.Click += (_, _) =>
+            var popUpBackBn = FindViewById<RelativeLayout>(Resource.Id.backBn)!;
+            popUpBackBn.Click -= _popUpBackClick;
+            _popUpBackClick = (_, _) =>
             {
                 popUp.Visibility = ViewStates.Gone;
                 showCameraAndImagePermissionAction();
             };
+            popUpBackBn.Click += _popUpBackClick;
         }
 
         /// <summary>
@@ -468,8 +478,8 @@ namespace CardsAndroid.Activities
         {
             FindViewById<TextView>(Resource.Id.AgreeToAdvText)!.Text = TranslationHelper.GetString("regAgreeAdv");
             _checkbox = FindViewById<CheckBox>(Resource.Id.checkBoxForAdv)!;
-            // The checkbox only logs its changes here. Its value is read when Send calls
-            // TryVerificate.
+            // The checkbox only logs its changes here. Its value is read when Send or Resend
+            // calls TryVerificate.
             _checkbox.CheckedChange += (_, args) =>
             {
                 _firebaseAnalyticsWrapper.LogEvent("click_adv_checkbox_sign_up", "checkboxState", args.IsChecked.ToString(), true, false);
@@ -855,10 +865,18 @@ namespace CardsAndroid.Activities
             private async Task Resend()
             {
                 ShowActivityIndicator(true);
-                // A resend uses a fresh GUID and always passes false for the advertising consent,
-                // whatever the checkbox says.
-                var accountVerificationModel = await _context._enterHelper.TryVerificate(_emailTv.Text, Guid.NewGuid().ToString(), false);
-                ShowActivityIndicator(false);
+                AccountVerificationModel accountVerificationModel;
+                try
+                {
+                    // A resend uses a fresh GUID and passes the advertising consent the checkbox
+                    // shows, as Send does.
+                    accountVerificationModel = await _context._enterHelper.TryVerificate(_emailTv.Text, Guid.NewGuid().ToString(), _context._checkbox.Checked);
+                }
+                finally
+                {
+                    // A failed request hides the spinner too, so the resend button comes back.
+                    ShowActivityIndicator(false);
+                }
                 // Replaces the cached JWT, so a later Send waits on the newest link.
                 SignInCache.SetEnter(accountVerificationModel.ActionJwt, _context._onCardInfo.EmailTextView.Text?.Trim());
                 // Restarts the 60-second countdown before waiting again.
