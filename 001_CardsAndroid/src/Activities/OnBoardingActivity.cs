@@ -342,9 +342,9 @@ namespace CardsAndroid.Activities
 
         private void CheckboxOnCheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
         {
-            // Only changes the button's look; clicks still pass through CheckReadyToContinue,
-            // which re-checks the terms.
-            SetNextBnClickable(e.IsChecked);
+            // Only changes the button's look, mirroring EmailEditTextChange; clicks still pass
+            // through CheckReadyToContinue, which re-checks the email and the terms.
+            SetNextBnClickable(e.IsChecked && EmailValidator.IsValidEmail(_emailForm.Text));
         }
 
         private protected virtual async void SupportClick(object sender, EventArgs e)
