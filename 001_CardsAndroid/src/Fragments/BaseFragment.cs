@@ -101,7 +101,7 @@ namespace CardsAndroid.Fragments
             // When a rationale is due, showPopUp receives the request action. The popup must
             // invoke it, or no system request is made.
             if (ShouldShowRequestPermissionRationale(Manifest.Permission.Camera) ||
-                ShouldShowRequestPermissionRationale("android.permission-group.STORAGE") ||
+                ShouldShowRequestPermissionRationale(Manifest.Permission.ReadExternalStorage) ||
                 SdkUpperOrEquals(BuildVersionCodes.Tiramisu) && ShouldShowRequestPermissionRationale(Manifest.Permission.ReadMediaImages))
             {
                 showPopUp.Invoke(ShowCameraAndImagePermission);
@@ -123,10 +123,9 @@ namespace CardsAndroid.Fragments
 
             var permissionList = new List<string> { Manifest.Permission.Camera };
 
-            // Before API 32 the storage permissions are requested. From API 32 onward
-            // READ_MEDIA_IMAGES is requested instead, while the rationale checks test it only from
-            // API 33.
-            if (SdkLowerThen(BuildVersionCodes.SV2))
+            // Before API 33 the storage permissions are requested. From API 33 onward
+            // READ_MEDIA_IMAGES, which earlier levels do not know, is requested instead.
+            if (SdkLowerThen(BuildVersionCodes.Tiramisu))
             {
                 permissionList.Add(Manifest.Permission.WriteExternalStorage);
                 permissionList.Add(Manifest.Permission.ReadExternalStorage);
@@ -145,7 +144,7 @@ namespace CardsAndroid.Fragments
         /// </summary>
         private protected void RequestStoragePermission(Action showPopUp)
         {
-            if (ShouldShowRequestPermissionRationale("android.permission-group.STORAGE") ||
+            if (ShouldShowRequestPermissionRationale(Manifest.Permission.ReadExternalStorage) ||
                 SdkUpperOrEquals(BuildVersionCodes.Tiramisu) && ShouldShowRequestPermissionRationale(Manifest.Permission.ReadMediaImages))
             {
                 showPopUp.Invoke();
@@ -159,7 +158,7 @@ namespace CardsAndroid.Fragments
         {
             var permissionList = new List<string>();
 
-            if (SdkLowerThen(BuildVersionCodes.SV2))
+            if (SdkLowerThen(BuildVersionCodes.Tiramisu))
             {
                 permissionList.Add(Manifest.Permission.WriteExternalStorage);
                 permissionList.Add(Manifest.Permission.ReadExternalStorage);

@@ -88,12 +88,23 @@ namespace DeviceStandIn
         /// <summary>Permissions not granted yet (a test's switch): the app has to ask, and the user's grant then holds.</summary>
         public static HashSet<string> Ungranted { get; } = new HashSet<string>();
 
-        public static bool IsGranted(string permission) => !Denied.Contains(permission) && !Ungranted.Contains(permission);
+        /// <summary>The device's Android API level (Build.VERSION.SdkInt); a test may run the app on an older one.</summary>
+        public static Android.OS.BuildVersionCodes SdkInt { get; set; } = Android.OS.BuildVersionCodes.UpsideDownCake;
 
-        /// <summary>The user answers the system's permission request, shown (printed) only when one is not held: granted unless Denied holds it.</summary>
+        /// <summary>Permissions that came with a later API level: unknown to an older device, so never granted there.</summary>
+        static readonly Dictionary<string, Android.OS.BuildVersionCodes> AddedIn = new Dictionary<string, Android.OS.BuildVersionCodes>
+        {
+            ["android.permission.READ_MEDIA_IMAGES"] = Android.OS.BuildVersionCodes.Tiramisu,
+        };
+
+        static bool Known(string permission) => !AddedIn.TryGetValue(permission, out var level) || SdkInt >= level;
+
+        public static bool IsGranted(string permission) => Known(permission) && !Denied.Contains(permission) && !Ungranted.Contains(permission);
+
+        /// <summary>The user answers the system's permission request, shown (printed) only when one is not held: granted unless Denied holds it or the device does not know it.</summary>
         public static bool[] AnswerPermissions(string[] permissions)
         {
-            var answers = permissions.Select(p => !Denied.Contains(p)).ToArray();
+            var answers = permissions.Select(p => Known(p) && !Denied.Contains(p)).ToArray();
             if (!permissions.All(IsGranted))
                 Print("[permission] " + string.Join(", ", permissions) + (answers.All(a => a) ? " granted" : " denied"));
             Ungranted.ExceptWith(permissions.Where((p, i) => answers[i]));

@@ -234,7 +234,7 @@ namespace Android.OS
 
         public static class VERSION
         {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.UpsideDownCake;
+            public static BuildVersionCodes SdkInt => Device.SdkInt;
             public static string Release => "14";
         }
     }

@@ -58,6 +58,7 @@ namespace Cards.Tests.App
             Device.Missing.Clear();
             Device.Denied.Clear();
             Device.Ungranted.Clear();
+            Device.SdkInt = Android.OS.BuildVersionCodes.UpsideDownCake;
             Device.DataDir = _savedDataDir;
             await Server.DisposeAsync();
             try { Directory.Delete(DataDir, true); } catch (IOException) { }

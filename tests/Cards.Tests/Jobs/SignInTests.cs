@@ -2,6 +2,8 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Android;
+using Android.OS;
 using Cards.Tests.App;
 using Cards.Tests.Server;
 using CardsAndroid.Activities;
@@ -98,6 +100,9 @@ namespace Cards.Tests.Jobs
                 bitmap.Erase(SKColors.Teal);
                 File.WriteAllBytes(photo, bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
             }
+            // An API 32 phone that has not yet granted the camera and storage: the photo asks for them.
+            Device.SdkInt = BuildVersionCodes.SV2;
+            Device.Ungranted.UnionWith(new[] { Manifest.Permission.Camera, Manifest.Permission.ReadExternalStorage, Manifest.Permission.WriteExternalStorage });
             app.Launch();
             EnterEmail(app, "bob@example.com");
             Assert.IsType<SignUpActivity>(Device.CurrentActivity);

@@ -98,7 +98,7 @@ namespace CardsAndroid.Activities.Abstractions
             // When a rationale is due, showPopUp receives the request action. The popup must
             // invoke it, or no system request is made.
             if (ShouldShowRequestPermissionRationale(Manifest.Permission.Camera) ||
-                ShouldShowRequestPermissionRationale("android.permission-group.STORAGE") ||
+                ShouldShowRequestPermissionRationale(Manifest.Permission.ReadExternalStorage) ||
                 SdkUpperOrEquals(BuildVersionCodes.Tiramisu) && ShouldShowRequestPermissionRationale(Manifest.Permission.ReadMediaImages))
             {
                 showPopUp.Invoke(ShowCameraAndImagePermission);
@@ -118,7 +118,7 @@ namespace CardsAndroid.Activities.Abstractions
 
             var permissionList = new List<string> { Manifest.Permission.Camera };
 
-            if (SdkLowerThen(BuildVersionCodes.SV2))
+            if (SdkLowerThen(BuildVersionCodes.Tiramisu))
             {
                 permissionList.Add(Manifest.Permission.WriteExternalStorage);
                 permissionList.Add(Manifest.Permission.ReadExternalStorage);
@@ -135,7 +135,7 @@ namespace CardsAndroid.Activities.Abstractions
         {
             var permissionList = new List<string>();
 
-            if (SdkLowerThen(BuildVersionCodes.SV2))
+            if (SdkLowerThen(BuildVersionCodes.Tiramisu))
             {
                 permissionList.Add(Manifest.Permission.WriteExternalStorage);
                 permissionList.Add(Manifest.Permission.ReadExternalStorage);
