@@ -234,8 +234,7 @@ namespace Android.OS
 
         public static class VERSION
         {
-            /// <summary>The device's API level (a test may set an older one).</summary>
-            public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.UpsideDownCake;
+            public static BuildVersionCodes SdkInt => Device.SdkInt;
             public static string Release => "14";
         }
     }

@@ -59,6 +59,7 @@ namespace Cards.Tests.App
             Device.Denied.Clear();
             Device.Ungranted.Clear();
             Device.FlashModes = null;
+            Device.SdkInt = Android.OS.BuildVersionCodes.UpsideDownCake;
             Device.DataDir = _savedDataDir;
             await Server.DisposeAsync();
             try { Directory.Delete(DataDir, true); } catch (IOException) { }

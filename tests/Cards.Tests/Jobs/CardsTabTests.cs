@@ -157,9 +157,8 @@ namespace Cards.Tests.Jobs
             File.Delete(saved);
             h.Run("quit");
             h.Launch();
-            Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.P;
-            try { Assert.Contains("[gallery] saved " + saved, h.Run("click show_qr_ll", "click save_qr_bn")); }
-            finally { Android.OS.Build.VERSION.SdkInt = Android.OS.BuildVersionCodes.UpsideDownCake; }
+            Device.SdkInt = Android.OS.BuildVersionCodes.P;
+            Assert.Contains("[gallery] saved " + saved, h.Run("click show_qr_ll", "click save_qr_bn"));
             Assert.True(new FileInfo(saved).Length > 0);
         }
 

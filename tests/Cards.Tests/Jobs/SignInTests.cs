@@ -2,6 +2,8 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Android;
+using Android.OS;
 using Cards.Tests.App;
 using Cards.Tests.Server;
 using CardsAndroid.Activities;
@@ -98,6 +100,9 @@ namespace Cards.Tests.Jobs
                 bitmap.Erase(SKColors.Teal);
                 File.WriteAllBytes(photo, bitmap.Encode(SKEncodedImageFormat.Png, 100).ToArray());
             }
+            // An API 32 phone that has not yet granted the camera and storage: the photo asks for them.
+            Device.SdkInt = BuildVersionCodes.SV2;
+            Device.Ungranted.UnionWith(new[] { Manifest.Permission.Camera, Manifest.Permission.ReadExternalStorage, Manifest.Permission.WriteExternalStorage });
             app.Launch();
             EnterEmail(app, "bob@example.com");
             Assert.IsType<SignUpActivity>(Device.CurrentActivity);
@@ -116,6 +121,26 @@ namespace Cards.Tests.Jobs
             Assert.Equal(state.Attachments.Single().Id, (int)card["Attachments"][0]);
             Assert.Equal("Acme", (string)state.Companies.Single().Data["Name"]);
             Assert.NotNull(state.Accounts.Single().TermsAccepted);
+        }
+
+        [Fact]
+        public async Task J03_CardCreationFailed_NextAgainFinishesTheSignUp()
+        {
+            await using var app = await AppHarness.Start();
+            app.Launch();
+            EnterEmail(app, "bob@example.com");
+            // Meanwhile the same e-mail signs up on another phone and uses its free card there.
+            await WithCard(await app.Server.SignIn("bob@example.com"));
+            app.Run("type surname_et Brown", "type name_et Bob", "click btn_next");
+            await OpenMailLink(app, "bob@example.com");
+            Assert.Contains(Toast("smthngWentWrong"), app.Run("wait 6000"));
+
+            // The other phone's card is gone, so pressing next again waits anew and creates this one.
+            lock (app.Server.App.Services.GetRequiredService<Store>().Sync)
+                ServerState(app).Cards.Clear();
+            app.Run("click btn_next", "wait 6000");
+            Assert.IsType<NavigationActivity>(Device.CurrentActivity);
+            Assert.Equal("Bob", (string)ServerState(app).Cards.Single().Data["Person"]["FirstName"]);
         }
 
         [Fact]
