@@ -228,9 +228,8 @@ namespace CardsAndroid.Fragments
 
         private void OnCancelClick()
         {
-	        // Hide keeps the dialog instance for the next confirmation, unlike Dismiss on the
-	        // sheet.
-	        _dialog.Hide();
+	        // Dismissed, not only hidden, so its window does not outlive the activity.
+	        _dialog.Dismiss();
         }
 
         private async Task DeleteContact(int contactId)
@@ -245,22 +244,24 @@ namespace CardsAndroid.Fragments
 	        {
 				_logger.Error(ex, "Что-то пошло не так на сервере при обновлении контакта");
 
-				// On 409 the method returns without a toast, without refreshing the list and
-				// without closing the confirmation; the result of the Any check is discarded.
+				// On 409 AlreadyDone the contact is gone already, which counts as deleted; any other
+				// 409 returns below without a toast.
 				if ((int)ex.StatusCode == 409)
 				{
-					ex.Errors.Any(x => x.Code.Contains("AlreadyDone"));
-					return;
+					result = ex.Errors.Any(x => x.Code.Contains("AlreadyDone"));
 				}
-
-				// Other HTTP status codes show a toast and fall through with result still false,
-				// so the check below returns.
-				Toast.MakeText(Activity, TranslationHelper.GetString("smthngWentWrong"), ToastLength.Long)?.Show();
+				else
+				{
+					// Other HTTP status codes show a toast and fall through with result still false,
+					// so the check below returns. The sheet is dismissed by now and has no
+					// Activity, so toasts take the confirmation's context.
+					Toast.MakeText(_dialog.Context, TranslationHelper.GetString("smthngWentWrong"), ToastLength.Long)?.Show();
+				}
 	        }
 	        catch (System.Exception ex)
 	        {
 				_logger.Error(ex, "Что-то пошло не так при обновлении контакта");
-				Toast.MakeText(Activity, TranslationHelper.GetString("smthngWentWrong"), ToastLength.Long)?.Show();
+				Toast.MakeText(_dialog.Context, TranslationHelper.GetString("smthngWentWrong"), ToastLength.Long)?.Show();
 				return;
 	        }
 	        
@@ -268,9 +269,9 @@ namespace CardsAndroid.Fragments
 	        if (!result) return;
 	        
 	        // The listener is told first so the list reloads, and only then is the confirmation
-	        // hidden.
+	        // dismissed.
 	        NotifyAdapter();
-	        _dialog.Hide();
+	        _dialog.Dismiss();
         }
 
         private void InitCommentButton(View view, AccountContact contact)

@@ -165,7 +165,8 @@ namespace AndroidX.Fragment.App
                         f.View?.Parent?.RemoveView(f.View);
                         f.View = null;
                         break;
-                    case Created: f.OnDestroy(); break;
+                    // Detached: a fragment that is gone has no activity any more.
+                    case Created: f.OnDestroy(); f.Activity = null; break;
                 }
                 f.State--;
             }

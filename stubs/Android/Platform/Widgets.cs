@@ -244,7 +244,8 @@ namespace Android.Widget
     {
         readonly string _text;
         Toast(string text) { _text = text; }
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
+        public static Toast MakeText(Context context, string text, ToastLength duration) =>
+            context != null ? new Toast(text) : throw new NullReferenceException("Toast.makeText needs a context");
         public void Show() => Device.Print("[toast] " + _text);
     }
 }

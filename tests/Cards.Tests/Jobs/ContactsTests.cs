@@ -204,6 +204,11 @@ namespace Cards.Tests.Jobs
             var printed = Device.Printed.Count;
             app.Run("click btn_delete_contact");
             Assert.Equal(printed, Device.Printed.Count);
+
+            // A delete that fails says so, though the sheet it was started from is gone.
+            app.Run("item contact_recycle_view 0 infoBn", "click delete_rl");
+            await app.Server.App.StopAsync();
+            Assert.Contains("[toast] " + T("smthngWentWrong"), app.Run("click btn_delete_contact"));
         }
     }
 }
