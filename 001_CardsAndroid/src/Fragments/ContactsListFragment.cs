@@ -63,8 +63,8 @@ namespace CardsAndroid.Fragments
 		public override async void OnResume()
 		{
 			base.OnResume();
-			// OnResume is async void: handlers are bound only after the load finishes, so taps
-			// during loading do nothing.
+			// OnResume is async void: handlers are bound once the load finishes, so taps during
+			// the first load do nothing.
 			await RefreshDataAsync();
 			// A filter left from before the pause is reapplied over the freshly built adapter,
 			// which starts with the full list.
@@ -312,6 +312,9 @@ namespace CardsAndroid.Fragments
 
 		private void BindHandlers()
 		{
+			// A load that ends after a pause binds here too, so what is bound goes first and a
+			// tap never runs twice.
+			UnbindHandlersAsync();
 			_corporateBtn.Click += OnClickCorp;
 			_personalBtn.Click += OnClickPersonal;
 			_testButton.Click += OnClickTestButton;

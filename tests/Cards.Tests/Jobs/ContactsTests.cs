@@ -95,9 +95,29 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
+        public async Task Browse_LeftWhileLoading_ATapFiresOnce()
+        {
+            var (app, _, _) = await OnContacts(2);
+            await using var _app = app;
+
+            // Back from a contact's details the list reloads; a row is tapped before that is done, and back again.
+            app.Run("item contact_recycle_view 0");
+            var row = Host.Activities.OfType<NavigationActivity>().Single().FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(CardsAndroid.Resource.Id.contact_recycle_view).GetChildAt(0);
+            UiThread.Invoke(() =>
+            {
+                Device.CurrentActivity.OnBackPressed();
+                Device.Post(() => row.FindViewById(CardsAndroid.Resource.Id.contactLl).PerformClick());
+            });
+            UiThread.Settle();
+            app.Run("back", "click rl_corp");
+
+            Assert.Single(app.Run("click btn_test").Split('\n'), l => l.StartsWith("[browser] "));
+        }
+
+        [Fact]
         public async Task Search_Premium_FiltersByNameOrCompany_AndClearRestores()
         {
-            var (app, _, tab) = await OnContacts(12, premium: true);
+            var (app, http, tab) = await OnContacts(12, premium: true);
             await using var _app = app;
             Assert.Contains("RecyclerView (12 items)", tab);
 
