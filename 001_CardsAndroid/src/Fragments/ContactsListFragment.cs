@@ -66,8 +66,8 @@ namespace CardsAndroid.Fragments
 			// OnResume is async void: handlers are bound once the load finishes, so taps during
 			// the first load do nothing.
 			await RefreshDataAsync();
-			// A filter left from before the pause is reapplied over the freshly built adapter,
-			// which starts with the full list.
+			// The search text left from before the pause is filtered again over the freshly built
+			// adapter, which starts with the full list.
 			CheckOnFilter();
 			BindHandlers();
 		}
@@ -165,10 +165,10 @@ namespace CardsAndroid.Fragments
 
 		public void CheckOnFilter()
 		{
-			// An empty filter result is not reapplied, so after a search that found nothing,
-			// resuming shows the whole list.
-			if (_filteredContats == null || _filteredContats.Count == 0) return;
-			UpdateAdapter(_filteredContats);
+			// Setting the text runs OnSearchQueryChanged, which filters the contacts just loaded;
+			// a filtered list kept from before would show deleted or outdated contacts.
+			if (string.IsNullOrEmpty(_searchEt.Text)) return;
+			_searchEt.Text = _searchEt.Text;
 		}
 		
 		private async Task RefreshDataAsync()

@@ -129,6 +129,13 @@ namespace Cards.Tests.Jobs
             Assert.Contains($"#empty_main TextView \"{T("сantFindContact")}\"", app.Console.Screen());
             app.Run("click cancel_icon");
             Assert.Contains("RecyclerView (12 items)", app.Console.Screen());
+
+            // Back on the list, a search shows the contacts as they are now: one deleted meanwhile is gone.
+            app.Run("type et_search acme");
+            await http.DeleteContactAsync(new[] { (await http.TryGetAccountsContactList()).First(c => c.FirstName == "Ivan").ContactID });
+            var screen = app.Run("item contact_recycle_view 1", "back", "screen");
+            Assert.Contains("RecyclerView (3 items)", screen);
+            Assert.DoesNotContain("\"Petrov Ivan\"", screen);
         }
 
         [Fact]
