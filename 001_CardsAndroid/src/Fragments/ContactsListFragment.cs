@@ -356,9 +356,9 @@ namespace CardsAndroid.Fragments
 			_personalIv.SetBackgroundResource(personalImage);
 			_contactRecyclerView.Visibility = personalEmpty;
 			_searchRl.Visibility = personalEmpty;
-			// The empty row is shown together with the list here; callers that need it hidden,
-			// such as SetEmptyText, set visibilities again afterwards.
-			_emptyRow.Visibility = personalEmpty;
+			// Neither tab shows the empty row; SetEmptyText shows it afterwards when there are no
+			// contacts.
+			_emptyRow.Visibility = ViewStates.Gone;
 			_corporateRowRl.Visibility = rvEmpty;
 		}
 		

@@ -82,6 +82,10 @@ namespace Cards.Tests.Jobs
             Assert.Matches("\\[4\\](?:(?!\\[5\\]).)*#includeAdv", tab.Replace("\n", " "));
             Assert.Matches("\\[5\\]\\s+#contactLl LinearLayout \\[disabled\\]", tab);
             Assert.DoesNotContain("#et_search", tab);
+
+            // The personal tab shows the list again, without the empty-state row.
+            Assert.DoesNotContain("#row_empty_contact", tab);
+            Assert.DoesNotContain("#row_empty_contact", app.Run("click rl_personal", "screen"));
         }
 
         [Fact]
