@@ -288,7 +288,7 @@ namespace CardsAndroid.Adapters
             try
             {
                 // Waits on the download before binding continues. A failure is logged, and the
-                // holder keeps whatever image it showed before.
+                // initials are shown instead of the image a recycled holder showed before.
                 var image = Task.Run(async () => await NativeMethods.DownloadFromUrl(menuItem.Image.Url)).Result;
                 _viewHolder.CardViewContact.Visibility = ViewStates.Visible;
                 _viewHolder.CardViewContactTv.Visibility = ViewStates.Gone;
@@ -297,6 +297,7 @@ namespace CardsAndroid.Adapters
             catch (Exception e)
             {
                 _logger.Error(e, "Не удалось установить изображение");
+                SetImageText(menuItem);
             }
         }
 
