@@ -63,11 +63,11 @@ namespace CardsAndroid.Fragments
 		public override async void OnResume()
 		{
 			base.OnResume();
-			// OnResume is async void: handlers are bound only after the load finishes, so taps
-			// during loading do nothing.
+			// OnResume is async void: handlers are bound once the load finishes, so taps during
+			// the first load do nothing.
 			await RefreshDataAsync();
-			// A filter left from before the pause is reapplied over the freshly built adapter,
-			// which starts with the full list.
+			// The search text left from before the pause is filtered again over the freshly built
+			// adapter, which starts with the full list.
 			CheckOnFilter();
 			BindHandlers();
 		}
@@ -165,10 +165,10 @@ namespace CardsAndroid.Fragments
 
 		public void CheckOnFilter()
 		{
-			// An empty filter result is not reapplied, so after a search that found nothing,
-			// resuming shows the whole list.
-			if (_filteredContats == null || _filteredContats.Count == 0) return;
-			UpdateAdapter(_filteredContats);
+			// Setting the text runs OnSearchQueryChanged, which filters the contacts just loaded;
+			// a filtered list kept from before would show deleted or outdated contacts.
+			if (string.IsNullOrEmpty(_searchEt.Text)) return;
+			_searchEt.Text = _searchEt.Text;
 		}
 		
 		private async Task RefreshDataAsync()
@@ -312,6 +312,9 @@ namespace CardsAndroid.Fragments
 
 		private void BindHandlers()
 		{
+			// A load that ends after a pause binds here too, so what is bound goes first and a
+			// tap never runs twice.
+			UnbindHandlersAsync();
 			_corporateBtn.Click += OnClickCorp;
 			_personalBtn.Click += OnClickPersonal;
 			_testButton.Click += OnClickTestButton;
@@ -353,9 +356,9 @@ namespace CardsAndroid.Fragments
 			_personalIv.SetBackgroundResource(personalImage);
 			_contactRecyclerView.Visibility = personalEmpty;
 			_searchRl.Visibility = personalEmpty;
-			// The empty row is shown together with the list here; callers that need it hidden,
-			// such as SetEmptyText, set visibilities again afterwards.
-			_emptyRow.Visibility = personalEmpty;
+			// Neither tab shows the empty row; SetEmptyText shows it afterwards when there are no
+			// contacts.
+			_emptyRow.Visibility = ViewStates.Gone;
 			_corporateRowRl.Visibility = rvEmpty;
 		}
 		

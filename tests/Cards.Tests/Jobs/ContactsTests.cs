@@ -82,6 +82,10 @@ namespace Cards.Tests.Jobs
             Assert.Matches("\\[4\\](?:(?!\\[5\\]).)*#includeAdv", tab.Replace("\n", " "));
             Assert.Matches("\\[5\\]\\s+#contactLl LinearLayout \\[disabled\\]", tab);
             Assert.DoesNotContain("#et_search", tab);
+
+            // The personal tab shows the list again, without the empty-state row.
+            Assert.DoesNotContain("#row_empty_contact", tab);
+            Assert.DoesNotContain("#row_empty_contact", app.Run("click rl_personal", "screen"));
         }
 
         [Fact]
@@ -95,9 +99,29 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
+        public async Task Browse_LeftWhileLoading_ATapFiresOnce()
+        {
+            var (app, _, _) = await OnContacts(2);
+            await using var _app = app;
+
+            // Back from a contact's details the list reloads; a row is tapped before that is done, and back again.
+            app.Run("item contact_recycle_view 0");
+            var row = Host.Activities.OfType<NavigationActivity>().Single().FindViewById<AndroidX.RecyclerView.Widget.RecyclerView>(CardsAndroid.Resource.Id.contact_recycle_view).GetChildAt(0);
+            UiThread.Invoke(() =>
+            {
+                Device.CurrentActivity.OnBackPressed();
+                Device.Post(() => row.FindViewById(CardsAndroid.Resource.Id.contactLl).PerformClick());
+            });
+            UiThread.Settle();
+            app.Run("back", "click rl_corp");
+
+            Assert.Single(app.Run("click btn_test").Split('\n'), l => l.StartsWith("[browser] "));
+        }
+
+        [Fact]
         public async Task Search_Premium_FiltersByNameOrCompany_AndClearRestores()
         {
-            var (app, _, tab) = await OnContacts(12, premium: true);
+            var (app, http, tab) = await OnContacts(12, premium: true);
             await using var _app = app;
             Assert.Contains("RecyclerView (12 items)", tab);
 
@@ -109,6 +133,13 @@ namespace Cards.Tests.Jobs
             Assert.Contains($"#empty_main TextView \"{T("сantFindContact")}\"", app.Console.Screen());
             app.Run("click cancel_icon");
             Assert.Contains("RecyclerView (12 items)", app.Console.Screen());
+
+            // Back on the list, a search shows the contacts as they are now: one deleted meanwhile is gone.
+            app.Run("type et_search acme");
+            await http.DeleteContactAsync(new[] { (await http.TryGetAccountsContactList()).First(c => c.FirstName == "Ivan").ContactID });
+            var screen = app.Run("item contact_recycle_view 1", "back", "screen");
+            Assert.Contains("RecyclerView (3 items)", screen);
+            Assert.DoesNotContain("\"Petrov Ivan\"", screen);
         }
 
         [Fact]
@@ -208,6 +239,11 @@ namespace Cards.Tests.Jobs
             var printed = Device.Printed.Count;
             app.Run("click btn_delete_contact");
             Assert.Equal(printed, Device.Printed.Count);
+
+            // A delete that fails says so, though the sheet it was started from is gone.
+            app.Run("item contact_recycle_view 0 infoBn", "click delete_rl");
+            await app.Server.App.StopAsync();
+            Assert.Contains("[toast] " + T("smthngWentWrong"), app.Run("click btn_delete_contact"));
         }
     }
 }
