@@ -171,7 +171,7 @@ namespace DeviceStandIn
             {
                 // The relative-path column exists from API level 29 (Q) on.
                 if (values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.RelativePath, out var rel)
-                    && Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.Q)
+                    && SdkInt < Android.OS.BuildVersionCodes.Q)
                     throw new ArgumentException("Unknown column " + Android.Provider.MediaStore.IMediaColumns.RelativePath);
                 values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.DisplayName, out var name);
                 values.Values.TryGetValue(Android.Provider.MediaStore.IMediaColumns.MimeType, out var mime);

@@ -57,6 +57,13 @@ namespace Cards.Tests.Jobs
             return (c.Red / 8, c.Green / 8, c.Blue / 8);
         }
 
+        /// <summary>The user leaves the top screen for another one and comes back to it; returns the screen then.</summary>
+        private static string LeftAndCameBack(AppHarness h)
+        {
+            UiThread.Invoke(() => Device.CurrentActivity.StartActivity(typeof(AboutActivity)));
+            return h.Run("wait 100", "back", "screen");
+        }
+
         /// <summary>The cards screen once its cards are downloaded ("Saving data…" gone).</summary>
         private static string Synced(AppHarness h)
         {
@@ -183,8 +190,7 @@ namespace Cards.Tests.Jobs
             Assert.Contains("unpressed_marker 55.7575,37.613", map);
             h.Run("longpress mapFragment 55.7513 37.5948");
             // The map is left for another screen and come back to: its markers and the chosen point stay.
-            UiThread.Invoke(() => Device.CurrentActivity.StartActivity(typeof(AboutActivity)));
-            Assert.Contains("markers: pressed_icon 55.7512,37.5947; unpressed_marker 55.7513,37.5948", h.Run("wait 100", "back", "screen"));
+            Assert.Contains("markers: pressed_icon 55.7512,37.5947; unpressed_marker 55.7513,37.5948", LeftAndCameBack(h));
             h.Run("click applyAddress");
             Assert.Contains("Replace the address with the one of the marked point?", Device.OpenDialog?.Message);
             Assert.Contains("#detailAddressEt EditText \"Arbat 10\"", h.Run("dialog negative"));
@@ -205,8 +211,7 @@ namespace Cards.Tests.Jobs
                 "click confirmAdressBn", "click addressBn");
             Assert.Contains("#detailAddressEt EditText \"Kazanskaya 5\"", h.Console.Screen());
             h.Run("type detailAddressEt Kazanskaya 7");
-            UiThread.Invoke(() => Device.CurrentActivity.StartActivity(typeof(AboutActivity)));
-            Assert.Contains("#detailAddressEt EditText \"Kazanskaya 7\"", h.Run("wait 100", "back", "screen"));
+            Assert.Contains("#detailAddressEt EditText \"Kazanskaya 7\"", LeftAndCameBack(h));
 
             // Without the location permission and without a marker, the map's confirm brings back no coordinates.
             Device.Denied.UnionWith(new[] { "android.permission.ACCESS_FINE_LOCATION", "android.permission.ACCESS_COARSE_LOCATION" });
@@ -219,8 +224,7 @@ namespace Cards.Tests.Jobs
             File.WriteAllText(Path.Combine(h.DataDir, "places.json"), "[{\"country\":\"Russia\",\"city\":\"Kazan\",\"street\":\"Bauman\"," +
                 "\"house\":\"1\",\"latitude\":55.79,\"longitude\":49.12,\"here\":true}]");
             Device.LoadPlaces();
-            UiThread.Invoke(() => Device.CurrentActivity.StartActivity(typeof(AboutActivity)));
-            Assert.Contains("markers: pressed_icon 55.79,49.12", h.Run("wait 100", "back", "screen"));
+            Assert.Contains("markers: pressed_icon 55.79,49.12", LeftAndCameBack(h));
         }
 
         [Fact]
