@@ -1,5 +1,5 @@
 // Stand-in of Android's resource system and layout inflater: the app's Resources/ and Assets/ folders
-// (copied next to its binaries, else found in 001_CardsAndroid) looked up by the names of the constants
+// (copied next to its binaries, else found in CardsAndroid) looked up by the names of the constants
 // of the app's generated Resource class, and views made from Resources/layout/*.xml.
 using System;
 using System.Collections.Generic;
@@ -63,7 +63,7 @@ namespace DeviceStandIn
             foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
-                    var candidate = Path.Combine(dir.FullName, "001_CardsAndroid", name);
+                    var candidate = Path.Combine(dir.FullName, "CardsAndroid", name);
                     if (Directory.Exists(candidate)) return candidate;
                 }
             return local;

@@ -27,7 +27,7 @@ namespace Cards.Tests.Jobs
         {
             var app = await AppHarness.Start(dir =>
             {
-                File.Copy(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "001_CardsAndroid", "Resources", "drawable", "defaultUserPhotoIc.png"), Path.Combine(dir, "ivan.png"));
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "CardsAndroid", "Resources", "drawable", "defaultUserPhotoIc.png"), Path.Combine(dir, "ivan.png"));
                 File.WriteAllText(Path.Combine(dir, "contacts.json"), "[" + string.Join(",", Enumerable.Range(0, count).Select(i =>
                 {
                     var n = Names[i % Names.Length].Split(' ');

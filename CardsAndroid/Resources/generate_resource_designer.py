@@ -5,8 +5,8 @@ One `public const int` per resource name, aapt style 0x7fTTNNNN (TT = type, NNNN
 name in ordinal order). Ids are every @+id/ in layout and menu XML (and <item type="id"> in values)
 plus the library ids below. Run after adding or renaming a resource file:
 
-    python3 001_CardsAndroid/Resources/generate_resource_designer.py          # regenerate
-    python3 001_CardsAndroid/Resources/generate_resource_designer.py --check  # + fail on Resource.X.y
+    python3 CardsAndroid/Resources/generate_resource_designer.py          # regenerate
+    python3 CardsAndroid/Resources/generate_resource_designer.py --check  # + fail on Resource.X.y
                                                                               #   used in 001 but not defined
 """
 import os, re, sys
@@ -63,7 +63,7 @@ def write(names):
 
 
 def missing(names):
-    """Resource.X.y used by the app's C# files (001_CardsAndroid, minus obj/bin) that no file defines."""
+    """Resource.X.y used by the app's C# files (CardsAndroid, minus obj/bin) that no file defines."""
     classes = {cls: t for t, cls in TYPES}
     found = set()
     for root, dirs, files in os.walk(os.path.dirname(HERE)):
