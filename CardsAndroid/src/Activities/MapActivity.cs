@@ -108,7 +108,7 @@ namespace CardsAndroid.Activities
             if (_map is null) mapFragment.GetMapAsync(callback: this);
             else if (_userMarker is null && !_userDeclinedPermission) _ = FindLocation();
             InitElements();
-            if (!bjd.GetShowMapHint())
+            if (!MapHintSettings.GetShowMapHint())
             {
                 _hintRl.Visibility = ViewStates.Gone;
             }
@@ -306,7 +306,7 @@ namespace CardsAndroid.Activities
         private void OnNeverShowClick(object s, EventArgs e)
         {
             _hintRl.Visibility = ViewStates.Gone;
-            bjd.InsertMapHint(false);
+            MapHintSettings.InsertMapHint(false);
         }
         /// <summary>
         /// Fallback view shown before any position or address is known. Zoom 4.5 is far wider than

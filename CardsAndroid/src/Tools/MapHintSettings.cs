@@ -5,7 +5,7 @@ namespace CardsAndroid.Tools
     /// <summary>
     /// The map hint's "show again" flag, kept in the database.
     /// </summary>
-    public static class bjd
+    public static class MapHintSettings
     {
         private static readonly DatabaseMethods _databaseMethods = new DatabaseMethods();
 
