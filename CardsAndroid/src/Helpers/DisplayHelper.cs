@@ -1,3 +1,4 @@
+using CardsAndroid.Constants;
 using Xamarin.Essentials;
 
 namespace CardsAndroid.Helpers
@@ -7,6 +8,6 @@ namespace CardsAndroid.Helpers
         /// <summary>
         /// Height is in raw pixels, so density is ignored; 1280 px or less counts as small.
         /// </summary>
-        public static bool IsSmallDisplay() => DeviceDisplay.MainDisplayInfo.Height <= 1_280;
+        public static bool IsSmallDisplay() => DeviceDisplay.MainDisplayInfo.Height <= Sizes.SmallResolutionHeight;
     }
 }
