@@ -1,5 +1,6 @@
 using CardsAndroid.Models;
 using CardsAndroid.NativeClasses;
+using SolroBex.Common.HTTP.Constants;
 using SolroBex.Common.HTTP.Interfaces;
 using SolroBex.Common.HTTP.Models;
 using System.Collections.Generic;
@@ -38,11 +39,11 @@ namespace CardsAndroid.Helpers
                         await _httpService.AttachmentsUploadAsync(logo.ImageBytes);
                     // An unauthorized response aborts everything and returns LogoId -401 as a
                     // marker; ids already uploaded are dropped.
-                    if (idResponse.Equals("unauthorized"))
+                    if (idResponse.Equals(StatusCodes.statusCode401))
                     {
                         return new AttachmentsUploadModel
                         {
-                            LogoId = -401
+                            LogoId = StatusCodes.imageUploadStatusCode401
                         };
                     }
 
@@ -71,11 +72,11 @@ namespace CardsAndroid.Helpers
                 else
                 {
                     var idResponse = await _httpService.AttachmentsUploadAsync(item.ImageBytes);
-                    if (idResponse.Equals("unauthorized"))
+                    if (idResponse.Equals(StatusCodes.statusCode401))
                     {
                         return new AttachmentsUploadModel
                         {
-                            LogoId = -401
+                            LogoId = StatusCodes.imageUploadStatusCode401
                         };
                     }
 
@@ -109,11 +110,11 @@ namespace CardsAndroid.Helpers
             else
             {
                 var idResponse = await _httpService.AttachmentsUploadAsync(image.ImageBytes);
-                if (idResponse.Equals("unauthorized"))
+                if (idResponse.Equals(StatusCodes.statusCode401))
                 {
                     return new AttachmentsUploadModel
                     {
-                        LogoId = -401
+                        LogoId = StatusCodes.imageUploadStatusCode401
                     };
                 }
 
