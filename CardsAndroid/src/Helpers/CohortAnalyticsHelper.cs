@@ -16,13 +16,11 @@ namespace CardsAndroid.Helpers
         /// </summary>
         public static Dictionary<string, string> SetCohort()
         {
-            Dictionary<string, string> dict = new Dictionary<string, string> {
+            return new Dictionary<string, string> {
                 { "cohort_day", (DateTime.Now.Subtract(new DateTime(DateTime.Now.Year, 1, 1))).Days.ToString() },
                 { "cohort_month", DateTime.Today.Month.ToString() },
                 { "cohort_year", DateTime.Today.Year.ToString() }
             };
-
-            return dict;
         }
     }
 }

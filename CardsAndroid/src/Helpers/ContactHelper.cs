@@ -284,8 +284,7 @@ namespace CardsAndroid.Helpers
         {
             var resultImagesModel = await _nativeMethods.GetDocumentsContact();
             // Without picked documents there is nothing to upload, and null means no attachment.
-            var image = resultImagesModel != null ? await UploadHelper.UploadContactImg(resultImagesModel) : null;
-            return image;
+            return resultImagesModel != null ? await UploadHelper.UploadContactImg(resultImagesModel) : null;
         }
 
         private static async Task<string> SaveFile(Context context, string lastName, string firstName, int id)
