@@ -191,8 +191,8 @@ namespace CardsAndroid.Activities
         private void SetWorkMarker(Android.Locations.Address address)
         {
             var searchLocation = address is not null
-                                     ? new LatLng(latitude: ToDouble(value: address.Latitude, provider: CultureInfo.InvariantCulture),
-                                                  longitude: ToDouble(value: address.Longitude, provider: CultureInfo.InvariantCulture))
+                                     ? new LatLng(latitude: address.Latitude,
+                                                  longitude: address.Longitude)
                                      : new LatLng(latitude: ToDouble(value: _latitude, provider: CultureInfo.InvariantCulture),
                                                   longitude: ToDouble(value: _longitude, provider: CultureInfo.InvariantCulture));
             var cameraPosition = GetSearchCameraPosition(searchLocation: searchLocation);
@@ -220,8 +220,7 @@ namespace CardsAndroid.Activities
             var positionBuilder = CameraPosition.InvokeBuilder();
             positionBuilder.Target(searchLocation);
             positionBuilder.Zoom(_zoom);
-            var cameraPosition = positionBuilder.Build();
-            return cameraPosition;
+            return positionBuilder.Build();
         }
         /// <summary>
         /// With no user marker yet there is no fix to centre on, so locating is retried instead.
@@ -234,10 +233,8 @@ namespace CardsAndroid.Activities
                 return;
             }
             var positionBuilder = CameraPosition.InvokeBuilder();
-            var cameraTarget = new LatLng(latitude: ToDouble(value: _myPosition.Latitude,
-                                                             provider: CultureInfo.InvariantCulture),
-                                          longitude: ToDouble(value: _myPosition.Longitude,
-                                                              provider: CultureInfo.InvariantCulture));
+            var cameraTarget = new LatLng(latitude: _myPosition.Latitude,
+                                          longitude: _myPosition.Longitude);
             positionBuilder.Target(cameraTarget);
             positionBuilder.Zoom(_zoom);
             var cameraPosition = positionBuilder.Build();
@@ -428,8 +425,8 @@ namespace CardsAndroid.Activities
                 {
                     // Before the map is ready there is nothing to mark; OnMapReady locates again.
                     if (_map is null) return;
-                    var position = new LatLng(latitude: ToDouble(value: _myPosition.Latitude),
-                                              longitude: ToDouble(value: _myPosition.Longitude));
+                    var position = new LatLng(latitude: _myPosition.Latitude,
+                                              longitude: _myPosition.Longitude);
                     _myMarker = new MarkerOptions();
                     _myMarker.SetPosition(position);
                     _userMarker = BitmapDescriptorFactory.FromResource(Resource.Mipmap.pressed_icon);
