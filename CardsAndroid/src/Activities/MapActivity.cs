@@ -7,6 +7,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using CardsAndroid.Activities.Abstractions;
+using CardsAndroid.Constants;
 using CardsAndroid.Helpers;
 using CardsAndroid.PropertyModels;
 using CardsAndroid.Tools;
@@ -20,6 +21,7 @@ using Android;
 using Android.Content;
 using Android.Content.PM;
 using AndroidX.Core.App;
+using SolroBex.Common.HTTP.Constants;
 using Xamarin.Essentials;
 using Debug = System.Diagnostics.Debug;
 using static CardsAndroid.Helpers.ToastBuilder;
@@ -409,7 +411,7 @@ namespace CardsAndroid.Activities
             _myPosition = await GetLastKnownLocationAsync();
             // High accuracy with a 10-second limit.
             var request = new GeolocationRequest(GeolocationAccuracy.High,
-                                                 TimeSpan.FromSeconds(10));
+                                                 TimeSpan.FromSeconds(Timeouts.LocationRequestTimeout));
             var cts = new CancellationTokenSource();
             _myPosition = await GetLocationAsync(request, cts.Token);
             if (_myPosition is not null)
@@ -477,7 +479,7 @@ namespace CardsAndroid.Activities
                 Manifest.Permission.AccessMockLocation
             };
             // 1000 is the request code checked in OnRequestPermissionsResult.
-            ActivityCompat.RequestPermissions(this, permissions, 1000);
+            ActivityCompat.RequestPermissions(this, permissions, StatusCodes.requestPermissionCode);
         }
         public override async void OnRequestPermissionsResult(int requestCode, string[] permissions,
                                                               [GeneratedEnum] Permission[] grantResults)
@@ -485,7 +487,7 @@ namespace CardsAndroid.Activities
             // Essentials must see every permission result, or its pending RequestAsync calls never
             // complete.
             Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
-            if (requestCode != 1000) return;
+            if (requestCode != StatusCodes.requestPermissionCode) return;
             // Indexes follow the array built in RequestRuntimePermissions: 0 is fine location and
             // 1 is coarse location. Either one is enough.
             if (grantResults.Length > 0 && (grantResults[0] == Granted || grantResults[1] == Granted))
