@@ -164,12 +164,12 @@ namespace CardsAndroid.Activities
             // are parsed, with the invariant culture, into the marker position.
             if (string.IsNullOrEmpty(value: _latitude) && string.IsNullOrEmpty(value: _longitude))
             {
-                await GeocodeToConsoleAsync(address: _fullAddressTemp);
+                await GeocodeAddressAsync(address: _fullAddressTemp);
                 return;
             }
             SetWorkMarker(address: default);
         }
-        private async Task GeocodeToConsoleAsync(string address)
+        private async Task GeocodeAddressAsync(string address)
         {
             // A blank address leaves no work marker, and the camera stays where FindLocation left
             // it.
