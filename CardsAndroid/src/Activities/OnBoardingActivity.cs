@@ -62,7 +62,7 @@ namespace CardsAndroid.Activities
                 // 1.183761 (e.g. 1080 px wide gives 1278 px), so the container keeps that aspect
                 // ratio even after the web view is adapted.
                 var viewHeight = _view.LayoutParameters.Height =
-                    (int)(_context.Resources.DisplayMetrics.WidthPixels * 1.183761f);
+                    (int)(_context.Resources.DisplayMetrics.WidthPixels * Sizes.OnboardingAnimationRatio);
 
                 // Adapts the web view only once, and only after it has a real height; a zero
                 // height means it has not been measured yet, so the check waits for a later pass.
@@ -272,7 +272,7 @@ namespace CardsAndroid.Activities
         private void LoadAnimation(WebView webView)
         {
             // Picks the dense-screen animation when the horizontal dpi is above 140.
-            var isXxh = Resources.DisplayMetrics.Xdpi > 140f;
+            var isXxh = Resources.DisplayMetrics.Xdpi > Sizes.OnBoardingAnimationMinWidth;
             using (var svgText = isXxh
                        ? Resources.OpenRawResource(Resource.Raw.TestAnimationXxh)
                        : Resources.OpenRawResource(Resource.Raw.TestAnimation))
@@ -293,7 +293,7 @@ namespace CardsAndroid.Activities
 
             // Scales content designed for a 1170-px width to the screen at 95%, e.g. a 1080 px
             // screen gives an initial scale of 87.
-            webView.SetInitialScale((int)(95 * Resources.DisplayMetrics.WidthPixels / 1170f));
+            webView.SetInitialScale((int)(95 * Resources.DisplayMetrics.WidthPixels / Sizes.OnBoardingAnimationWidth));
 
             var vto = webView.ViewTreeObserver;
             var globalLayoutListener = new WebViewOnGlobalLayoutListener(this, webView, view);
