@@ -104,13 +104,13 @@ namespace CardsAndroid.Activities
 
             var containerMessage = (NdefMessage)rawMessages[0];
 
-            var reportUnit = containerMessage.GetRecords()[0];
-            if (reportUnit == null) return;
+            var record = containerMessage.GetRecords()[0];
+            if (record == null) return;
 
             // TNF 1 is the NFC Forum well-known type, which covers URI records.
-            if (reportUnit.Tnf != 1) return;
+            if (record.Tnf != 1) return;
 
-            var result = Encoding.ASCII.GetString(reportUnit.GetPayload());
+            var result = Encoding.ASCII.GetString(record.GetPayload());
 
             if (result != null)
             {
