@@ -7,6 +7,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using CardsAndroid.Activities.Abstractions;
+using CardsAndroid.Constants;
 using CardsAndroid.Helpers;
 using CardsAndroid.PropertyModels;
 using CardsAndroid.Tools;
@@ -20,6 +21,7 @@ using Android;
 using Android.Content;
 using Android.Content.PM;
 using AndroidX.Core.App;
+using SolroBex.Common.HTTP.Constants;
 using Xamarin.Essentials;
 using Debug = System.Diagnostics.Debug;
 using static CardsAndroid.Helpers.ToastBuilder;
@@ -162,12 +164,12 @@ namespace CardsAndroid.Activities
             // are parsed, with the invariant culture, into the marker position.
             if (string.IsNullOrEmpty(value: _latitude) && string.IsNullOrEmpty(value: _longitude))
             {
-                await GeocodeToConsoleAsync(address: _fullAddressTemp);
+                await GeocodeAddressAsync(address: _fullAddressTemp);
                 return;
             }
             SetWorkMarker(address: default);
         }
-        private async Task GeocodeToConsoleAsync(string address)
+        private async Task GeocodeAddressAsync(string address)
         {
             // A blank address leaves no work marker, and the camera stays where FindLocation left
             // it.
@@ -191,8 +193,8 @@ namespace CardsAndroid.Activities
         private void SetWorkMarker(Android.Locations.Address address)
         {
             var searchLocation = address is not null
-                                     ? new LatLng(latitude: ToDouble(value: address.Latitude, provider: CultureInfo.InvariantCulture),
-                                                  longitude: ToDouble(value: address.Longitude, provider: CultureInfo.InvariantCulture))
+                                     ? new LatLng(latitude: address.Latitude,
+                                                  longitude: address.Longitude)
                                      : new LatLng(latitude: ToDouble(value: _latitude, provider: CultureInfo.InvariantCulture),
                                                   longitude: ToDouble(value: _longitude, provider: CultureInfo.InvariantCulture));
             var cameraPosition = GetSearchCameraPosition(searchLocation: searchLocation);
@@ -220,8 +222,7 @@ namespace CardsAndroid.Activities
             var positionBuilder = CameraPosition.InvokeBuilder();
             positionBuilder.Target(searchLocation);
             positionBuilder.Zoom(_zoom);
-            var cameraPosition = positionBuilder.Build();
-            return cameraPosition;
+            return positionBuilder.Build();
         }
         /// <summary>
         /// With no user marker yet there is no fix to centre on, so locating is retried instead.
@@ -234,10 +235,8 @@ namespace CardsAndroid.Activities
                 return;
             }
             var positionBuilder = CameraPosition.InvokeBuilder();
-            var cameraTarget = new LatLng(latitude: ToDouble(value: _myPosition.Latitude,
-                                                             provider: CultureInfo.InvariantCulture),
-                                          longitude: ToDouble(value: _myPosition.Longitude,
-                                                              provider: CultureInfo.InvariantCulture));
+            var cameraTarget = new LatLng(latitude: _myPosition.Latitude,
+                                          longitude: _myPosition.Longitude);
             positionBuilder.Target(cameraTarget);
             positionBuilder.Zoom(_zoom);
             var cameraPosition = positionBuilder.Build();
@@ -412,7 +411,7 @@ namespace CardsAndroid.Activities
             _myPosition = await GetLastKnownLocationAsync();
             // High accuracy with a 10-second limit.
             var request = new GeolocationRequest(GeolocationAccuracy.High,
-                                                 TimeSpan.FromSeconds(10));
+                                                 TimeSpan.FromSeconds(Timeouts.LocationRequestTimeout));
             var cts = new CancellationTokenSource();
             _myPosition = await GetLocationAsync(request, cts.Token);
             if (_myPosition is not null)
@@ -428,8 +427,8 @@ namespace CardsAndroid.Activities
                 {
                     // Before the map is ready there is nothing to mark; OnMapReady locates again.
                     if (_map is null) return;
-                    var position = new LatLng(latitude: ToDouble(value: _myPosition.Latitude),
-                                              longitude: ToDouble(value: _myPosition.Longitude));
+                    var position = new LatLng(latitude: _myPosition.Latitude,
+                                              longitude: _myPosition.Longitude);
                     _myMarker = new MarkerOptions();
                     _myMarker.SetPosition(position);
                     _userMarker = BitmapDescriptorFactory.FromResource(Resource.Mipmap.pressed_icon);
@@ -480,7 +479,7 @@ namespace CardsAndroid.Activities
                 Manifest.Permission.AccessMockLocation
             };
             // 1000 is the request code checked in OnRequestPermissionsResult.
-            ActivityCompat.RequestPermissions(this, permissions, 1000);
+            ActivityCompat.RequestPermissions(this, permissions, StatusCodes.requestPermissionCode);
         }
         public override async void OnRequestPermissionsResult(int requestCode, string[] permissions,
                                                               [GeneratedEnum] Permission[] grantResults)
@@ -488,7 +487,7 @@ namespace CardsAndroid.Activities
             // Essentials must see every permission result, or its pending RequestAsync calls never
             // complete.
             Platform.OnRequestPermissionsResult(requestCode, permissions, grantResults);
-            if (requestCode != 1000) return;
+            if (requestCode != StatusCodes.requestPermissionCode) return;
             // Indexes follow the array built in RequestRuntimePermissions: 0 is fine location and
             // 1 is coarse location. Either one is enough.
             if (grantResults.Length > 0 && (grantResults[0] == Granted || grantResults[1] == Granted))
