@@ -65,7 +65,7 @@ namespace CardsAndroid.Activities
             // The request code must match the one used when the map is started in
             // OnMapAddressBnClick; a cancelled map returns something other than Ok and leaves the
             // model untouched.
-            if (requestCode == 72003 && resultCode == Result.Ok)
+            if (requestCode == ActivityRequestCodes.Coordinates && resultCode == Result.Ok)
             {
                 // Both coordinates are overwritten when either one is present, so an extra missing
                 // from the result sets that coordinate to null.
@@ -145,7 +145,7 @@ namespace CardsAndroid.Activities
             var searchAddress = _addressFields.CityEt.Text + " " + _addressFields.DetailAddressEt.Text;
             var intent = new Intent(this, typeof(MapActivity));
             intent.PutExtrasToMap(_locationModel.Longitude, _locationModel.Latitude, searchAddress, _isCompany);
-            StartActivityForResult(intent, 72003);
+            StartActivityForResult(intent, ActivityRequestCodes.Coordinates);
 
         }
 
