@@ -37,6 +37,7 @@ using CardsPCL.Localization;
 using CardsPCL.Models;
 using Firebase.Crashlytics;
 using Java.IO;
+using SolroBex.Common.HTTP.Constants;
 using SolroBex.Common.HTTP.Exceptions;
 using SolroBex.Common.HTTP.Extension;
 using SolroBex.Common.HTTP.Models;
@@ -600,7 +601,7 @@ namespace CardsAndroid.Activities
             // Here "304" means the server list matches the stored ETag. The cached cards stay in
             // use unless the local cache was found incomplete; in that case the list is fetched
             // again with no ETag.
-            if (resCardsList == "304")
+            if (resCardsList == StatusCodes.NotModifiedStatusCode)
             {
                 if (_isNeedRedownload)
                 {
@@ -619,7 +620,7 @@ namespace CardsAndroid.Activities
 
             // An empty body or "204" means the account has no cards. The offline cache is removed
             // and the user is sent to the create-first-card screen with the login flag set.
-            if (resCardsList == "" || resCardsList == "204")
+            if (resCardsList == "" || resCardsList == StatusCodes.NoContentStatusCode)
             {
                 MyCardActivity.IsLogin = true;
                 var intent = new Intent(Activity, typeof(MyCardActivity));
@@ -653,13 +654,13 @@ namespace CardsAndroid.Activities
             // DoOnResumeStuff checks for the words "unauthorized" and "nocontent", while
             // DoOnResumeStuffBackground checks for the codes "304" and "204". Both compare against
             // whatever string CardsList2GetEtag returns.
-            if (resCardsList == "unauthorized")
+            if (resCardsList == StatusCodes.statusCode401)
             {
                 ShowSeveralDevicesRestriction();
                 MyCardActivity.IsLogin = true;
                 return;
             }
-            if (resCardsList == "" || resCardsList == "nocontent")
+            if (resCardsList == "" || resCardsList == StatusCodes.statusCode204)
             {
                 MyCardActivity.IsLogin = true;
                 var intent = new Intent(Activity, typeof(MyCardActivity));
