@@ -594,9 +594,8 @@ namespace CardsAndroid.Activities
             }
 
 
-            var resCardsList = (string)null;
             var currentEtag = _databaseMethods.GetEtag();
-            resCardsList = await _httpService.CardsList2GetEtag(_databaseMethods.GetAccessJwt(), _udid, currentEtag);
+            var resCardsList = await _httpService.CardsList2GetEtag(_databaseMethods.GetAccessJwt(), _udid, currentEtag);
 
             // Here "304" means the server list matches the stored ETag. The cached cards stay in
             // use unless the local cache was found incomplete; in that case the list is fetched
