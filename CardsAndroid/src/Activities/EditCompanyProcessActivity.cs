@@ -138,9 +138,7 @@ namespace CardsAndroid.Activities
         {
             var networks = SocialNetworkSaver.GetListOfNetworksFromIntent(this, ActivityResultExtraNames.PersonalSocialModels);
 
-            var preparedNetworks = SocialNetworkHelper.GetPersonalNetworks(networks);
-
-            personalDataModel.SocialNetworkModelList = preparedNetworks;
+            personalDataModel.SocialNetworkModelList = SocialNetworkHelper.GetPersonalNetworks(networks);
         }
 
         private async Task<AttachmentsUploadModel> UploadingPhotos()
