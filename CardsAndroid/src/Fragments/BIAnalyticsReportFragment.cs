@@ -100,7 +100,7 @@ namespace CardsAndroid.Fragments
         {
             // Scales the page so that a 1170 px wide layout fits the screen width, as a
             // percentage. For a 1080 px screen: 100 * 1080 / 1170 ≈ 92.3, truncated to 92.
-            double scale = (100 * Activity.Resources.DisplayMetrics.WidthPixels / 1170f);
+            double scale = (100 * Activity.Resources.DisplayMetrics.WidthPixels / Sizes.ReportAnalyticsWidth);
 
             webView.SetInitialScale((int)scale);
         }
