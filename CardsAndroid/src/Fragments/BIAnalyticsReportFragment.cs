@@ -66,9 +66,9 @@ namespace CardsAndroid.Fragments
 
             // Awaiting hands control back to the framework, so the view may already be destroyed
             // when the URL comes back.
-            string _url = await BIAnalyticsHelper.GetReport();
+            string url = await BIAnalyticsHelper.GetReport();
 
-            _webView.LoadUrl(_url);
+            _webView.LoadUrl(url);
         }
 
         private void InitElements(View view)
