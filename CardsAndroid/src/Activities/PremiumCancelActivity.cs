@@ -135,12 +135,12 @@ namespace CardsAndroid.Activities
             var spannableString = new SpannableString(element.Text);
 
 
-            foreach (var (spanText, spanAction) in spanList)
+            foreach (var (spanName, spanAction) in spanList)
             {
-                var premiumCancelSupportSpanName = TranslationHelper.GetString(spanText);
+                var spanText = TranslationHelper.GetString(spanName);
 
                 var clickableSpan = new CustomClickableSpan { ActionOnClick = spanAction };
-                clickableSpan.UnderlineAndClickableSpan(this, spannableString, premiumCancelSupportSpanName);
+                clickableSpan.UnderlineAndClickableSpan(this, spannableString, spanText);
             }
 
             element.TextFormatted = spannableString;
