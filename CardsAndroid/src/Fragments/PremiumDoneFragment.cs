@@ -20,8 +20,7 @@ namespace CardsAndroid.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var view = inflater.Inflate(Resource.Layout.PremiumDoneLayout, container, false);
-            return view;
+            return inflater.Inflate(Resource.Layout.PremiumDoneLayout, container, false);
         }
 
         /// <summary>
