@@ -276,14 +276,14 @@ namespace CardsAndroid.Fragments
 
         private void InitCommentButton(View view, AccountContact contact)
 		{
-			var deleteIcon = view?.FindViewById<ImageView>(Resource.Id.comment_icon);
-			var deleteText = view?.FindViewById<TextView>(Resource.Id.comment_text);
-			var deleteRl = view?.FindViewById<RelativeLayout>(Resource.Id.comment_rl);
+			var commentIcon = view?.FindViewById<ImageView>(Resource.Id.comment_icon);
+			var commentText = view?.FindViewById<TextView>(Resource.Id.comment_text);
+			var commentRl = view?.FindViewById<RelativeLayout>(Resource.Id.comment_rl);
 
-			deleteText.Text = _dialogsModel[2].MenuName;
-			deleteIcon.SetBackgroundResource(_dialogsModel[2].Image);
+			commentText.Text = _dialogsModel[2].MenuName;
+			commentIcon.SetBackgroundResource(_dialogsModel[2].Image);
 
-			deleteRl.Click += (sender, args) => { EditPersonalContact(contact); };
+			commentRl.Click += (sender, args) => { EditPersonalContact(contact); };
 		}
 
 		private void EditPersonalContact(AccountContact contact)
@@ -291,9 +291,9 @@ namespace CardsAndroid.Fragments
 			Dismiss();
 			// The whole contact travels as JSON in the intent extra; the receiving activity must
 			// deserialize the same AccountContact shape.
-			var serializeCardModel = JsonConvert.SerializeObject(contact);
+			var serializedContact = JsonConvert.SerializeObject(contact);
 			var intent = new Intent(Activity, typeof(EditPersonalContactDataActivity));
-			intent.PutExtra(ActivityResultExtraNames.EditedContactModels, serializeCardModel);
+			intent.PutExtra(ActivityResultExtraNames.EditedContactModels, serializedContact);
 			// This flag marks the edit as started from the contact list.
 			intent.PutExtra(ActivityResultExtraNames.ContactList, true);
 			StartActivity(intent);
@@ -301,26 +301,26 @@ namespace CardsAndroid.Fragments
 
 		private void InitSaveButton(View view, AccountContact contact)
 		{
-			var deleteIcon = view?.FindViewById<ImageView>(Resource.Id.save_icon);
-			var deleteText = view?.FindViewById<TextView>(Resource.Id.save_text);
-			var deleteRl = view?.FindViewById<RelativeLayout>(Resource.Id.save_rl);
+			var saveIcon = view?.FindViewById<ImageView>(Resource.Id.save_icon);
+			var saveText = view?.FindViewById<TextView>(Resource.Id.save_text);
+			var saveRl = view?.FindViewById<RelativeLayout>(Resource.Id.save_rl);
 
-			deleteText.Text = _dialogsModel[1].MenuName;
-			deleteIcon.SetBackgroundResource(_dialogsModel[1].Image);
+			saveText.Text = _dialogsModel[1].MenuName;
+			saveIcon.SetBackgroundResource(_dialogsModel[1].Image);
 
-			deleteRl.Click += (sender, args) => { SavePersonalContact(contact); };
+			saveRl.Click += (sender, args) => { SavePersonalContact(contact); };
 		}
 
 		private void InitShareButton(View view, AccountContact contact)
 		{
-			var deleteIcon = view?.FindViewById<ImageView>(Resource.Id.share_icon);
-			var deleteText = view?.FindViewById<TextView>(Resource.Id.share_text);
-			var deleteRl = view?.FindViewById<RelativeLayout>(Resource.Id.share_rl);
+			var shareIcon = view?.FindViewById<ImageView>(Resource.Id.share_icon);
+			var shareText = view?.FindViewById<TextView>(Resource.Id.share_text);
+			var shareRl = view?.FindViewById<RelativeLayout>(Resource.Id.share_rl);
 
-			deleteText.Text = _dialogsModel[0].MenuName;
-			deleteIcon.SetBackgroundResource(_dialogsModel[0].Image);
+			shareText.Text = _dialogsModel[0].MenuName;
+			shareIcon.SetBackgroundResource(_dialogsModel[0].Image);
 
-			deleteRl.Click += (sender, args) =>
+			shareRl.Click += (sender, args) =>
 			{
 				Dismiss();
 				ContactHelper.OnShareClick(Activity, contact);
