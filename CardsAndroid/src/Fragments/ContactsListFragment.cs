@@ -77,13 +77,13 @@ namespace CardsAndroid.Fragments
 			base.OnPause();
 			// Unbinding runs on both pause and stop; removing a handler that is already gone is
 			// harmless, so the double call cannot go negative.
-			UnbindHandlersAsync();
+			UnbindHandlers();
 		}
 
 		public override void OnStop()
 		{
 			base.OnStop();
-			UnbindHandlersAsync();
+			UnbindHandlers();
 		}
 
 		private void InitElements(View view)
@@ -314,13 +314,13 @@ namespace CardsAndroid.Fragments
 		{
 			// A load that ends after a pause binds here too, so what is bound goes first and a
 			// tap never runs twice.
-			UnbindHandlersAsync();
+			UnbindHandlers();
 			_corporateBtn.Click += OnClickCorp;
 			_personalBtn.Click += OnClickPersonal;
 			_testButton.Click += OnClickTestButton;
 		}
 
-		private void UnbindHandlersAsync()
+		private void UnbindHandlers()
 		{
 			_corporateBtn.Click -= OnClickCorp;
 			_personalBtn.Click -= OnClickPersonal;
@@ -347,19 +347,19 @@ namespace CardsAndroid.Fragments
 			// active button always gets corp_btn_corp.
 			var corpColor = isClick ? Resource.Drawable.corp_btn_corp : Resource.Color.white;
 			var personalColor = isClick ? Resource.Color.white : Resource.Drawable.corp_btn_corp;
-			var rvEmpty = isClick ? ViewStates.Visible : ViewStates.Gone;
-			var personalEmpty = isClick ? ViewStates.Gone : ViewStates.Visible;
+			var corporateVisibility = isClick ? ViewStates.Visible : ViewStates.Gone;
+			var personalVisibility = isClick ? ViewStates.Gone : ViewStates.Visible;
 			var personalImage = isClick ? Resource.Drawable.ic_contact_large_inactive : Resource.Drawable.contact_active;
 
 			_corporateBtn.SetBackgroundResource(corpColor);
 			_personalBtn.SetBackgroundResource(personalColor);
 			_personalIv.SetBackgroundResource(personalImage);
-			_contactRecyclerView.Visibility = personalEmpty;
-			_searchRl.Visibility = personalEmpty;
+			_contactRecyclerView.Visibility = personalVisibility;
+			_searchRl.Visibility = personalVisibility;
 			// Neither tab shows the empty row; SetEmptyText shows it afterwards when there are no
 			// contacts.
 			_emptyRow.Visibility = ViewStates.Gone;
-			_corporateRowRl.Visibility = rvEmpty;
+			_corporateRowRl.Visibility = corporateVisibility;
 		}
 		
 		private async Task LoadContacts()
