@@ -87,8 +87,8 @@ namespace CardsAndroid.Fragments
         {
             base.OnViewCreated(view, savedInstanceState);
             _alertBuilder = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
-            var stringResult = await _httpService.AccountAuthorizeAsync(_databaseMethods.GetAccessJwt(), _udid);
-            AuthorizeAfterPurchase(stringResult);
+            var authorizeRootObject = await _httpService.AccountAuthorizeAsync(_databaseMethods.GetAccessJwt(), _udid);
+            AuthorizeAfterPurchase(authorizeRootObject);
         }
 
         public override void OnResume()
@@ -492,9 +492,9 @@ namespace CardsAndroid.Fragments
                         notifyServer);
                     _analytics.LogEvent("successful_premium");
                     await SubscriptionSecurityStorageHelper.ResetSubscriptionSecurityStorage();
-                    var stringResult =
+                    var authorizeRootObject =
                         await _httpService.AccountAuthorizeAsync(_databaseMethods.GetAccessJwt(), _udid);
-                    AuthorizeAfterPurchase(stringResult);
+                    AuthorizeAfterPurchase(authorizeRootObject);
                     break;
             }
         }
