@@ -39,7 +39,7 @@ namespace CardsAndroid.Adapters
             // A null Color leaves the text color the view already has.
             if (_menuItems[position].Color != null)
             {
-                _menuViewHolder.MenuTv.SetTextColor((Android.Graphics.Color)_menuItems[position].Color);
+                _menuViewHolder.MenuTv.SetTextColor(_menuItems[position].Color);
             }
         }
 

@@ -181,7 +181,6 @@ namespace Android.Content.Res
         public Color DefaultColor { get; }
         ColorStateList(Color color) { DefaultColor = color; }
         public static ColorStateList ValueOf(Color color) => new ColorStateList(color);
-        public static explicit operator Color(ColorStateList list) => list.DefaultColor;
     }
 
     /// <summary>The app's Resources folder, looked up by the names of CardsAndroid.Resource's constants.</summary>

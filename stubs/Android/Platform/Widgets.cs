@@ -72,6 +72,7 @@ namespace Android.Widget
         }
         public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
         public void SetTextColor(Color color) => TextColor = color;
+        public void SetTextColor(Content.Res.ColorStateList colors) => TextColor = colors.DefaultColor;
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
         public void SetHeight(int pixels) => LayoutParameters = new ViewGroup.LayoutParams(LayoutParameters?.Width ?? ViewGroup.LayoutParams.WrapContent, pixels);
         public int Length() => _text.Length;
