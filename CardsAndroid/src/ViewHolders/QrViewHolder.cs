@@ -24,6 +24,7 @@ using CardsAndroid.Models;
 using CardsPCL.Models;
 using Acr.UserDialogs;
 using CardsAndroid.Analytics;
+using CardsAndroid.Constants;
 using Android.OS.Strictmode;
 using System.Net.Http;
 using CardsPCL;
@@ -164,7 +165,7 @@ namespace CardsAndroid.ViewHolders
                     visibleCounter = visibleCounter + 1;
                 }
 
-                if (visibleCounter > 6)
+                if (visibleCounter > Sizes.MaxSocialMediaIcons)
                 {
                     imgView.Visibility = ViewStates.Gone;
                 }
@@ -172,7 +173,7 @@ namespace CardsAndroid.ViewHolders
 
             // The dots marker appears only when more than six links exist. With exactly six, all
             // six show and there are no dots.
-            DotsIv.Visibility = visibleCounter > 6 ? ViewStates.Visible : ViewStates.Gone;
+            DotsIv.Visibility = visibleCounter > Sizes.MaxSocialMediaIcons ? ViewStates.Visible : ViewStates.Gone;
         }
 
         private void InitOnCardInfo(View itemView)
