@@ -7,7 +7,7 @@ plus the library ids below. Run after adding or renaming a resource file:
 
     python3 CardsAndroid/Resources/generate_resource_designer.py          # regenerate
     python3 CardsAndroid/Resources/generate_resource_designer.py --check  # + fail on Resource.X.y
-                                                                              #   used in 001 but not defined
+                                                                              #   used in CardsAndroid but not defined
 """
 import os, re, sys
 import xml.etree.ElementTree as ET
