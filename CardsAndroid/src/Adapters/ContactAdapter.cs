@@ -33,7 +33,7 @@ namespace CardsAndroid.Adapters
     {
         private ContactViewHolder _viewHolder;
         private readonly Context _context;
-        private List<AccountContact> _menuItems;
+        private List<AccountContact> _contacts;
         private readonly FragmentManager _fragmentManager;
         private readonly IChangeListener changeListener;
         private readonly ILogger _logger;
@@ -46,17 +46,17 @@ namespace CardsAndroid.Adapters
         /// Otherwise every contact gets a row.
         /// </summary>
         public override int ItemCount => !_isPremiumMode
-            ? _menuItems.Count
-            : Math.Min(_menuItems.Count, 10);
+            ? _contacts.Count
+            : Math.Min(_contacts.Count, 10);
 
         public ContactAdapter(Context context,
-            List<AccountContact> menuItems,
+            List<AccountContact> contacts,
             FragmentManager fragmentManager,
             IChangeListener listener,
             ILogger logger)
         {
             _context = context;
-            _menuItems = menuItems;
+            _contacts = contacts;
             _fragmentManager = fragmentManager;
             changeListener = listener;
             _logger = logger;
@@ -82,7 +82,7 @@ namespace CardsAndroid.Adapters
 
         private void InitItem(int position)
         {
-            var contact = _menuItems[position];
+            var contact = _contacts[position];
             _viewHolder.ContactLl.Visibility = ViewStates.Visible;
             SetFullNameText(contact);
             SetDateFromCreateText(contact);
@@ -188,7 +188,7 @@ namespace CardsAndroid.Adapters
         {
             // Waits for the photo download before blurring. A contact without Image throws here,
             // and SetBlur logs it.
-            var image = Task.Run(async () => await NativeMethods.DownloadFromUrl(_menuItems[position].Image.Url)).Result;
+            var image = Task.Run(async () => await NativeMethods.DownloadFromUrl(_contacts[position].Image.Url)).Result;
             var cardGradient = Android.Graphics.BitmapFactory.DecodeResource(_context.Resources, Resource.Drawable.mask2_3);
             var blurredImage = BlurHelper.AddBlur(_context, image.Bitmap, BlurRadius);
             var blurredGradient = BlurHelper.AddBlur(_context, cardGradient, BlurRadius);
@@ -211,7 +211,7 @@ namespace CardsAndroid.Adapters
             SetAlphaView(1f);
             // Re-running SetImage replaces the blurred bitmap and picks the photo or initials card
             // again.
-            SetImage(_menuItems[position]);
+            SetImage(_contacts[position]);
             EnableContact(_viewHolder.ContactLl);
             EnableContact(_viewHolder.InfoBn);
             _viewHolder.CardViewContact.Visibility = ViewStates.Visible;
@@ -244,11 +244,11 @@ namespace CardsAndroid.Adapters
             disableView.LongClickable = false;
         }
 
-        private void EnableContact(View disableView)
+        private void EnableContact(View enableView)
         {
-            disableView.Clickable = true;
-            disableView.Enabled = true;
-            disableView.LongClickable = true;
+            enableView.Clickable = true;
+            enableView.Enabled = true;
+            enableView.LongClickable = true;
         }
 
         private void OnClickPremium()
@@ -268,28 +268,28 @@ namespace CardsAndroid.Adapters
         {
             // Only swaps the list reference. The caller must notify the adapter for rows to
             // change.
-            _menuItems = newContacts;
+            _contacts = newContacts;
         }
 
-        private void SetImage(AccountContact menuItem)
+        private void SetImage(AccountContact contact)
         {
-            if (menuItem.Image != null)
+            if (contact.Image != null)
             {
-                SetImageContact(menuItem);
+                SetImageContact(contact);
             }
             else
             {
-                SetImageText(menuItem);
+                SetImageText(contact);
             }
         }
 
-        private void SetImageContact(AccountContact menuItem)
+        private void SetImageContact(AccountContact contact)
         {
             try
             {
                 // Waits on the download before binding continues. A failure is logged, and the
                 // initials are shown instead of the image a recycled holder showed before.
-                var image = Task.Run(async () => await NativeMethods.DownloadFromUrl(menuItem.Image.Url)).Result;
+                var image = Task.Run(async () => await NativeMethods.DownloadFromUrl(contact.Image.Url)).Result;
                 _viewHolder.CardViewContact.Visibility = ViewStates.Visible;
                 _viewHolder.CardViewContactTv.Visibility = ViewStates.Gone;
                 _viewHolder.ContactImage.SetImageBitmap(image.Bitmap);
@@ -297,19 +297,19 @@ namespace CardsAndroid.Adapters
             catch (Exception e)
             {
                 _logger.Error(e, "Не удалось установить изображение");
-                SetImageText(menuItem);
+                SetImageText(contact);
             }
         }
 
-        private void SetImageText(AccountContact menuItem)
+        private void SetImageText(AccountContact contact)
         {
             // Initials are the first letter of the last name, then of the first name. For example,
             // "Smith" and "John" give "SJ", and a missing name adds nothing.
-            var lastName = menuItem.LastName != null && menuItem.LastName.Length > 0
-                ? $"{menuItem.LastName?[0] ?? ' '}"
+            var lastName = contact.LastName != null && contact.LastName.Length > 0
+                ? $"{contact.LastName?[0] ?? ' '}"
                 : string.Empty;
-            var firstName = menuItem.FirstName != null && menuItem.FirstName.Length > 0
-                ? $"{menuItem.FirstName?[0] ?? ' '}"
+            var firstName = contact.FirstName != null && contact.FirstName.Length > 0
+                ? $"{contact.FirstName?[0] ?? ' '}"
                 : string.Empty;
             _viewHolder.CardViewContact.Visibility = ViewStates.Gone;
             _viewHolder.CardViewContactTv.Visibility = ViewStates.Visible;
@@ -318,43 +318,43 @@ namespace CardsAndroid.Adapters
             _viewHolder.ContactImageTv.Text = (lastName + firstName).Trim();
         }
 
-        private void SetFullNameText(AccountContact menuItem)
+        private void SetFullNameText(AccountContact contact)
         {
-            _viewHolder.ContactFullNameTv.Text = CheckModelPropertyForNull(menuItem);
+            _viewHolder.ContactFullNameTv.Text = CheckModelPropertyForNull(contact);
         }
 
-        private void SetDateFromCreateText(AccountContact menuItem)
+        private void SetDateFromCreateText(AccountContact contact)
         {
             // Creation times at or before the cutoff, including default(DateTime), count as
             // unknown and hide the date row.
-            if (menuItem.Created <= new DateTime(2021, 1, 1))
+            if (contact.Created <= new DateTime(2021, 1, 1))
             {
                 _viewHolder.DateRl.Visibility = ViewStates.Gone;
             }
             else
             {
                 // Two-digit day, full month name in the current culture, and four-digit year.
-                _viewHolder.ContactDateFromCreateTv.Text = menuItem.Created.ToString("dd MMMM yyyy");
+                _viewHolder.ContactDateFromCreateTv.Text = contact.Created.ToString("dd MMMM yyyy");
                 _viewHolder.DateRl.Visibility = ViewStates.Visible;
             }
         }
 
-        private void SetCommentText(AccountContact menuItem)
+        private void SetCommentText(AccountContact contact)
         {
-            if (string.IsNullOrEmpty(menuItem.Description))
+            if (string.IsNullOrEmpty(contact.Description))
             {
                 _viewHolder.CommentRl.Visibility = ViewStates.Gone;
             }
             else
             {
-                _viewHolder.ContactCommentTv.Text = menuItem.Description;
+                _viewHolder.ContactCommentTv.Text = contact.Description;
                 _viewHolder.CommentRl.Visibility = ViewStates.Visible;
             }
         }
 
-        private void SetCompanyInformationText(AccountContact menuItem)
+        private void SetCompanyInformationText(AccountContact contact)
         {
-            if (string.IsNullOrEmpty(menuItem.CompanyName) && string.IsNullOrEmpty(menuItem.Position))
+            if (string.IsNullOrEmpty(contact.CompanyName) && string.IsNullOrEmpty(contact.Position))
             {
                 _viewHolder.ContactInfoCompanyTv.Visibility = ViewStates.Gone;
             }
@@ -362,8 +362,8 @@ namespace CardsAndroid.Adapters
             {
                 // The comma appears only when both parts exist: "X" and "Y" give "X, Y", while
                 // only "Y" gives "Y".
-                var separator = string.IsNullOrEmpty(menuItem.CompanyName) || string.IsNullOrEmpty(menuItem.Position) ? string.Empty : ", ";
-                _viewHolder.ContactInfoCompanyTv.Text = $"{menuItem.CompanyName ?? string.Empty}{separator}{menuItem.Position ?? string.Empty}";
+                var separator = string.IsNullOrEmpty(contact.CompanyName) || string.IsNullOrEmpty(contact.Position) ? string.Empty : ", ";
+                _viewHolder.ContactInfoCompanyTv.Text = $"{contact.CompanyName ?? string.Empty}{separator}{contact.Position ?? string.Empty}";
                 _viewHolder.ContactInfoCompanyTv.Visibility = ViewStates.Visible;
             }
         }
@@ -384,7 +384,7 @@ namespace CardsAndroid.Adapters
         {
             var bottomSheetContactInfoFragment = new BottomSheetFragment();
             bottomSheetContactInfoFragment.SetOnBottomSheetChangeListener(changeListener);
-            bottomSheetContactInfoFragment.PersonalAccountContact = _menuItems[position];
+            bottomSheetContactInfoFragment.PersonalAccountContact = _contacts[position];
             bottomSheetContactInfoFragment.Show(_fragmentManager, bottomSheetContactInfoFragment.Tag);
         }
 
@@ -401,7 +401,7 @@ namespace CardsAndroid.Adapters
         {
             var activity = new Intent(_context, typeof(PersonalContactActivity));
             // Only the contact ID is passed; the opened activity works from that ID.
-            activity.PutExtra(Constants.ActivityResultExtraNames.ContactId, _menuItems[position].ContactID);
+            activity.PutExtra(Constants.ActivityResultExtraNames.ContactId, _contacts[position].ContactID);
             _context.StartActivity(activity);
         }
     }
