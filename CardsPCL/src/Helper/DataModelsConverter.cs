@@ -56,7 +56,7 @@ namespace CardsPCL.Helper
 
             // The culture is fixed to "ru_RU" whatever the device language, and new cards are
             // never primary.
-            var createNewCardIdModel = new PostCardModel
+            return new PostCardModel
             {
                 SubscriptionID = subscriptionId,
                 Name = NullIfEmpty(personalDataModel.MyCardName),
@@ -67,7 +67,6 @@ namespace CardsPCL.Helper
 
                 Employment = employmentModel
             };
-            return createNewCardIdModel;
         }
 
         /// <summary>
@@ -88,7 +87,7 @@ namespace CardsPCL.Helper
                 Longitude = NullIfEmpty(companyDataModel.Location?.Longitude)
             };
 
-            var companyCardModel = new CompanyCardModel
+            return new CompanyCardModel
             {
                 Name = NullIfEmpty(companyDataModel.CompanyName),
                 Phone = NullIfEmpty(companyDataModel.CompanyPhone),
@@ -105,7 +104,6 @@ namespace CardsPCL.Helper
 
                 SocialNetworks = companyDataModel.SocialNetworkModelList
             };
-            return companyCardModel;
         }
 
         /// <summary>
@@ -113,7 +111,7 @@ namespace CardsPCL.Helper
         /// </summary>
         public static PostContactModel GetDataFromContact(this CardsPCL.Models.AccountContact contact)
         {
-            var postContact = new PostContactModel
+            return new PostContactModel
             {
                 ContactID = contact.ContactID,
                 FirstName = NullIfEmpty(contact.FirstName),
@@ -124,8 +122,6 @@ namespace CardsPCL.Helper
                 CompanyName = NullIfEmpty(contact.CompanyName),
                 Description = NullIfEmpty(contact.Description)
             };
-
-            return postContact;
         }
 
         /// <summary>

@@ -49,8 +49,7 @@ namespace CardsPCL.Helper
             // caller.
             using var myWebClient = new WebClient();
             byte[] resultInByteArray = myWebClient.UploadValues(uri, "POST", values);
-            string resultInStringFormat = Encoding.UTF8.GetString(resultInByteArray);
-            return resultInStringFormat;
+            return Encoding.UTF8.GetString(resultInByteArray);
         }
     }
 }

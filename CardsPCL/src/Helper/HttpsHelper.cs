@@ -20,9 +20,7 @@ namespace CardsPCL.Helper
         public static (string result, bool isValid) GetResultLink(string url, SocialNetworksValidator socialNetworksValidator, string header)
         {
             string correctInput = HttpToHttps(url);
-            var (link, isValid) = socialNetworksValidator.InputValidation(header, correctInput);
-
-            return (link, isValid);
+            return socialNetworksValidator.InputValidation(header, correctInput);
         }
 
         private static string HttpToHttps(string url)

@@ -45,8 +45,7 @@ namespace CardsPCL.Helper
         public async Task<IdResponse> CreateCompany(string companyName)
         {
             var companyCardModel = new CompanyCardModel { Name = companyName?.Trim() };
-            var resultId = await _httpService.CompanyCreateAsync(companyCardModel);
-            return resultId;
+            return await _httpService.CompanyCreateAsync(companyCardModel);
         }
 
         /// <summary>
@@ -55,7 +54,7 @@ namespace CardsPCL.Helper
         /// </summary>
         public static async Task<PostCardModel> CreateCardModel(string name, string surname, string phone, string position, string email, int? companyId)
         {
-            var createCardModel = new PostCardModel
+            return new PostCardModel
             {
                 Culture = CultureStrings.CultureMap["ru"],
                 Name = TranslationHelper.GetString("freeCard"),
@@ -72,8 +71,6 @@ namespace CardsPCL.Helper
                     Email = email
                 }
             };
-
-            return createCardModel;
         }
 
         /// <summary>

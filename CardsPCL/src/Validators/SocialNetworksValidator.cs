@@ -281,8 +281,7 @@ namespace CardsPCL.Validators
         private bool YouTubeValidation(string input)
         {
             input = RemoveSpacesAndSlashesFromLink(input);
-            bool res = !input.IsNullOrEmpty() && Regex.IsMatch(input.ToLower(), "(youtube\\.com/channel/|youtube\\.com/c/|youtube\\.com/user/|youtube\\.com/@)", _regexOptions, TimeSpan.FromSeconds(2));
-            return res;
+            return !input.IsNullOrEmpty() && Regex.IsMatch(input.ToLower(), "(youtube\\.com/channel/|youtube\\.com/c/|youtube\\.com/user/|youtube\\.com/@)", _regexOptions, TimeSpan.FromSeconds(2));
         }
 
         private bool TelegramIsValid(string input)
@@ -330,8 +329,7 @@ namespace CardsPCL.Validators
         private bool SkypeIsValid(string input)
         {
             input = RemoveSpacesAndSlashesFromLink(input);
-            bool res = !input.IsNullOrEmpty() && Regex.IsMatch(input.ToLower(), "(join\\.skype\\.com/invite/)", _regexOptions, TimeSpan.FromSeconds(2));
-            return res;
+            return !input.IsNullOrEmpty() && Regex.IsMatch(input.ToLower(), "(join\\.skype\\.com/invite/)", _regexOptions, TimeSpan.FromSeconds(2));
         }
 
         private bool LinkedinIsValid(string input)
