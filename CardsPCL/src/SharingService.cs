@@ -18,7 +18,7 @@ namespace CardsPCL
         public static string CombineTextMsgForSharing(string firstName, string lastName, string url, 
             CultureInfo cultureI)
         {
-            var isAvailableHideLink = ServiceLocator.Current.GetInstance<ISubscriptionService>();
+            var subscriptionService = ServiceLocator.Current.GetInstance<ISubscriptionService>();
 
             var firstPart = TranslationHelper.GetString("shareWithYouABusinessCard");
 
@@ -28,7 +28,7 @@ namespace CardsPCL
 
             // Subscribers with the hide-link feature get the text without the trailing invitation
             // to create a card.
-            if (isAvailableHideLink.Features.IsAvailableHideCardCreateLink)
+            if (subscriptionService.Features.IsAvailableHideCardCreateLink)
                 return res;
 
             var createPart = TranslationHelper.GetString("createBusinessCardToYourself");
@@ -40,14 +40,14 @@ namespace CardsPCL
 
         public static string CombineTextMsgForSharingContact(AccountContact contact, CultureInfo cultureI)
         {
-            var isAvailableHideLink = ServiceLocator.Current.GetInstance<ISubscriptionService>();
+            var subscriptionService = ServiceLocator.Current.GetInstance<ISubscriptionService>();
 
             // Both language variants currently build identical text.
             string res = cultureI.Name.Contains("ru", StringComparison.OrdinalIgnoreCase)
                 ? SetSharingMsgIfRu(contact)
                 : SetSharingMsgIfEn(contact);
 
-            if (isAvailableHideLink.Features.IsAvailableHideCardCreateLink)
+            if (subscriptionService.Features.IsAvailableHideCardCreateLink)
                 return res;
 
             var createPart = TranslationHelper.GetString("createBusinessCardToYourself");
