@@ -36,7 +36,7 @@ namespace CardsPCL.Helper
                 : string.IsNullOrWhiteSpace(fields.Name) ? TranslationHelper.GetString("enterName")
                 : string.IsNullOrWhiteSpace(fields.Surname) ? TranslationHelper.GetString("enterSurname")
                 : !string.IsNullOrWhiteSpace(fields.Position) && string.IsNullOrWhiteSpace(fields.Company) ? TranslationHelper.GetString("enterCompanyName")
-                : IsValidLength(fields);
+                : GetLengthErrorText(fields);
 
             // Success means the error text is null or empty.
             return (string.IsNullOrEmpty(errorText), errorText);
@@ -141,7 +141,7 @@ namespace CardsPCL.Helper
         /// Limits are 128 for name and surname and 256 for company and position. Messages end with
         /// a space, and all-valid returns "".
         /// </summary>
-        private static string IsValidLength(ISignUpFields fields)
+        private static string GetLengthErrorText(ISignUpFields fields)
         {
             return !TextFieldsValidator.MaxLengthValidation(fields.Name, 128) ? $"{string.Format(TranslationHelper.GetString("fieldRestriction"), TranslationHelper.GetString("name"), 128)} "
                 : !TextFieldsValidator.MaxLengthValidation(fields.Surname, 128) ? $"{string.Format(TranslationHelper.GetString("fieldRestriction"), TranslationHelper.GetString("surname"), 128)} "
