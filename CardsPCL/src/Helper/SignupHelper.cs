@@ -36,7 +36,7 @@ namespace CardsPCL.Helper
                 : string.IsNullOrWhiteSpace(fields.Name) ? TranslationHelper.GetString("enterName")
                 : string.IsNullOrWhiteSpace(fields.Surname) ? TranslationHelper.GetString("enterSurname")
                 : !string.IsNullOrWhiteSpace(fields.Position) && string.IsNullOrWhiteSpace(fields.Company) ? TranslationHelper.GetString("enterCompanyName")
-                : IsValidLength(fields);
+                : GetLengthErrorText(fields);
 
             // Success means the error text is null or empty.
             return (string.IsNullOrEmpty(errorText), errorText);
@@ -45,8 +45,7 @@ namespace CardsPCL.Helper
         public async Task<IdResponse> CreateCompany(string companyName)
         {
             var companyCardModel = new CompanyCardModel { Name = companyName?.Trim() };
-            var resultId = await _httpService.CompanyCreateAsync(companyCardModel);
-            return resultId;
+            return await _httpService.CompanyCreateAsync(companyCardModel);
         }
 
         /// <summary>
@@ -55,7 +54,7 @@ namespace CardsPCL.Helper
         /// </summary>
         public static async Task<PostCardModel> CreateCardModel(string name, string surname, string phone, string position, string email, int? companyId)
         {
-            var createCardModel = new PostCardModel
+            return new PostCardModel
             {
                 Culture = CultureStrings.CultureMap["ru"],
                 Name = TranslationHelper.GetString("freeCard"),
@@ -72,8 +71,6 @@ namespace CardsPCL.Helper
                     Email = email
                 }
             };
-
-            return createCardModel;
         }
 
         /// <summary>
@@ -144,7 +141,7 @@ namespace CardsPCL.Helper
         /// Limits are 128 for name and surname and 256 for company and position. Messages end with
         /// a space, and all-valid returns "".
         /// </summary>
-        private static string IsValidLength(ISignUpFields fields)
+        private static string GetLengthErrorText(ISignUpFields fields)
         {
             return !TextFieldsValidator.MaxLengthValidation(fields.Name, 128) ? $"{string.Format(TranslationHelper.GetString("fieldRestriction"), TranslationHelper.GetString("name"), 128)} "
                 : !TextFieldsValidator.MaxLengthValidation(fields.Surname, 128) ? $"{string.Format(TranslationHelper.GetString("fieldRestriction"), TranslationHelper.GetString("surname"), 128)} "
