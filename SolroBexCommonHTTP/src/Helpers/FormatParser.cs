@@ -15,7 +15,7 @@ namespace SolroBex.Common.HTTP.Helpers
         /// </summary>
         /// <param name="bytes">Набор байт</param>
         /// <returns>Формат</returns>
-        public static (string imureType, string imageExRu) BytesToImageFormat(byte[] bytes)
+        public static (string mimeType, string fileExtension) BytesToImageFormat(byte[] bytes)
         {
             // Only ParseSignature's failures become ImageFormatException. A null array fails in
             // GetHeaderInfo first and escapes as a different exception.
@@ -48,7 +48,7 @@ namespace SolroBex.Common.HTTP.Helpers
         /// <summary>
         /// Распознание формата по строке
         /// </summary>
-        private static (string imureType, string imageExRu) ParseSignature(string hexHeaderCode)
+        private static (string mimeType, string fileExtension) ParseSignature(string hexHeaderCode)
         {
             try
             {
@@ -64,15 +64,15 @@ namespace SolroBex.Common.HTTP.Helpers
                 if (resultImageFormat == ImageHexFormats.ZeroType)
                     throw new ImageFormatException();
 
-                string imureType = "image/" + resultImageFormat;
-                string imageExRu = "." + resultImageFormat;
+                string mimeType = "image/" + resultImageFormat;
+                string fileExtension = "." + resultImageFormat;
 
                 // Only svg gets a suffix, so an svg header yields ("image/svg+xml", ".svg") and a
                 // png header yields ("image/png", ".png").
-                if (imureType.Contains("svg"))
-                    imureType += "+xml";
+                if (mimeType.Contains("svg"))
+                    mimeType += "+xml";
 
-                return (imureType, imageExRu);
+                return (mimeType, fileExtension);
             }
             catch
             {
