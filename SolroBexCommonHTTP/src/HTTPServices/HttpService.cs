@@ -1013,8 +1013,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
                 throw ex;
             }
 
-            var result = await responseMessage.Content.ReadAsByteArrayAsync();
-            return result;
+            return await responseMessage.Content.ReadAsByteArrayAsync();
         }
 
         [Obsolete]
@@ -1479,8 +1478,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             try
             {
                 var url = SolroBexApi.CardsCRUDUrl + "/" + cardId;
-                var myResponse = await PutAsync(url, putContent);
-                return myResponse;
+                return await PutAsync(url, putContent);
             }
             catch (HttpRequestException exception)
             {
@@ -1560,7 +1558,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
 
             SetupBaseHeader(accessJwt, udid);
             // A logo id of zero, negative or null clears the logo instead of keeping the old one.
-            if (logoId > 0) companyCardObj.LogoAttachmentID = Convert.ToInt32(logoId);
+            if (logoId > 0) companyCardObj.LogoAttachmentID = logoId;
             else companyCardObj.LogoAttachmentID = null;
 
             if (companyCardObj.SocialNetworks == null || companyCardObj.SocialNetworks.Count == 0)

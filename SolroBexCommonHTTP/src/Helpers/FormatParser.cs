@@ -19,9 +19,7 @@ namespace SolroBex.Common.HTTP.Helpers
         {
             // Only ParseSignature's failures become ImageFormatException. A null array fails in
             // GetHeaderInfo first and escapes as a different exception.
-            var result = ParseSignature(GetHeaderInfo(bytes));
-
-            return result;
+            return ParseSignature(GetHeaderInfo(bytes));
         }
 
         /// <summary>

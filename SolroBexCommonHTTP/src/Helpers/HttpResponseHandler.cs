@@ -118,8 +118,7 @@ namespace SolroBex.Common.HTTP.Helpers
             {
                 // Newtonsoft returns null or default for an empty or "null" body rather than
                 // throwing.
-                var result = JsonConvert.DeserializeObject<T>(content);
-                return result;
+                return JsonConvert.DeserializeObject<T>(content);
             }
             catch (Exception ex)
             {

@@ -48,7 +48,7 @@ namespace SolroBex.Common.HTTP.Models
         /// </summary>
         public static LocationModel GetDefault()
         {
-            LocationModel locationModel = new LocationModel
+            return new LocationModel
             {
                 Country = null,
                 City = null,
@@ -59,7 +59,6 @@ namespace SolroBex.Common.HTTP.Models
                 Latitude = null,
                 Longitude = null
             };
-            return locationModel;
         }
 
     }

@@ -29,7 +29,7 @@ namespace SolroBex.Common.HTTP.Models
         /// </summary>
         public LocationModel ToLocationModel()
         {
-            LocationModel locationModel = new LocationModel
+            return new LocationModel
             {
                 Address = Address,
                 Country = Country,
@@ -40,8 +40,6 @@ namespace SolroBex.Common.HTTP.Models
                 Latitude = Latitude?.ToString()?.Replace(',', '.'),
                 Longitude = Longitude?.ToString()?.Replace(',', '.')
             };
-
-            return locationModel;
         }
     }
 }

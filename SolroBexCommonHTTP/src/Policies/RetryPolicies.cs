@@ -20,8 +20,7 @@ namespace SolroBex.Common.HTTP.Policies
                 return TimeSpan.FromSeconds(Math.Pow(2, retryAttempt));
             }
 
-            AsyncRetryPolicy retryPolicy = Policy.Handle<T>().WaitAndRetryAsync(retryAttemptsNum, sleepFunc);
-            return retryPolicy;
+            return Policy.Handle<T>().WaitAndRetryAsync(retryAttemptsNum, sleepFunc);
         }
 
         /// <summary>
@@ -39,12 +38,10 @@ namespace SolroBex.Common.HTTP.Policies
             // caller.
             static bool isUnauthorized(HttpServiceStatusCodeException e) => e.StatusCode == HttpStatusCode.Unauthorized;
 
-            AsyncRetryPolicy<AccountActionsGetModel> retryPolicy = Policy
+            return Policy
                 .Handle<HttpServiceStatusCodeException>(isUnauthorized)
                 .OrResult<AccountActionsGetModel>(isNotProcessed)
                 .WaitAndRetryAsync(360, sleepFunc);
-
-            return retryPolicy;
         }
     }
 }
