@@ -140,8 +140,8 @@ namespace SolroBex.Common.HTTP.HTTPServices
         private void SetupBaseHeader(string accessJwt, string udid)
         {
             _client.DefaultRequestHeaders.Clear();
-            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessJwt);
-            _client.DefaultRequestHeaders.Add("xClientIdentifier", udid);
+            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(CustomHeaderNames.AuthenticationHeaderValueBearer, accessJwt);
+            _client.DefaultRequestHeaders.Add(CustomHeaderNames.XClientIdentifier, udid);
             _client.DefaultRequestHeaders.AcceptLanguage.Add(new StringWithQualityHeaderValue(_cultureString));
         }
 
@@ -155,10 +155,10 @@ namespace SolroBex.Common.HTTP.HTTPServices
             email = email.Replace(" ", string.Empty);
             var encodedEmail = WebUtility.UrlEncode(email.ToLower());
             var encodedUdid = WebUtility.UrlEncode(udid);
-            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic",
+            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(CustomHeaderNames.AuthenticationHeaderValueBasic,
                 Convert.ToBase64String(
                     Encoding.UTF8.GetBytes($"{encodedEmail}:{encodedUdid}")));
-            _client.DefaultRequestHeaders.Add("xClientIdentifier", udid);
+            _client.DefaultRequestHeaders.Add(CustomHeaderNames.XClientIdentifier, udid);
         }
 
         /// <summary>
@@ -279,10 +279,10 @@ namespace SolroBex.Common.HTTP.HTTPServices
         [Obsolete]
         public async Task<string> AccountActionsGet(string actionJwt, string udid)
         {
-            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", actionJwt);
+            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(CustomHeaderNames.AuthenticationHeaderValueBearer, actionJwt);
             // Headers.Add does not replace an existing value, so the one of the previous call goes first.
-            _client.DefaultRequestHeaders.Remove("xClientIdentifier");
-            _client.DefaultRequestHeaders.Add("xClientIdentifier", udid);
+            _client.DefaultRequestHeaders.Remove(CustomHeaderNames.XClientIdentifier);
+            _client.DefaultRequestHeaders.Add(CustomHeaderNames.XClientIdentifier, udid);
             string response = "";
 
             try
@@ -331,8 +331,8 @@ namespace SolroBex.Common.HTTP.HTTPServices
         {
             cancellationToken.ThrowIfCancellationRequested();
             using var request = new HttpRequestMessage(HttpMethod.Get, SolroBexApi.AccountActionsGetUrl);
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", actionJwt);
-            request.Headers.Add("xClientIdentifier", udid);
+            request.Headers.Authorization = new AuthenticationHeaderValue(CustomHeaderNames.AuthenticationHeaderValueBearer, actionJwt);
+            request.Headers.Add(CustomHeaderNames.XClientIdentifier, udid);
             _logger.Debug("Get to: {Url}", request.RequestUri.ToString());
             // The bearer value is masked on purpose, so the token never reaches the logs.
             _logger.Debug("Content: Bearer = {Bearer}, udid = {udid}", "***", udid);
@@ -553,7 +553,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
 
             httpContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessJwt);
+            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(CustomHeaderNames.AuthenticationHeaderValueBearer, accessJwt);
             var result = await _client.PutAsync(SolroBexApi.AccountsAcceptUserTermsUrl, httpContent);
             return result.StatusCode.ToString();
         }
@@ -907,7 +907,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             string baseUrl = null)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, url);
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accountClientJwt);
+            request.Headers.Authorization = new AuthenticationHeaderValue(CustomHeaderNames.AuthenticationHeaderValueBearer, accountClientJwt);
             request.Content = new StringContent(myContent, Encoding.UTF8, "application/json");
 
             request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
@@ -1144,7 +1144,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
 
             content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessJwt);
+            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(CustomHeaderNames.AuthenticationHeaderValueBearer, accessJwt);
             HttpResponseMessage httpResponseMessage = null;
             try
             {
