@@ -432,10 +432,10 @@ namespace SolroBex.Common.HTTP.HTTPServices
                 // sentinel strings. Every other status, including errors, returns the raw body.
                 switch (res.StatusCode.ToString().ToLower())
                 {
-                    case "unauthorized":
-                        return "unauthorized";
-                    case "conflict":
-                        return "conflict";
+                    case StatusCodes.statusCode401:
+                        return StatusCodes.statusCode401;
+                    case StatusCodes.statusCode409:
+                        return StatusCodes.statusCode409;
                 }
 
                 _logger.Debug("Result: {Response}", content);
@@ -1022,10 +1022,10 @@ namespace SolroBex.Common.HTTP.HTTPServices
             SetupBaseHeader(accessJwt, udid);
             var content = FillFormData(bytes);
             var response = await _client.PostAsync(SolroBexApi.AttachmentsPostUrl, content);
-            if (response.StatusCode.ToString().ToLower().Contains("unauthorized")
+            if (response.StatusCode.ToString().ToLower().Contains(StatusCodes.statusCode401)
                 || response.StatusCode.ToString().ToLower().Contains("401"))
             {
-                return "unauthorized";
+                return StatusCodes.statusCode401;
             }
 
             if (response.StatusCode == HttpStatusCode.InternalServerError)
@@ -1121,12 +1121,12 @@ namespace SolroBex.Common.HTTP.HTTPServices
             catch (HttpRequestException exception)
             {
                 var res = new HttpResponseMessage(HttpStatusCode.ServiceUnavailable);
-                if (exception.Message.ToLower().Contains("unauthorized")) res.StatusCode = HttpStatusCode.Unauthorized;
-                if (exception.Message.ToLower().Contains("forbidden")) res.StatusCode = HttpStatusCode.Forbidden;
-                if (exception.Message.ToLower().Contains("notfound")) res.StatusCode = HttpStatusCode.NotFound;
-                if (exception.Message.ToLower().Contains("conflict")) res.StatusCode = HttpStatusCode.Conflict;
-                if (exception.Message.ToLower().Contains("ok")) res.StatusCode = HttpStatusCode.OK;
-                if (exception.Message.ToLower().Contains("nocontent")) res.StatusCode = HttpStatusCode.NoContent;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode401)) res.StatusCode = HttpStatusCode.Unauthorized;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode403)) res.StatusCode = HttpStatusCode.Forbidden;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode404)) res.StatusCode = HttpStatusCode.NotFound;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode409)) res.StatusCode = HttpStatusCode.Conflict;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode200)) res.StatusCode = HttpStatusCode.OK;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode204)) res.StatusCode = HttpStatusCode.NoContent;
 
                 return res;
             }
@@ -1153,11 +1153,11 @@ namespace SolroBex.Common.HTTP.HTTPServices
             }
             catch (HttpRequestException exception)
             {
-                if (exception.Message.ToLower().Contains("unauthorized")) return "unauthorized";
-                if (exception.Message.ToLower().Contains("forbidden")) return "forbidden";
-                if (exception.Message.ToLower().Contains("notfound")) return "notfound";
-                if (exception.Message.ToLower().Contains("ok")) return "ok";
-                if (exception.Message.ToLower().Contains("nocontent")) return "nocontent";
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode401)) return StatusCodes.statusCode401;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode403)) return StatusCodes.statusCode403;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode404)) return StatusCodes.statusCode404;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode200)) return StatusCodes.statusCode200;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode204)) return StatusCodes.statusCode204;
             }
 
             return httpResponseMessage?.StatusCode.ToString();
@@ -1219,7 +1219,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             try
             {
                 var res = await PostAsync(SolroBexApi.CardsCRUDUrl, personalCardContent);
-                if (res.StatusCode.ToString().ToLower().Contains("unauthorized") ||
+                if (res.StatusCode.ToString().ToLower().Contains(StatusCodes.statusCode401) ||
                     res.StatusCode.ToString().ToLower().Contains("401"))
                 {
                     return (-401).ToString();
@@ -1273,9 +1273,9 @@ namespace SolroBex.Common.HTTP.HTTPServices
                 switch (responseMessage.StatusCode)
                 {
                     case HttpStatusCode.NoContent:
-                        return "204";
+                        return StatusCodes.NoContentStatusCode;
                     case HttpStatusCode.NotModified:
-                        return "304";
+                        return StatusCodes.NotModifiedStatusCode;
                 }
 
                 // GetValues throws if the ETag header is missing. The exception is logged and
@@ -1286,7 +1286,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             {
                 _logger.Error(exception, "CardsList2GetEtag: {ExceptionMessage}",
                     exception.Message);
-                if (exception.Message.ToLower().Contains("unauthorized")) return "unauthorized";
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode401)) return StatusCodes.statusCode401;
                 // No answer is not "no cards" (""): the caller's error path handles it.
                 throw;
             }
@@ -1334,7 +1334,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             {
                 _logger.Error(exception, "CardsListGet: {ExceptionMessage}",
                     exception.Message);
-                if (exception.Message.ToLower().Contains("unauthorized")) return "unauthorized";
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode401)) return StatusCodes.statusCode401;
             }
 
             return response;
@@ -1363,7 +1363,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             {
                 _logger.Error(exception, "CardsList2Get: {ExceptionMessage}",
                     exception.Message);
-                if (exception.Message.ToLower().Contains("unauthorized")) return "unauthorized";
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode401)) return StatusCodes.statusCode401;
             }
 
             return response;
@@ -1389,8 +1389,8 @@ namespace SolroBex.Common.HTTP.HTTPServices
             catch (HttpRequestException exception)
             {
                 _logger.Error(exception, "CardDataGet: {ExceptionMessage}", exception.Message);
-                if (exception.Message.ToLower().Contains("unauthorized")) return "unauthorized";
-                if (exception.Message.ToLower().Contains("conflict")) return "conflict";
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode401)) return StatusCodes.statusCode401;
+                if (exception.Message.ToLower().Contains(StatusCodes.statusCode409)) return StatusCodes.statusCode409;
             }
             catch (ArgumentNullException)
             {
@@ -1517,7 +1517,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             if (logoId > 0) companyCardObj.LogoAttachmentID = logoId;
             var companyRes = await PostAsync(SolroBexApi.CompaniesCRUDUrl, companyCardObj);
             _logger.Debug("Response code: {StatusCode}", companyRes.StatusCode);
-            if (companyRes.StatusCode.ToString().ToLower().Contains("unauthorized") ||
+            if (companyRes.StatusCode.ToString().ToLower().Contains(StatusCodes.statusCode401) ||
                 companyRes.StatusCode.ToString().ToLower().Contains("401")) return (-401).ToString();
             return await companyRes.Content.ReadAsStringAsync();
         }
@@ -1568,7 +1568,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             var contentReponse = await PutAsync(url, companyCardObj);
 
             _logger.Debug("Response code: {StatusCode}", contentReponse.StatusCode);
-            if (contentReponse.StatusCode.ToString().ToLower().Contains("unauthorized") ||
+            if (contentReponse.StatusCode.ToString().ToLower().Contains(StatusCodes.statusCode401) ||
                 contentReponse.StatusCode.ToString().ToLower().Contains("401")) return (-401).ToString();
 
             var result = await contentReponse.Content.ReadAsStringAsync();
