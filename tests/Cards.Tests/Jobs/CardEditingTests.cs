@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Cards.Tests.Jobs
 {
-    /// <summary>Issue 7: create a card, edit its personal data, photos, company, logo and address.</summary>
+    /// <summary>Create a card, edit its personal data, photos, company, logo and address.</summary>
     [Collection("Device")]
     public class CardEditingTests
     {
@@ -74,7 +74,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J17_AccountWithoutCards_CreatesItsFirstFromMyCard()
+        public async Task AccountWithoutCards_CreatesItsFirstFromMyCard()
         {
             var (h, http) = await Start(null);
             await using var _ = h;
@@ -86,7 +86,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J17_CreateCard_CopyingAnExistingOne()
+        public async Task CreateCard_CopyingAnExistingOne()
         {
             var (h, http) = await Start("Work", paid: true);
             await using var _ = h;
@@ -101,7 +101,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J17_FreeAccountAtItsLimit_GetsPremiumSplash_OfflineIsRefused()
+        public async Task FreeAccountAtItsLimit_GetsPremiumSplash_OfflineIsRefused()
         {
             var (h, _) = await Start("Work");
             await using var __ = h;
@@ -113,7 +113,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J12_J16_EditPersonalDataAndPhotos()
+        public async Task EditPersonalDataAndPhotos()
         {
             var (h, http) = await Start("Work");
             await using var _ = h;
@@ -138,7 +138,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J13_EditCompanyAndLogo()
+        public async Task EditCompanyAndLogo()
         {
             var (h, http) = await Start("Work", company: true, paid: true);
             await using var _ = h;
@@ -159,7 +159,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J13_CorporateCompany_IsReadOnly()
+        public async Task CorporateCompany_IsReadOnly()
         {
             var (h, http) = await Start("Work", company: true, corporate: true);
             await using var _ = h;
@@ -174,7 +174,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J14_J15_AddressFromTheMap()
+        public async Task AddressFromTheMap()
         {
             var (h, http) = await Start("Work", places: "[" +
                 "{\"country\":\"Russia\",\"region\":\"Moscow\",\"city\":\"Moscow\",\"street\":\"Arbat\",\"house\":\"10\",\"postalCode\":\"119002\",\"latitude\":55.7512,\"longitude\":37.5947,\"here\":true}," +
@@ -203,7 +203,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J14_J15_AddressKeepsStreetAndEdits_MapWithoutAFixGivesNoCoordinates_LocatesOnReturnFromSettings()
+        public async Task AddressKeepsStreetAndEdits_MapWithoutAFixGivesNoCoordinates_LocatesOnReturnFromSettings()
         {
             var (h, _) = await Start("Work");
             await using var __ = h;
@@ -228,7 +228,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J14_J15_MapWithoutGeocoder_OrCentredBeforeItIsReady_DoesNotCrash()
+        public async Task MapWithoutGeocoder_OrCentredBeforeItIsReady_DoesNotCrash()
         {
             var (h, _) = await Start("Work", places: "[{\"country\":\"Russia\",\"region\":\"Moscow\",\"city\":\"Moscow\",\"street\":\"Arbat\"," +
                 "\"house\":\"10\",\"postalCode\":\"119002\",\"latitude\":55.7512,\"longitude\":37.5947,\"here\":true}]");

@@ -16,7 +16,7 @@ using ZXing;
 
 namespace Cards.Tests.Jobs
 {
-    /// <summary>The Cards tab's jobs (J07–J11, J21, J22) run from the device console against the server.</summary>
+    /// <summary>The Cards tab's jobs run from the device console against the server.</summary>
     [Collection("Device")]
     public class CardsTabTests
     {

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Cards.Tests.Jobs
 {
-    /// <summary>The analytics tab and the contacts tab (J33–J41) against the replacement server.</summary>
+    /// <summary>The analytics tab and the contacts tab against the replacement server.</summary>
     [Collection("Device")]
     public class ContactsTests
     {

@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Cards.Tests.Jobs
 {
-    /// <summary>The menu tab's rows (issue 9: J05, J21, J23–J29).</summary>
+    /// <summary>The menu tab's rows.</summary>
     [Collection("Device")]
     public class MenuTests
     {

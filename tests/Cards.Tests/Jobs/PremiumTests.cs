@@ -16,7 +16,7 @@ using Xunit;
 namespace Cards.Tests.Jobs
 {
     /// <summary>
-    /// Premium jobs (J30–J32 and the J01 pending-purchase route) behind the purchase check: the
+    /// Premium jobs (and the pending-purchase route at start) behind the purchase check: the
     /// billing stand-in refuses unless a test says otherwise; only a test grants a paid subscription.
     /// </summary>
     [Collection("Device")]

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace Cards.Tests.Jobs
 {
-    /// <summary>Issue 5: start routing, log in, sign up with the first card, resend, terms, log out.</summary>
+    /// <summary>Start routing, log in, sign up with the first card, resend, terms, log out.</summary>
     [Collection("Device")]
     public class SignInTests
     {
@@ -39,7 +39,7 @@ namespace Cards.Tests.Jobs
             app.Run($"type emailForm {email}", "check termsCheckbox", "click nextBn");
 
         [Fact]
-        public async Task J01_StartRoutesPendingLoginSignUpAndSubscription_AndRestoresDbOnVersionChange()
+        public async Task StartRoutesPendingLoginSignUpAndSubscription_AndRestoresDbOnVersionChange()
         {
             await using var app = await AppHarness.Start();
             Preferences.Set("InstalledAppVersion", "0.9");
@@ -62,7 +62,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J02_LogInWithExistingEmail_OpensCardsAfterTheMailLink()
+        public async Task LogInWithExistingEmail_OpensCardsAfterTheMailLink()
         {
             await using var app = await AppHarness.Start();
             await WithCard(await app.Server.SignIn("anna@example.com"));
@@ -77,7 +77,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J02_WrongEmailUntickedTermsOrOffline_ShowMessageAndSendNothing()
+        public async Task WrongEmailUntickedTermsOrOffline_ShowMessageAndSendNothing()
         {
             await using var app = await AppHarness.Start();
             app.Launch();
@@ -91,7 +91,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J03_SignUpWithPhoto_CreatesCompanyAndCardOnce()
+        public async Task SignUpWithPhoto_CreatesCompanyAndCardOnce()
         {
             await using var app = await AppHarness.Start();
             var photo = Path.Combine(app.Server.Dir, "me.png");
@@ -124,7 +124,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J03_CardCreationFailed_NextAgainFinishesTheSignUp()
+        public async Task CardCreationFailed_NextAgainFinishesTheSignUp()
         {
             await using var app = await AppHarness.Start();
             app.Launch();
@@ -144,7 +144,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J03_MissingNamesOrPositionWithoutCompany_AreRefusedBeforeAnyMail()
+        public async Task MissingNamesOrPositionWithoutCompany_AreRefusedBeforeAnyMail()
         {
             await using var app = await AppHarness.Start();
             app.Launch();
@@ -156,7 +156,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J04_ResendAfterCountdown_OnlyTheNewestLinkSignsUp()
+        public async Task ResendAfterCountdown_OnlyTheNewestLinkSignsUp()
         {
             await using var app = await AppHarness.Start();
             app.Launch();
@@ -176,7 +176,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J05_TermsAndPrivacySpans_OpenTheTranslatedAddresses()
+        public async Task TermsAndPrivacySpans_OpenTheTranslatedAddresses()
         {
             await using var app = await AppHarness.Start();
             app.Launch();
@@ -185,7 +185,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J06_LogOut_ClearsLocalDataAndNextStartShowsOnBoarding()
+        public async Task LogOut_ClearsLocalDataAndNextStartShowsOnBoarding()
         {
             await using var app = await AppHarness.Start();
             await WithCard(await app.SignedIn("anna@example.com"));
@@ -202,7 +202,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J06_RevokedToken_ForcesLogOutToOnBoarding()
+        public async Task RevokedToken_ForcesLogOutToOnBoarding()
         {
             await using var app = await AppHarness.Start();
             await app.SignedIn("anna@example.com");

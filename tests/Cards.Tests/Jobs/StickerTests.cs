@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Cards.Tests.Jobs
 {
-    /// <summary>Binding a QR or NFC sticker to a card (issue 8: J18–J20).</summary>
+    /// <summary>Binding a QR or NFC sticker to a card.</summary>
     [Collection("Device")]
     public class StickerTests
     {
