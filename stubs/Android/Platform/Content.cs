@@ -14,7 +14,7 @@ namespace Android.Content
 {
     public abstract class Context : Java.Lang.Object
     {
-        public virtual Context ApplicationContext => (Context)Device.Application ?? this;
+        public virtual Context ApplicationContext => Device.Application ?? this;
         public string PackageName => AppResources.PackageName;
         public PM.PackageManager PackageManager { get; } = new PM.PackageManager();
         public Res.Resources Resources { get; } = new Res.Resources();

@@ -81,7 +81,7 @@ namespace Xamarin.Essentials
 
         static PermissionStatus Check(string[] names)
         {
-            var context = (Android.Content.Context)Platform.CurrentActivity ?? Platform.AppContext;
+            var context = Platform.CurrentActivity ?? Platform.AppContext;
             if (context == null) return PermissionStatus.Unknown;
             return Array.TrueForAll(names, n => context.CheckSelfPermission(n) == Permission.Granted) ? PermissionStatus.Granted : PermissionStatus.Denied;
         }
