@@ -97,7 +97,7 @@ namespace DeviceStandIn
         /// <summary>Permissions that came with a later API level: unknown to an older device, so never granted there.</summary>
         static readonly Dictionary<string, Android.OS.BuildVersionCodes> AddedIn = new Dictionary<string, Android.OS.BuildVersionCodes>
         {
-            ["android.permission.READ_MEDIA_IMAGES"] = Android.OS.BuildVersionCodes.Tiramisu,
+            [Android.Manifest.Permission.ReadMediaImages] = Android.OS.BuildVersionCodes.Tiramisu,
         };
 
         static bool Known(string permission) => !AddedIn.TryGetValue(permission, out var level) || SdkInt >= level;

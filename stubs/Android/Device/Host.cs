@@ -223,7 +223,7 @@ namespace DeviceStandIn
                     Ask("gallery", onResult, requestCode, path => new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(path))));
                     break;
                 case MediaStore.ActionImageCapture:
-                case "com.yalantis.ucrop.CROP":
+                case Com.Yalantis.Ucrop.UCrop.ActionCrop:
                     var output = intent.GetParcelableExtra(MediaStore.ExtraOutput) as Android.Net.Uri;
                     Ask(intent.Action == MediaStore.ActionImageCapture ? "camera" : "crop", onResult, requestCode, path =>
                     {

@@ -57,7 +57,7 @@ namespace Xamarin.Essentials
 
         public class LocationWhenInUse : BasePermission
         {
-            public override string[] AndroidPermissions => new[] { "android.permission.ACCESS_COARSE_LOCATION", "android.permission.ACCESS_FINE_LOCATION" };
+            public override string[] AndroidPermissions => new[] { Android.Manifest.Permission.AccessCoarseLocation, Android.Manifest.Permission.AccessFineLocation };
         }
 
         public static Task<PermissionStatus> CheckStatusAsync<T>() where T : BasePermission, new() =>
