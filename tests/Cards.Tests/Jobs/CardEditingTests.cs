@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Android;
 using Android.Graphics.Drawables;
 using Android.Widget;
 using Cards.Tests.App;
@@ -214,7 +215,7 @@ namespace Cards.Tests.Jobs
             Assert.Contains("#detailAddressEt EditText \"Kazanskaya 7\"", LeftAndCameBack(h));
 
             // Without the location permission and without a marker, the map's confirm brings back no coordinates.
-            Device.Denied.UnionWith(new[] { "android.permission.ACCESS_FINE_LOCATION", "android.permission.ACCESS_COARSE_LOCATION" });
+            Device.Denied.UnionWith(new[] { Manifest.Permission.AccessFineLocation, Manifest.Permission.AccessCoarseLocation });
             h.Run("click mapAddressBn", "click applyAddress", "dialog positive");
             Assert.Contains("#coordsEt EditText \"\"", h.Console.Screen());
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Android;
 using Cards.Tests.App;
 using Cards.Tests.Server;
 using CardsAndroid.Activities;
@@ -168,7 +169,7 @@ namespace Cards.Tests.Jobs
             Assert.StartsWith("[share] Ivan Petrov | Acme, Manager | c0@example.com, +7 900 000-00-00", share);
             Assert.Contains("N:Petrov;Ivan;;;", File.ReadAllText(share[share.IndexOf(app.DataDir, StringComparison.Ordinal)..]));
 
-            Device.Ungranted.UnionWith(new[] { "android.permission.WRITE_CONTACTS", "android.permission.READ_CONTACTS" });
+            Device.Ungranted.UnionWith(new[] { Manifest.Permission.WriteContacts, Manifest.Permission.ReadContacts });
             app.Run("item contact_recycle_view 0 infoBn", "click save_rl");
             Assert.Contains("[permission] android.permission.WRITE_CONTACTS, android.permission.READ_CONTACTS granted", Device.Printed);
             Assert.Matches("^\\[contacts\\] insert name=Petrov Ivan .*data1=Acme data4=Manager.*data1=\\+7 900 000-00-00.*data1=c0@example.com.*data15=", Device.Printed.Last());
