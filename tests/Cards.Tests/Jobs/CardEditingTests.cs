@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Android;
 using Android.Graphics.Drawables;
 using Android.Widget;
 using Cards.Tests.App;
@@ -17,7 +18,7 @@ using Xunit;
 
 namespace Cards.Tests.Jobs
 {
-    /// <summary>Issue 7: create a card, edit its personal data, photos, company, logo and address.</summary>
+    /// <summary>Create a card, edit its personal data, photos, company, logo and address.</summary>
     [Collection("Device")]
     public class CardEditingTests
     {
@@ -74,7 +75,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J17_AccountWithoutCards_CreatesItsFirstFromMyCard()
+        public async Task AccountWithoutCards_CreatesItsFirstFromMyCard()
         {
             var (h, http) = await Start(null);
             await using var _ = h;
@@ -86,7 +87,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J17_CreateCard_CopyingAnExistingOne()
+        public async Task CreateCard_CopyingAnExistingOne()
         {
             var (h, http) = await Start("Work", paid: true);
             await using var _ = h;
@@ -101,7 +102,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J17_FreeAccountAtItsLimit_GetsPremiumSplash_OfflineIsRefused()
+        public async Task FreeAccountAtItsLimit_GetsPremiumSplash_OfflineIsRefused()
         {
             var (h, _) = await Start("Work");
             await using var __ = h;
@@ -113,7 +114,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J12_J16_EditPersonalDataAndPhotos()
+        public async Task EditPersonalDataAndPhotos()
         {
             var (h, http) = await Start("Work");
             await using var _ = h;
@@ -138,7 +139,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J13_EditCompanyAndLogo()
+        public async Task EditCompanyAndLogo()
         {
             var (h, http) = await Start("Work", company: true, paid: true);
             await using var _ = h;
@@ -159,7 +160,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J13_CorporateCompany_IsReadOnly()
+        public async Task CorporateCompany_IsReadOnly()
         {
             var (h, http) = await Start("Work", company: true, corporate: true);
             await using var _ = h;
@@ -174,7 +175,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J14_J15_AddressFromTheMap()
+        public async Task AddressFromTheMap()
         {
             var (h, http) = await Start("Work", places: "[" +
                 "{\"country\":\"Russia\",\"region\":\"Moscow\",\"city\":\"Moscow\",\"street\":\"Arbat\",\"house\":\"10\",\"postalCode\":\"119002\",\"latitude\":55.7512,\"longitude\":37.5947,\"here\":true}," +
@@ -203,7 +204,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J14_J15_AddressKeepsStreetAndEdits_MapWithoutAFixGivesNoCoordinates_LocatesOnReturnFromSettings()
+        public async Task AddressKeepsStreetAndEdits_MapWithoutAFixGivesNoCoordinates_LocatesOnReturnFromSettings()
         {
             var (h, _) = await Start("Work");
             await using var __ = h;
@@ -214,7 +215,7 @@ namespace Cards.Tests.Jobs
             Assert.Contains("#detailAddressEt EditText \"Kazanskaya 7\"", LeftAndCameBack(h));
 
             // Without the location permission and without a marker, the map's confirm brings back no coordinates.
-            Device.Denied.UnionWith(new[] { "android.permission.ACCESS_FINE_LOCATION", "android.permission.ACCESS_COARSE_LOCATION" });
+            Device.Denied.UnionWith(new[] { Manifest.Permission.AccessFineLocation, Manifest.Permission.AccessCoarseLocation });
             h.Run("click mapAddressBn", "click applyAddress", "dialog positive");
             Assert.Contains("#coordsEt EditText \"\"", h.Console.Screen());
 
@@ -228,7 +229,7 @@ namespace Cards.Tests.Jobs
         }
 
         [Fact]
-        public async Task J14_J15_MapWithoutGeocoder_OrCentredBeforeItIsReady_DoesNotCrash()
+        public async Task MapWithoutGeocoder_OrCentredBeforeItIsReady_DoesNotCrash()
         {
             var (h, _) = await Start("Work", places: "[{\"country\":\"Russia\",\"region\":\"Moscow\",\"city\":\"Moscow\",\"street\":\"Arbat\"," +
                 "\"house\":\"10\",\"postalCode\":\"119002\",\"latitude\":55.7512,\"longitude\":37.5947,\"here\":true}]");
