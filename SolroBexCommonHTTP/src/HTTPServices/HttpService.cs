@@ -457,17 +457,17 @@ namespace SolroBex.Common.HTTP.HTTPServices
         {
             SetupBaseHeader(accountClientJwt, udid);
 
-            // Ёндпоинт авторизации
+            // Эндпоинт авторизации
             var url = SolroBexApi.AccountsAuthorizeUrl;
             _logger.Debug("POST to: {Url}", url);
 
-            // ѕосылаем без тела. HttpResponseHandler потом сам прочитает
+            // Посылаем без тела. HttpResponseHandler потом сам прочитает
             var response = await _client.PostAsync(url, null);
 
             // Парсим через HttpResponseHandler
             var parsed = await _responseHandler.HandleModelResponse<AuthorizeRootObject>(response);
 
-            // “еперь переключаем "анонимный хедер" на accessJwt
+            // Теперь переключаем "анонимный хедер" на accessJwt
             SetupBaseHeader(parsed.AccessJwt, udid);
             IsAuthorize = true;
 
@@ -1044,7 +1044,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
         /// </summary>
         public async Task<IdResponse> AttachmentsUploadAsync(byte[] bytes)
         {
-            // формат получаем один раз и подставл€ем в content-type и имя файла единообразно
+            // формат получаем один раз и подставляем в content-type и имя файла единообразно
             var (contentType, fileExt) = GetImageFormat(bytes); // "image/jpeg" / "image/png" и ".jpg" / ".png"
 
             var url = SolroBexApi.AttachmentsPostUrl;
@@ -1075,7 +1075,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
             }
             catch (ImageFormatException)
             {
-                // если формат неизвестен Ч безопасные дефолты как в старом коде
+                // если формат неизвестен — безопасные дефолты как в старом коде
                 return ("image/jpg", ".jpg");
             }
         }
@@ -1164,7 +1164,7 @@ namespace SolroBex.Common.HTTP.HTTPServices
         }
 
         /// <summary>
-        /// ѕолучить данные карточки по идентификатору карты обмена данными
+        /// Получить данные карточки по идентификатору карты обмена данными
         /// </summary>
         /// <param name="cardLinkId"></param>
         /// <returns></returns>
