@@ -32,7 +32,7 @@ namespace CardsAndroid.Activities
         private Button _resetBn;
         private Button _mapAddressBn;
         private Button _applyAddressBn;
-        private Button _сoordsRemoveBn;
+        private Button _coordsRemoveBn;
         private RelativeLayout _backRl;
         private AndroidX.AppCompat.App.AlertDialog.Builder _alertBuilder;
 
@@ -109,7 +109,7 @@ namespace CardsAndroid.Activities
             _resetBn.Click += ShowResetAlert;
             _mapAddressBn.Click += OnMapAddressBnClick;
             _applyAddressBn.Click += OnApplyAddressBnClick;
-            _сoordsRemoveBn.Click += RemoveCoordsQuestion;
+            _coordsRemoveBn.Click += RemoveCoordsQuestion;
 
             foreach (var editText in _addressFields.AllEditTexts)
             {
@@ -123,7 +123,7 @@ namespace CardsAndroid.Activities
             _resetBn.Click -= ShowResetAlert;
             _mapAddressBn.Click -= OnMapAddressBnClick;
             _applyAddressBn.Click -= OnApplyAddressBnClick;
-            _сoordsRemoveBn.Click -= RemoveCoordsQuestion;
+            _coordsRemoveBn.Click -= RemoveCoordsQuestion;
 
             foreach (var editText in _addressFields.AllEditTexts)
             {
@@ -228,7 +228,7 @@ namespace CardsAndroid.Activities
         {
             // The geocoding is awaited, so InitializeReverseValues copies the updated model to the
             // fields.
-            await ReverseGeocodeToConsoleAsync();
+            await ReverseGeocodeToModelAsync();
             InitializeReverseValues();
         }
 
@@ -259,7 +259,7 @@ namespace CardsAndroid.Activities
             }
         }
 
-        private async Task ReverseGeocodeToConsoleAsync()
+        private async Task ReverseGeocodeToModelAsync()
         {
             if (string.IsNullOrEmpty(_locationModel.Latitude) || string.IsNullOrEmpty(_locationModel.Longitude))
             {
@@ -375,8 +375,8 @@ namespace CardsAndroid.Activities
 
         private void InitCoordsRemoveBn(Typeface typeface)
         {
-            _сoordsRemoveBn = FindViewById<Button>(Resource.Id.coordsClearBn);
-            _сoordsRemoveBn.SetTypeface(typeface, TypefaceStyle.Normal);
+            _coordsRemoveBn = FindViewById<Button>(Resource.Id.coordsClearBn);
+            _coordsRemoveBn.SetTypeface(typeface, TypefaceStyle.Normal);
         }
 
         private void InitMapAddressBn(Typeface typeface)

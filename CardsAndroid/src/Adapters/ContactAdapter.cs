@@ -320,7 +320,7 @@ namespace CardsAndroid.Adapters
 
         private void SetFullNameText(AccountContact contact)
         {
-            _viewHolder.ContactFullNameTv.Text = CheckModelPropertyForNull(contact);
+            _viewHolder.ContactFullNameTv.Text = GetFullName(contact);
         }
 
         private void SetDateFromCreateText(AccountContact contact)
@@ -388,7 +388,7 @@ namespace CardsAndroid.Adapters
             bottomSheetContactInfoFragment.Show(_fragmentManager, bottomSheetContactInfoFragment.Tag);
         }
 
-        private static string CheckModelPropertyForNull(AccountContact contact)
+        private static string GetFullName(AccountContact contact)
         {
             var lastName = contact.LastName ?? string.Empty;
             var firstName = contact.FirstName ?? string.Empty;

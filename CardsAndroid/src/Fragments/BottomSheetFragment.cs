@@ -153,7 +153,7 @@ namespace CardsAndroid.Fragments
 		private void InitContactInfoName(View view, AccountContact contact)
 		{
 			var info = view?.FindViewById<TextInputLayout>(Resource.Id.contact_info_name);
-			info.Hint = CheckModelPropertyForNull(contact);
+			info.Hint = GetFullName(contact);
 			info.Clickable = false;
 			info.Enabled = false;
 			info.LongClickable = false;
@@ -197,13 +197,13 @@ namespace CardsAndroid.Fragments
         private void InitContactInfo(View view, AccountContact contact)
         {
 	        var tvView = view?.FindViewById<TextView>(Resource.Id.contact_info);
-	        var contactName = CheckModelPropertyForNull(contact);
+	        var contactName = GetFullName(contact);
 			// The format string takes the line break as {0} and the name as {1}; a translation
 			// needs both placeholders or the text loses them.
 			tvView.Text = string.Format(TranslationHelper.GetString("deleteContactDialogText"), "\n", contactName) ?? "";
         }
 
-        private static string CheckModelPropertyForNull(AccountContact contact)
+        private static string GetFullName(AccountContact contact)
         {
 	        // Last name comes first; when one part is missing the space is trimmed, so null plus
 	        // "Ann" gives "Ann" and two nulls give "".
