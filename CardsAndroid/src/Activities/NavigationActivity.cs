@@ -11,6 +11,7 @@ using Google.Android.Material.Navigation;
 using System;
 using static CardsAndroid.Activities.MapActivity;
 using Fragment = AndroidX.Fragment.App.Fragment;
+using FragmentTransaction = AndroidX.Fragment.App.FragmentTransaction;
 using Android.Content.PM;
 using Android.App;
 using CardsAndroid.Helpers;

@@ -196,18 +196,18 @@ namespace Android.App
         internal readonly List<Fragment> Fragments = new List<Fragment>();
         public FragmentManager(Activity activity) { _activity = activity; }
         public Fragment FindFragmentByTag(string tag) => Fragments.Find(f => f.Tag == tag);
-        public PlatformFragmentTransaction BeginTransaction() => new PlatformFragmentTransaction(this, _activity);
+        public FragmentTransaction BeginTransaction() => new FragmentTransaction(this, _activity);
     }
 
-    /// <summary>The platform FragmentTransaction (named apart from AndroidX's so files using both namespaces compile).</summary>
-    public class PlatformFragmentTransaction : Java.Lang.Object
+    /// <summary>The platform FragmentTransaction.</summary>
+    public class FragmentTransaction : Java.Lang.Object
     {
         readonly FragmentManager _manager;
         readonly Activity _activity;
         readonly List<Action> _ops = new List<Action>();
-        internal PlatformFragmentTransaction(FragmentManager manager, Activity activity) { _manager = manager; _activity = activity; }
+        internal FragmentTransaction(FragmentManager manager, Activity activity) { _manager = manager; _activity = activity; }
 
-        public PlatformFragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
+        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
         {
             _ops.Add(() =>
             {
