@@ -35,6 +35,7 @@ using Android.Content.PM;
 using CardsAndroid.Models;
 using Java.Util;
 using Xamarin.Essentials;
+using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 
 namespace CardsAndroid.Fragments
 {

@@ -9,8 +9,7 @@ namespace AndroidX.AppCompat.App
 {
     public class AppCompatActivity : global::AndroidX.Fragment.App.FragmentActivity { }
 
-    /// <summary>Derives from the platform AlertDialog so code holding either type gets this one.</summary>
-    public class AlertDialog : Android.App.AlertDialog
+    public class AlertDialog : Android.App.Dialog
     {
         protected AlertDialog(Context context) : base(context) { }
 

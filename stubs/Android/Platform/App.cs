@@ -162,9 +162,9 @@ namespace Android.App
         public class Builder : Java.Lang.Object
         {
             readonly Context _context;
-            readonly List<Action<AlertDialog>> _steps = new List<Action<AlertDialog>>();
+            readonly List<Action<Dialog>> _steps = new List<Action<Dialog>>();
             public Builder(Context context) { _context = context; }
-            Builder Step(Action<AlertDialog> step) { _steps.Add(step); return this; }
+            Builder Step(Action<Dialog> step) { _steps.Add(step); return this; }
             public Builder SetTitle(string title) => Step(d => d.SetTitle(title));
             public Builder SetMessage(string message) => Step(d => d.SetMessage(message));
             public Builder SetCancelable(bool cancelable) => Step(d => d.SetCancelable(cancelable));
@@ -174,8 +174,8 @@ namespace Android.App
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Step(d => d.SetButton(ButtonNeutral, text, handler));
             public AlertDialog Create() { var d = new AlertDialog(_context); Build(d); return d; }
             public AlertDialog Show() { var d = Create(); d.Show(); return d; }
-            /// <summary>Applies what was set to a dialog (for builders of AlertDialog subclasses).</summary>
-            public void Build(AlertDialog dialog) { foreach (var step in _steps) step(dialog); }
+            /// <summary>Applies what was set to a dialog (also for AndroidX's AlertDialog builder).</summary>
+            public void Build(Dialog dialog) { foreach (var step in _steps) step(dialog); }
         }
     }
 
