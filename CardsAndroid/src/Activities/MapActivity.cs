@@ -375,7 +375,7 @@ namespace CardsAndroid.Activities
             catch (FeatureNotEnabledException)
             {
                 // Location services are switched off, so the user is offered the settings screen.
-                TurnGpSon();
+                TurnGpsOn();
             }
             catch (PermissionException pEx)
             {
@@ -386,7 +386,7 @@ namespace CardsAndroid.Activities
                 _logger.Error(exception: ex, messageTemplate: "Неизвестная ошибка при работе с местоположением");
             }
         }
-        public void TurnGpSon()
+        public void TurnGpsOn()
         {
             var alertDialog = new Android.App.AlertDialog.Builder(this);
             alertDialog.SetTitle(TranslationHelper.GetString("locationServicesDisabled"));
